@@ -1,0 +1,39 @@
+using System.Linq;
+using Animancer;
+using Assets.Scripts.视图.战斗_音效特效;
+using Assets.Scripts.视图类;
+using Components.Battle.Scripts;
+using Hope.Common.Code;
+using Hope.Common.Meta;
+using Hope.Common.Meta.Model;
+using UnityEngine;
+
+namespace Components.Battle.Scripts.Behaviors
+{
+	/// <summary>
+	/// 默认攻击行为（近战）
+	/// </summary>
+	public class DefaultAttackBehaviour : BattleSingleUnitBehaviour
+	{
+		protected BattleItemViewModel Owner;
+		
+		public override void PreAction()
+		{
+			Owner = ClientUnits.FirstOrDefault(p => p.BattleUnitId == OwnerId);
+			// Owner is not null-checked, so an OwnerId with no matching unit throws here.
+			HandlerPreAction(Owner.PlayAttack());
+		}
+
+		protected void HandlerPreAction(AnimancerState state)
+		{
+			// Completion fires at the clip's first event time, or at half the clip if it has none;
+			// the old events are removed.
+			var time = 0.5f;
+			if (state.Events.Count > 0)
+				time = state.Events[0].normalizedTime;
+			state.Events.RemoveAll();
+			state.Events.Add(new AnimancerEvent(time, () => { SetPreActionDone(); }));
+			state.Events.OnEnd += () => {  };
+		}
+	}
+}

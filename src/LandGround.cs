@@ -1,0 +1,18 @@
+using Hope.Common;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using Vector = Hope.Common.Model.Vector;
+
+/// <summary>
+/// Has no behaviour; both callbacks are empty.
+/// </summary>
+public class LandGround : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using MongoDB.Bson;
+using Hope.Common.Model;
+using Assets.Other.Components.Effect.Base;
+using Hope.Common.Code;
+using Components.Effect.Base;
+using UnityEngine;
+
+public class LoadBattleSkill : MonoBehaviour
+{
+    public static LoadBattleSkill Instance;
+
+    public SkillType skillType;
+    /// <summary>
+    /// Byte-backed and sent as the skill list request parameter.
+    /// </summary>
+    public enum SkillType:byte
+    {
+        人物 = 100,
+        武将 = 200
+    }
+
+    /// <summary>
+    /// Requests the skill list for the selected skillType each time this is shown.
+    /// </summary>
+    public void OnShow()
+    {
+        NetworkFactory.SendOperation(OperationCode.GetSkillList ,skillType);
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using Animancer;
+using Assets.Scripts.视图;
+using Components.Battle.Scripts;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using BehaviorType = Hope.Common.Code.BattleClientBehaviorTypeCode;
+
+public class 龙啸九天行为 : BattleClientBehaviour
+{  
+    // 目标位置（屏幕坐标）
+    private Vector3 targetPosition;
+
+    public override void PreAction()
+    {
+        try
+        {
+            if (!TryGetOwner(out var owner))
+            {
+                Debug.LogFormat("未找到owner");
+                SetBehaviourDone();
+                return;
+            }
+
+            UpdateUnit();
+
+            // Allies aim at the left centre, others at the right, in screen coordinates.
+            if (owner.Seat.ScreenCamp == BattleScreenCamp.友方)
+            {
+                targetPosition = BattlePosition.Instance.LeftCenterPosition;
+            }
+            else
+            {
+                targetPosition = BattlePosition.Instance.RightCenterPosition;
+            }
+            // Sets the depth ScreenToWorldPoint uses when turning the screen point into world
+            // space.
+            targetPosition.z = 30;
+
+            var state = owner.Model.PlayAttack();
+            HandlerPreAction(state);
+        }
+        catch (Exception e)
+        {
+            Debug.LogFormat("{0}出错:{1}", GetType().Name, e.Message);
+            SetBehaviourDone();
+        }
+    }
+
+    /// <summary>
+    /// If loading fails, done is never called and the sequence waits.
+    /// </summary>
+    private IEnumerator LoadEffect(string addressname, Vector3 targetPosition)
+    {
+        var screenPoint = targetPosition;
+        var worldPoint = Camera.main.ScreenToWorldPoint(screenPoint);
+        var asyncHandler = Addressables.InstantiateAsync($"技能特效/{addressname}.prefab", worldPoint, Quaternion.identity, BattleManager.Instance.CombatUnitContainer);
+        yield return asyncHandler;
+        if (asyncHandler.Status != AsyncOperationStatus.Succeeded)
+        {
+            yield break;
+        }
+            
+            
+        var effect = asyncHandler.Result.GetComponent<BattleSpell>();
+        effect.OnTrigger(() =>
+        {
+            Debug.LogFormat("执行完毕");
+            SetBehaviourDone();
+        });
+    }
+
+    /// <summary>
+    /// The effect spawn replaces all clip events, firing at the first authored event's time or at
+    /// 0.5.
+    /// </summary>
+    protected void HandlerPreAction(AnimancerState state)
+    {
+        float time = 0.5f;
+        if (state.Events.Count > 0)
+        {
+            time = state.Events[0].normalizedTime;
+        }
+        state.Events.RemoveAll();
+        state.Events.Add(new AnimancerEvent(time, () =>
+        {
+            StartCoroutine(LoadEffect("龙啸九天", targetPosition));
+        }));
+        state.Events.OnEnd += () =>
+        {
+
+        };
+    }
+
+}
