@@ -1,4 +1,3 @@
-using DDebug;
 using Doozy.Engine.UI;
 using Peppermint.DataBinding;
 using UnityEngine;

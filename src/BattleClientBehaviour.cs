@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Bson;
-using Hope.api.logic.hidden;
 using Hope.Common.Model;
 using Hope.Common.Code;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -17,7 +14,6 @@ using Hope.Common.Meta.Model;
 using Animancer;
 using MongoDB.Bson;
 using Behaviour = UnityEngine.Behaviour;
-using MelrenoFrame;
 
 public abstract class BattleClientBehaviour : MonoBehaviour, IEnumerator
 {
@@ -229,6 +225,14 @@ public abstract class BattleClientBehaviour : MonoBehaviour, IEnumerator
         id = 0;
         if (!Dic.TryGetValue((byte) BattleParameterCode.EffectId, out var success)) return false;
         id = (byte) success;
+        return true;
+    }
+
+    protected bool TryGetAoeCamp(out BattleCamp camp)
+    {
+        camp = default;
+        if (!Dic.TryGetValue((byte) BattleParameterCode.AoeCamp, out var success)) return false;
+        camp = (BattleCamp) (byte) success;
         return true;
     }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Hope.Common.App;
 using Hope.Common.Code;
 using Hope.Common.Model;
 using Hope.Common.Protocol;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Doozy.Engine.Settings;
 using Peppermint.DataBinding;
 using UnityEngine;
 using System.Collections;

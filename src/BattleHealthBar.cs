@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using UnityEngine;
-using PathologicalGames;
 using DG.Tweening;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Hope.Common.App;
 using Hope.Common.Code;
 using Hope.Common.Model;
 using Hope.Common.Protocol;

@@ -4,11 +4,9 @@ using Doozy.Engine;
 using Doozy.Engine.Soundy;
 using Hope.Common.Code;
 using Hope.Common.Meta.Model;
-using Unity.Profiling;
 using UnityEngine;
 
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 /// <summary>
 /// Both components are required because Awake falls back to GetComponent when no AnimancerComponent
 /// is assigned in the inspector.

@@ -9,17 +9,9 @@ using ExitGames.Client.Photon;
 using MongoDB.Bson;
 using Hope.Common;
 using Hope.Common.Code;
-using Hope.Common.Service.Admin.Model;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
-using Hope.Service.Hotfix.Model.Load;
-using Components.IPL.Scripts.Login.Servers;
-using Components.IPL.Scripts.Login.CreateCharacter;
-using Components.IPL.Scripts.Login;
 using Hope;
-using Hope.Hotfix.Model.Collect;
-using Hope.Hotfix.Model.Quest;
-using Hope.Hotfix.Model.Trade;
 
 public class GameManager : MonoBehaviour
 {

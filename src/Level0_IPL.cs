@@ -1,4 +1,3 @@
-using DDebug;
 using Doozy.Engine;
 using Doozy.Engine.Soundy;
 using Peppermint.DataBinding;

@@ -1,6 +1,5 @@
 using Doozy.Engine.UI;
 using MongoDB.Bson;
-using MoreMountains.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.ResourceManagement.AsyncOperations;

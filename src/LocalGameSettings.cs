@@ -1,4 +1,3 @@
-using Sirenix.OdinInspector;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "data", menuName = "ScriptableObjects/LocalGameSettings", order = 1)]

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Hope.Common.Code;
 using Hope.Common.Meta;
-using MoreMountains.Tools;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,14 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets_.unity.Core.Model;
-using Assets_.unity.Core.Network;
-using Assets_.unity.Managers;
-using Assets_.unity.UI;
-using Assets_.unity.UI.Login;
 using Components.Events;
 using Components.IPL.Scripts;
-using DDebug;
 using Doozy.Engine;
 using Doozy.Engine.UI;
 using ExitGames.Client.Photon;
@@ -21,7 +15,6 @@ using UnityEngine.Networking;
 using Hope.Common.Code;
 using Hope.Common.Model;
 using Hope.Common.Protocol;
-using Hope.Common.Protocol.Skill;
 
 
 /// <summary>

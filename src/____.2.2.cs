@@ -1,5 +1,4 @@
 using Components.Battle.Scripts;
-using DDebug;
 using Doozy.Engine;
 using Doozy.Engine.Nody;
 using Hope.Common;

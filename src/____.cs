@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using DG.Tweening;
 using BehaviorType = Hope.Common.Code.BattleClientBehaviorTypeCode;
 
 public class 复位行为 :BattleClientBehaviour

@@ -1,9 +1,7 @@
 using System;
 using Animancer;
 using Assets.Scripts.视图;
-using BattleManagemenBuildnt.Structure.ObjectPool;
 using Components.Battle.Scripts;
-using Scripts.名称去后面再改;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using BehaviorType = Hope.Common.Code.BattleClientBehaviorTypeCode;

@@ -1,12 +1,10 @@
 using System;
 using Animancer;
 using Assets.Scripts.视图;
-using BattleManagemenBuildnt.Structure.ObjectPool;
 using Components.Battle.Scripts;
 using DG.Tweening;
 using Hope.Common.Code;
 using Hope.Common.Model;
-using Scripts.名称去后面再改;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

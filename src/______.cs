@@ -5,7 +5,6 @@ using Components.Battle.Scripts;
 using DG.Tweening;
 using Hope.Common.Code;
 using Hope.Common.Model;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;

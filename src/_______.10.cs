@@ -296,7 +296,7 @@ public class 视图_更新进度 : BaseViewModel<视图_更新进度>
 
         // Only apk builds are gated; a higher server AppVersion or ClientVersion hands over to the
         // client update view and stops patching.
-        if (GameManager.LocalSettings.发布类型 == 发布类型.apk)
+        if (GameManager.LocalSettings.发布类型 == LocalGameSettings.PublishType.官方版)
         {
             // 检查!!
             if (GameManager.Settings.AppVersion > GameManager.LocalSettings.AppVersion || GameManager.Settings.ClientVersion > GameManager.LocalSettings.ClientVersion)

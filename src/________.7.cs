@@ -4,7 +4,6 @@ using System.Linq;
 using Hope.Common.Protocol;
 using Peppermint.DataBinding;
 using Photon.MmoDemo.Server.Tools;
-using Animancer.Examples;
 
 public class 视图_服务器列表 : BaseViewModel<视图_服务器列表>
 {

@@ -1,5 +1,4 @@
 using Peppermint.DataBinding;
-using DDebug;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;

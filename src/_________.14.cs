@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.视图;
 using Components.Mmo.Scripts;
-using Cysharp.Threading.Tasks;
 using Hope.Common.Code;
-using Hope.Common.Return;
 
 using MongoDB.Bson;
 using Newtonsoft.Json;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using Hope.Common.Model.SLGBattlePreparing;
 using Hope.Common.Protocol;
-using Midjourney;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Peppermint.DataBinding;

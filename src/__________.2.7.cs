@@ -1,5 +1,4 @@
 using Components.Responses;
-using DozyMod;
 using Hope.Common.Model;
 using Peppermint.DataBinding;
 using System.Collections;

@@ -5,8 +5,6 @@ using Components.Mmo.Scripts;
 using Components.Player.Scripts;
 using DG.Tweening;
 using Hope.Common.Meta;
-using Hope.Common.Meta.Graph;
-using Hope.Common.Meta.Item;
 using Hope.Common.Meta.Model;
 using Pathfinding;
 using UnityEngine;

@@ -1,13 +1,9 @@
 using Assets.Scripts.视图;
 using Com.LuisPedroFonseca.ProCamera2D;
-using Cysharp.Threading.Tasks;
-using DDebug;
 using Doozy.Engine;
 using Doozy.Engine.Nody;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
-using Hope.Common.GameLogic.Battle;
-using Hope.Common.GameLogic.Battle.BattleEventCommand;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
@@ -17,7 +13,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UserMessages;
 
 namespace Components.Battle.Scripts
 {
@@ -237,7 +232,7 @@ namespace Components.Battle.Scripts
             else
             {
                 CombatSeat = BattlePosition.Instance.Seats.FirstOrDefault(
-                    p => p.ScreenCamp == BattleScreenCamp.敌人 && p.Row == snapshot.Id.Row && p.Order == snapshot.Id.Order);
+                    p => p.ScreenCamp == BattleScreenCamp.敌方 && p.Row == snapshot.Id.Row && p.Order == snapshot.Id.Order);
             }
             // The seat is marked unloaded while its view model is built. If the model meta lookup
             // fails, it is left that way.

@@ -1,5 +1,4 @@
 using Assets.Scripts.视图;
-using Cinemachine;
 using Doozy.Engine;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
@@ -12,14 +11,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Components.Battle.Scripts;
-using NameType = Hope.Common.Model.NameType;
 using UnityEngine;
-using DDebug;
 using MongoDB.Bson;
 using Random = UnityEngine.Random;
-using UnityEngine.AI;
 using DG.Tweening;
-using UI.飘字;
 
 namespace Components.Mmo.Scripts
 {

@@ -1,0 +1,141 @@
+// The start: does Unity's part (load scene 0, run frames, pass on taps and typing) in text.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Doozy.Engine.UI;
+using GameServer;
+using Peppermint.DataBinding;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        var scriptPath = args.Length > 0 ? args[0] : FindScript();
+        FrameDriver.ContentRoot = FrameDriver.FindContentRoot();
+        // Unity's console shows where an exception was thrown; so does this log.
+        Application.logMessageReceived += (condition, stackTrace, type) =>
+        {
+            if (type == LogType.Exception)
+            {
+                Console.WriteLine(stackTrace);
+            }
+        };
+        // The server script names the game's codes, so the game's assembly must be loaded first.
+        _ = typeof(GameManager).Assembly;
+
+        using var server = GameServerStandIn.LoadScript(File.ReadAllText(scriptPath));
+        server.Start();
+
+        SceneManager.LoadScene(0);
+        FrameDriver.RunFrames(1);
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            try
+            {
+                if (!Run(server, line))
+                {
+                    break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + (e.InnerException ?? e).Message);
+            }
+        }
+        return 0;
+    }
+
+    private static bool Run(GameServerStandIn server, string line)
+    {
+        var words = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+        switch (words[0])
+        {
+            case "frames":
+                FrameDriver.RunFrames(int.Parse(words[1]));
+                return !FrameDriver.QuitRequested;
+            case "show":
+                UIView.ShowView(words[1], words[2]);
+                return true;
+            case "hide":
+                UIView.HideView(words[1], words[2]);
+                return true;
+            case "get":
+                var value = BindingUtility.GetValue(Source(words[1]), words[2]);
+                Console.WriteLine(words[1] + " " + words[2] + " = " + BindingUtility.ConvertValue(value, typeof(string)));
+                return true;
+            case "set":
+                BindingUtility.SetValue(Source(words[1]), words[2], words.Length > 3 ? words[3] : "");
+                return true;
+            case "do":
+                Tap(Source(words[1]), words[2]);
+                return true;
+            case "push":
+                server.Push(words[1], line.Split(' ', 3).ElementAtOrDefault(2) ?? "");
+                return true;
+            case "sent":
+                foreach (var operation in server.Sent)
+                {
+                    Console.WriteLine("sent " + operation);
+                }
+                return true;
+            case "quit":
+                return false;
+            default:
+                Console.WriteLine("! unknown command " + words[0]);
+                return true;
+        }
+    }
+
+    /// <summary>
+    /// A binding source by name; a scene component of that class stands in for a button wired to
+    /// it in the editor.
+    /// </summary>
+    private static object Source(string name)
+    {
+        var source = BindingManager.Instance.GetSource(name);
+        if (source != null)
+        {
+            return source;
+        }
+        source = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(p => p.GetType().Name == name);
+        return source ?? throw new ArgumentException("no source named " + name);
+    }
+
+    /// <summary>
+    /// Runs the command at the path, or, where a button calls a method directly, that method.
+    /// </summary>
+    private static void Tap(object source, string path)
+    {
+        var dot = path.LastIndexOf('.');
+        var owner = dot < 0 ? source : BindingUtility.GetValue(source, path.Substring(0, dot));
+        var member = path.Substring(dot + 1);
+        var method = owner.GetType().GetMethod(member, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+        if (method != null)
+        {
+            method.Invoke(owner, null);
+            return;
+        }
+        var command = BindingUtility.GetCommand(source, path) ?? throw new ArgumentException("no command at " + path);
+        if (command.CanExecute())
+        {
+            command.Execute();
+        }
+    }
+
+    private static string FindScript()
+    {
+        var local = Path.Combine("examples", "Start", "server.json");
+        return File.Exists(local) ? local : Path.Combine(AppContext.BaseDirectory, "server.json");
+    }
+}

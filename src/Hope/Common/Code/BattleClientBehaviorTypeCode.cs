@@ -1,0 +1,36 @@
+namespace Hope.Common.Code
+{
+    /// <summary>
+    /// Behaviour of one battle video record, read as a byte from BattleParameterCode.ActionType (key 0).
+    /// </summary>
+    public enum BattleClientBehaviorTypeCode : byte
+    {
+        Static = 0,
+        MeleeAttack = 1,
+        RangeAttack = 2,
+        Hurt = 3,
+        Leave = 4,
+        Enter = 5,
+        Reset = 6,
+        KillOne = 7,
+        KillAll = 8,
+        开山斩 = 9,
+        横扫千军 = 10,
+        天雷怒火 = 11,
+        龙啸九天 = 12,
+        Video = 13,
+        QuitVideoMode = 14,
+        Keep = 15,
+        物理攻击 = 16,
+        None = 17,
+        Combat = 18,
+        进场行为 = 19,
+        开山斩行为 = 20,
+        横扫千军行为 = 21,
+        近战攻击行为 = 22,
+        远程攻击行为 = 23,
+        复位行为 = 24,
+        离场行为 = 25,
+        被攻击行为 = 26
+    }
+}

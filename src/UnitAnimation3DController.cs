@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Animation controller that a 3D unit model carries.
+/// </summary>
+public class UnitAnimation3DController : MonoBehaviour
+{
+}

@@ -1,0 +1,67 @@
+// Stand-in for DOTween's DG.Tweening shortcut, settings and control extension methods (tween library stand-in).
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DG.Tweening
+{
+    public static class ShortcutExtensions
+    {
+        public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
+        {
+            Vector3 from = Vector3.zero;
+            Tweener t = new Tweener(duration,
+                () => from = target.localScale,
+                f => target.localScale = Vector3.LerpUnclamped(from, endValue, f));
+            t.unityTarget = target;
+            DOTween.Register(t);
+            return t;
+        }
+
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
+        {
+            Vector3 from = Vector3.zero;
+            Tweener t = new Tweener(duration,
+                () => from = target.localPosition,
+                f => target.localPosition = Vector3.LerpUnclamped(from, endValue, f));
+            t.unityTarget = target;
+            DOTween.Register(t);
+            return t;
+        }
+
+        // Fades the colour's alpha only.
+        public static Tweener DOFade(this Graphic target, float endValue, float duration)
+        {
+            float from = 0f;
+            Tweener t = new Tweener(duration,
+                () => from = target.color.a,
+                f =>
+                {
+                    Color c = target.color;
+                    c.a = from + (endValue - from) * f;
+                    target.color = c;
+                });
+            t.unityTarget = target;
+            DOTween.Register(t);
+            return t;
+        }
+    }
+
+    public static class TweenSettingsExtensions
+    {
+        // Adds the tween at the end of the sequence; the sequence then plays it.
+        public static Sequence Append(this Sequence s, Tween t)
+        {
+            s.AppendStep(t);
+            return s;
+        }
+    }
+
+    public static class TweenExtensions
+    {
+        // Stops the tween; with complete, it first jumps to its end and fires onComplete.
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            t.DoKill(complete);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for Peppermint DataBinding's BindableMonoBehaviour (data-binding stand-in).
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace Peppermint.DataBinding
+{
+    /// <summary>
+    /// MonoBehaviour whose properties raise PropertyChanged through SetProperty. It defines no
+    /// Unity messages, so subclasses declare their own Awake/Start.
+    /// </summary>
+    public class BindableMonoBehaviour : MonoBehaviour, INotifyPropertyChanged
+    {
+        public event Action<object, string> PropertyChanged;
+
+        /// <summary>
+        /// Stores value and raises PropertyChanged when it differs from the field; returns whether
+        /// it changed.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+
+            field = value;
+            NotifyPropertyChanged(propertyName);
+            return true;
+        }
+
+        /// <summary>
+        /// Same as above, naming the property by an expression such as () => Name.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property)
+        {
+            return SetProperty(ref field, value, ((MemberExpression)property.Body).Member.Name);
+        }
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, propertyName);
+        }
+    }
+}

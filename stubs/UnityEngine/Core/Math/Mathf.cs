@@ -1,0 +1,57 @@
+// Stand-in for Unity's UnityEngine.Mathf (engine stand-in).
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float Deg2Rad = PI / 180f;
+        public const float Rad2Deg = 180f / PI;
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Abs(float f) => Math.Abs(f);
+
+        public static int Abs(int value) => Math.Abs(value);
+
+        public static float Min(float a, float b) => a < b ? a : b;
+
+        public static int Min(int a, int b) => a < b ? a : b;
+
+        public static float Max(float a, float b) => a > b ? a : b;
+
+        public static int Max(int a, int b) => a > b ? a : b;
+
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+
+        public static float Cos(float f) => (float)Math.Cos(f);
+
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+        public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
+
+        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
+
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
+
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+
+        public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
+
+        public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
+
+        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+
+        public static bool Approximately(float a, float b)
+        {
+            return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Linq;
+using Components.IPL.Scripts;
+using Hope.Common.Code;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EnterWorldTests
+    {
+        [Fact]
+        public void LoginChooseServerAndEnterReachesTheLevel()
+        {
+            using var run = new GameRun();
+            run.AnswerEnterGame();
+            run.StartToHome();
+            run.LogIn();
+            Assert.Equal(42, run.Get("视图_主页默认界面", "UserId"));
+
+            视图_主页默认界面.Instance.EnterGame();
+            Assert.True(run.RunUntil(() => Level3_IPL.Instance != null && Level3_IPL.Instance.Ready), string.Join("\n", run.Log));
+            run.RunFrames(2);
+
+            Assert.Equal("Level3", SceneManager.GetActiveScene().name);
+            Assert.Equal("李逍遥", HeroManager.HeroName);
+            Assert.Equal(7, HeroManager.PlayerId);
+            Assert.Equal(new[] { "Auth", "EnterGame", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp" }, run.SentNames);
+            var auth = run.Server.Sent[0].Parameters;
+            Assert.Equal(42, auth[1]);
+            Assert.Equal("token-42", auth[2]);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using GameServer;
+using Hope.Common.Code;
+using MongoDB.Bson;
+using Peppermint.DataBinding;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Starts the program as the start does: content from src/Content, the game-server stand-in on
+    /// the addresses the settings give (scripted in code here), scene 0, then frames.
+    /// </summary>
+    public sealed class GameRun : IDisposable
+    {
+        public const string Servers = "{\"data\":[" +
+            "{\"type\":\"servers\",\"id\":\"1\",\"attributes\":{\"id\":1,\"name\":\"一区\",\"url\":\"127.0.0.1:5055\",\"status\":1,\"category\":\"推荐\",\"recommend\":true}}," +
+            "{\"type\":\"servers\",\"id\":\"2\",\"attributes\":{\"id\":2,\"name\":\"测试区\",\"url\":\"127.0.0.1:5055\",\"status\":1,\"category\":\"管理员专用\",\"recommend\":false}}," +
+            "{\"type\":\"servers\",\"id\":\"3\",\"attributes\":{\"id\":3,\"name\":\"停服区\",\"url\":\"127.0.0.1:5055\",\"status\":-1,\"category\":\"推荐\",\"recommend\":true}}]}";
+
+        public const string Players = "{\"data\":[{\"type\":\"players\",\"id\":\"7\",\"attributes\":" +
+            "{\"server_id\":1,\"name\":\"李逍遥\",\"level\":12,\"character_id\":1,\"updated_at\":\"2026-12-01T10:00:00Z\"}}]}";
+
+        public const string Login = "{\"data\":{\"type\":\"users\",\"id\":\"42\",\"attributes\":" +
+            "{\"token_type\":\"Bearer\",\"expires_in\":\"3600\",\"access_token\":\"token-42\",\"refresh_token\":\"r\"}}}";
+
+        public readonly GameServerStandIn Server = new GameServerStandIn();
+        public readonly List<string> Log = new List<string>();
+
+        public GameRun()
+        {
+            FrameDriver.Reset();
+            FrameDriver.ContentRoot = FrameDriver.FindContentRoot();
+            // A fresh process starts disconnected; the static status outlives the destroyed hub.
+            NetworkFactory.StatusCode = StatusCode.Disconnect;
+            Application.logMessageReceived += OnLog;
+            Server.Log = message => Log.Add("[GameServer] " + message);
+            Server.Web("/dev/update.txt", "123456", 200, "text/plain");
+            Server.Web("/servers", Servers);
+            Server.Web("/players", Players);
+            Server.Web("/announcement", "{\"title\":\"开服公告\",\"content\":\"欢迎\"}");
+            Server.Web("/login", Login);
+            Server.Web("/userwechat", "{\"data\":{\"type\":\"users\",\"id\":\"42\",\"attributes\":{\"username\":\"player1\",\"avatarUrl\":\"\",\"game_manager\":false}}}");
+            Server.Start();
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            Log.Add(condition);
+        }
+
+        /// <summary>Loads scene 0 and runs frames until the home scene has shown its screen.</summary>
+        public void StartToHome()
+        {
+            SceneManager.LoadScene(0);
+            Assert.True(FrameDriver.RunUntil(() => SceneManager.GetActiveScene().name == "HomeScene"
+                && 视图_服务器列表.SelectedServer != null && Log.Contains("lastPlayer is 李逍遥"), 600), string.Join("\n", Log));
+            FrameDriver.RunFrames(10);
+        }
+
+        /// <summary>Logs in through the account form, as the player types and taps.</summary>
+        public void LogIn()
+        {
+            BindingUtility.SetValue(视图_用户登录.Instance, "Username", "player1");
+            BindingUtility.SetValue(视图_用户登录.Instance, "Password", "secret");
+            视图_用户登录.Instance.点击账号登录按钮();
+            FrameDriver.RunFrames(5);
+        }
+
+        public void AnswerEnterGame(byte characterId = 1)
+        {
+            Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.OK));
+            Server.OnOperation((byte)OperationCode.EnterGame, new Answer(ErrorCodes.OK, new Dictionary<byte, object>
+            {
+                { 1, ObjectId.Parse("65a1b2c3d4e5f60718293a4b") }, { 2, characterId }, { 3, "李逍遥" },
+                { 4, 7 }, { 5, 1 }, { 6, false }
+            }));
+        }
+
+        public bool RunUntil(Func<bool> condition, int frames = 300)
+        {
+            return FrameDriver.RunUntil(condition, frames);
+        }
+
+        public void RunFrames(int n)
+        {
+            FrameDriver.RunFrames(n);
+        }
+
+        public IEnumerable<string> SentNames => Server.Sent.Select(p => p.Name);
+
+        public object Get(string source, string path)
+        {
+            return BindingUtility.GetValue(BindingManager.Instance.GetSource(source), path);
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            NetworkFactory.Instance?.Disconnect();
+            FrameDriver.RunFrames(1);
+            Server.Dispose();
+            FrameDriver.Reset();
+        }
+    }
+}
