@@ -107,7 +107,7 @@ public class GameManager : MonoBehaviour
         // OnDestroy removes the same set.
         NetworkFactory.AddResponseListener(OperationCode.Auth, OnAuthResponse);
         NetworkFactory.AddResponseListener(OperationCode.EnterGame, this.OnEnterGame);
-        NetworkFactory.AddResponseListener(OperationCode.CreatePlayerCharacter, this.OnCreatePlayerResponse);
+        NetworkFactory.AddResponseListener(OperationCode.CreatePlayer, this.OnCreatePlayerResponse);
         NetworkFactory.AddEventListener(EventCode.打开节点, this.OnOpenUiNode);
         NetworkFactory.AddSubEventListener(SubEventCode.客户端_Event_打开视图, Ui_打开视图);
         NetworkFactory.AddSubEventListener(SubEventCode.客户端_Event_界面_关闭全部, On界面_关闭全部);
@@ -117,7 +117,7 @@ public class GameManager : MonoBehaviour
     {
         NetworkFactory.RemoveResponseListener(OperationCode.Auth, OnAuthResponse);
         NetworkFactory.RemoveResponseListener(OperationCode.EnterGame, this.OnEnterGame);
-        NetworkFactory.RemoveResponseListener(OperationCode.CreatePlayerCharacter, this.OnCreatePlayerResponse);
+        NetworkFactory.RemoveResponseListener(OperationCode.CreatePlayer, this.OnCreatePlayerResponse);
         NetworkFactory.RemoveEventListener(EventCode.打开节点, this.OnOpenUiNode);
         NetworkFactory.RemoveSubEventListener(SubEventCode.客户端_Event_打开视图, Ui_打开视图);
         NetworkFactory.RemoveSubEventListener(SubEventCode.客户端_Event_界面_关闭全部, On界面_关闭全部);
@@ -274,7 +274,7 @@ public class GameManager : MonoBehaviour
     }
 
     public static bool IsInLevel {
-        get { return SceneManager.GetActiveScene().name == LevelSceneName; }
+        get { return SceneManager.GetActiveScene().name == Settings.LevelSceneName; }
     }
     #endregion
 

@@ -53,7 +53,7 @@ public class LoginController : MonoBehaviour
 			var response = JsonConvert.DeserializeObject<NetworkFactory.DiscuzLoginResponse>(str);
 			
 			BaseViewModel<视图_主页默认界面>.Instance.OnUserLoginSuccess(response);
-			
+			OnLoginSuccess?.Invoke();
 		});
 	}
 	

@@ -31,7 +31,7 @@ public class UserInfoViewModel : BindableMonoBehaviour
     public void OnShow()
     {
         // Reads the saved name each time the panel opens; missing keys yield an empty string.
-        Username = PlayerPrefs.GetString("Username");
+        Username = PlayerPrefs.GetString("Nickname");
     }
 
     public void Logout()

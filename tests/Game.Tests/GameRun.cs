@@ -40,6 +40,7 @@ namespace Game.Tests
             FrameDriver.ContentRoot = FrameDriver.FindContentRoot();
             // A fresh process starts disconnected; the static status outlives the destroyed hub.
             NetworkFactory.StatusCode = StatusCode.Disconnect;
+            GameManager.Settings = null;
             Application.logMessageReceived += OnLog;
             Server.Log = message => Log.Add("[GameServer] " + message);
             Server.Web("/dev/update.txt", "123456", 200, "text/plain");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (engine stand-in): there is no Java VM; calls are logged and do nothing.
+// Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (engine stand-in): there is no Java VM; calls are logged and do nothing, but the sign-in activity's, which go to the WeChat stand-in.
 using System;
 
 namespace UnityEngine
@@ -14,6 +14,10 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
+            if (WeChat.LoginMainActivity.TryCall(m_ClassName, methodName))
+            {
+                return;
+            }
             Debug.Log("AndroidJavaObject " + m_ClassName + "." + methodName + "(): no Java VM in this player, ignored.");
         }
 

@@ -38,6 +38,8 @@ namespace Components.IPL.Scripts
         private void Awake()
         {
             Instance = this;
+            LoginCommand = new DelegateCommand(Login);
+            RegisterCommand = new DelegateCommand(Register);
         }
 
         private void Start()
@@ -83,7 +85,7 @@ namespace Components.IPL.Scripts
 
         public void TestPost()
         {
-            if (PlayerPrefs.HasKey("access_token"))
+            if (PlayerPrefs.HasKey("Token"))
             {
                 Debug.LogFormat("已经登录了");
                 return;

@@ -1,0 +1,142 @@
+using System.Linq;
+using Components.IPL.Scripts;
+using Doozy.Engine.UI;
+using Hope.Common.Meta;
+using Hope.Common.Meta.Model;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Scene 0's update screen and the home scene it hands over to.</summary>
+    public class UpdateAndHomeTests
+    {
+        private static bool Visible(string category, string name)
+        {
+            return UIView.GetViews(category, name).Any(p => p.IsVisible);
+        }
+
+        [Fact]
+        public void UpdateLoadsSettingsTablesAndSpritesThenTheHomeScene()
+        {
+            using var run = new GameRun();
+            MetaTable<CharacterObject>.ItemList.Clear();
+            run.StartToHome();
+
+            Assert.True(视图_更新进度.PatchReady);
+            Assert.Equal("http://127.0.0.1:8089", GameManager.Settings.ApiServer);
+            Assert.Equal(4, MetaTable<CharacterObject>.ItemList.Count);
+            Assert.Equal(7, IconConverter.SpriteSet.spriteList.Count);
+            Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+            // Level1_IPL: the announcement is fetched, and its event opens the home screen.
+            Assert.Equal("开服公告", 视图_公告.Announcement.title);
+            Assert.True(Visible("HomeScene", "主页默认界面"));
+            Assert.Equal("请稍后", run.Get("LoadingViewModel", "Message"));
+            // No user yet, so the home screen opens the login form.
+            Assert.True(Visible("HomeScene", "用户登录"));
+        }
+
+        [Fact]
+        public void UpdateStopsWhenThePatchServerLacksItsMarker()
+        {
+            using var run = new GameRun();
+            run.Server.Web("/dev/update.txt", "maintenance", 200, "text/plain");
+            SceneManager.LoadScene(0);
+            run.RunFrames(60);
+
+            Assert.False(视图_更新进度.PatchReady);
+            Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+            Assert.Null(GameManager.Settings);
+        }
+
+        [Fact]
+        public void ANewerAppVersionOpensTheClientUpdateWithItsDownload()
+        {
+            using var run = new GameRun();
+            run.Server.Web("/download/android.apk", "apk-bytes", 200, "application/octet-stream");
+            SceneManager.LoadScene(0);
+            视图_更新进度.Instance.LocalGameSettings.AppVersion = 0;
+            Assert.True(run.RunUntil(() => Visible("Level0", "客户端更新")));
+            run.RunFrames(3);
+
+            Assert.False(视图_更新进度.PatchReady);
+            Assert.Equal("0.1.0", run.Get("视图_客户端更新", "OldVersion"));
+            Assert.Equal("1.1.1", run.Get("视图_客户端更新", "NewVersion"));
+            Assert.Contains(run.Server.WebRequests, p => p.Method == "HEAD" && p.Path == "/download/android.apk");
+
+            视图_客户端更新.Instance.下载安卓版();
+            Assert.True(run.RunUntil(() => !(bool)run.Get("视图_客户端更新", "Downloading"), 30));
+            Assert.Equal("apk-bytes", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "android.apk")));
+        }
+
+        [Fact]
+        public void TheHomeSceneWithoutAPatchGoesBackToSceneZero()
+        {
+            using var run = new GameRun();
+            视图_更新进度.PatchReady = false;
+            SceneManager.LoadScene("HomeScene");
+            run.RunFrames(3);
+
+            Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ServerListKeepsAdminServersFromPlayersAndSelectsOnClick()
+        {
+            using var run = new GameRun();
+            run.StartToHome();
+            var list = 视图_服务器列表.Instance;
+            UIView.ShowView("HomeScene", "服务器列表");
+
+            Assert.DoesNotContain(list.CategoryModelList, p => p.CategoryName == "管理员专用");
+            Assert.Equal(new[] { "已有角色", "推荐登录", "推荐" }, list.CategoryModelList.Select(p => p.CategoryName));
+            list.CategoryModelList[1].ClickCommand.Execute();
+            // The stopped server (status -1) is never listed.
+            Assert.Equal(new[] { "一区" }, list.ViewModelList.Select(p => p.ServerObject.name));
+
+            list.CategoryModelList[0].ClickCommand.Execute();
+            var item = list.ViewModelList.Single();
+            Assert.Equal("李逍遥", item.PlayerName);
+            item.ClickCommand.Execute();
+            Assert.Same(item.ServerObject, 视图_服务器列表.SelectedServer);
+        }
+
+        [Fact]
+        public void GameVersionViewShowsBothVersions()
+        {
+            using var run = new GameRun();
+            run.StartToHome();
+            UIView.ShowView("HomeScene", "游戏基本信息");
+
+            Assert.Equal("1.1.0", run.Get("视图_游戏基本信息", "EngineVersion"));
+            Assert.Equal("1.1.1", run.Get("视图_游戏基本信息", "AssetVersion"));
+        }
+
+        [Fact]
+        public void MessageOverlaysShowAndHideTheirViews()
+        {
+            using var run = new GameRun();
+            run.StartToHome();
+
+            ProgressMessageViewModel.Show("正在连接");
+            Assert.Equal("正在连接", run.Get("ProgressMessageViewModel", "Message"));
+            Assert.True(Visible("HomeScene", "progress message"));
+            ProgressMessageViewModel.Hide();
+            Assert.False(Visible("HomeScene", "progress message"));
+
+            TopMessageViewModel.Show("你好");
+            Assert.True(Visible("GamePanel", "top message"));
+            TopMessageViewModel.Hide();
+            Assert.Equal("", run.Get("TopMessageViewModel", "Message"));
+
+            LoadingViewModel.ShowMessage("第{0}步", 2);
+            Assert.Equal("第2步", run.Get("LoadingViewModel", "Message"));
+            LoadingViewModel.Hide();
+            Assert.Equal("请稍后", run.Get("LoadingViewModel", "Message"));
+
+            ((AnnouncementViewModel)Peppermint.DataBinding.BindingManager.Instance.GetSource("AnnouncementViewModel")).Load("标题", "内容");
+            Assert.Equal("标题", run.Get("AnnouncementViewModel", "Title"));
+        }
+    }
+}
