@@ -97,6 +97,13 @@ namespace Game.Tests
 
         public IEnumerable<string> SentNames => Server.Sent.Select(p => p.Name);
 
+        /// <summary>The server records an operation on its own thread, shortly after the client sent it.</summary>
+        public List<string> WaitForSent(int count)
+        {
+            System.Threading.SpinWait.SpinUntil(() => Server.Sent.Count >= count, 2000);
+            return SentNames.ToList();
+        }
+
         public object Get(string source, string path)
         {
             return BindingUtility.GetValue(BindingManager.Instance.GetSource(source), path);
