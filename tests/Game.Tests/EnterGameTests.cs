@@ -183,9 +183,8 @@ namespace Game.Tests
         {
             using var run = InLevel();
             run.Server.Stop();
-            run.RunFrames(3);
 
-            Assert.Equal("Level0", SceneManager.GetActiveScene().name);
+            Assert.True(run.RunUntil(() => SceneManager.GetActiveScene().name == "Level0", 30));
         }
 
         [Fact]

@@ -85,9 +85,14 @@ namespace Game.Tests
             }));
         }
 
+        /// <summary>Runs frames until the condition holds; a millisecond a frame lets the server's thread answer.</summary>
         public bool RunUntil(Func<bool> condition, int frames = 300)
         {
-            return FrameDriver.RunUntil(condition, frames);
+            return FrameDriver.RunUntil(() =>
+            {
+                System.Threading.Thread.Sleep(1);
+                return condition();
+            }, frames);
         }
 
         public void RunFrames(int n)

@@ -103,6 +103,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HomeInitOpensTheFetchedAnnouncementAndLogoutLogsOut()
+        {
+            using var run = new GameRun();
+            run.StartToHome();
+            run.LogIn();
+            HomeMainViewModel.Instance.Init();
+
+            Assert.True(Visible("HomeScene", "公告"));
+            Assert.Equal("开服公告", run.Get("视图_公告", "Title"));
+            Assert.Equal("欢迎", run.Get("视图_公告", "Content"));
+
+            HomeMainViewModel.Instance.Logout();
+            Assert.Equal("账号成功退出", run.Get("TopMessageViewModel", "Message"));
+            Assert.Equal(0, GameManager.UserId);
+            Assert.False(HomeMainViewModel.Instance.IsLogin);
+        }
+
+        [Fact]
         public void GameVersionViewShowsBothVersions()
         {
             using var run = new GameRun();
