@@ -100,6 +100,7 @@ namespace Game.Tests
             Assert.Equal("李逍遥", item.PlayerName);
             item.ClickCommand.Execute();
             Assert.Same(item.ServerObject, 视图_服务器列表.SelectedServer);
+            Assert.True(Visible("HomeScene", "主页默认界面"));
         }
 
         [Fact]
