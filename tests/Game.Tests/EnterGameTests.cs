@@ -179,6 +179,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AStoppedReconnectReturnsToTheHomeSceneOnTheNextStatusChange()
+        {
+            using var run = InLevel();
+            视图_网络异常.Instance.StopReconnect = true;
+            NetworkFactory.Instance.Disconnect();
+
+            Assert.True(run.RunUntil(() => SceneManager.GetActiveScene().name == "HomeScene", 30));
+        }
+
+        [Fact]
         public void TheServerEndingTheSessionSendsThePlayerHome()
         {
             using var run = InLevel();

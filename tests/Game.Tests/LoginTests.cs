@@ -123,6 +123,13 @@ namespace Game.Tests
             Assert.Contains("grant_type=password", run.Server.WebRequests.Single(p => p.Path == "/oauth/token").Body);
             Assert.Equal("Bearer tok", run.Server.WebRequests.Single(p => p.Path == "/api/user").Authorization);
             Assert.False(form.Loading.activeSelf);
+
+            // With a stored token the test login does nothing.
+            PlayerPrefs.SetString("Token", "tok");
+            form.TestPost();
+            run.RunFrames(2);
+            Assert.Contains("已经登录了", run.Log);
+            Assert.Single(run.Server.WebRequests, p => p.Path == "/oauth/token");
         }
 
         [Fact]
