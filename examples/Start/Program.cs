@@ -81,7 +81,10 @@ public static class Program
                 Tap(Source(words[1]), words[2]);
                 return true;
             case "push":
-                server.Push(words[1], line.Split(' ', 3).ElementAtOrDefault(2) ?? "");
+                if (!server.Push(words[1], line.Split(' ', 3).ElementAtOrDefault(2) ?? ""))
+                {
+                    Console.WriteLine("! not pushed: no client connected");
+                }
                 return true;
             case "sent":
                 foreach (var operation in server.Sent)
