@@ -75,7 +75,7 @@ public class PlayerHudViewModel : BindableMonoBehaviour
             // throwing.
             HpBar = (float)user.Attribute.Hp / (float)user.Attribute.HpMax;
             MpBar = (float)user.Attribute.Mp / (float)user.Attribute.MpMax;
-            var meta = GameManager.CharacterMeta.ModelMeta;
+            var meta = HeroManager.CharacterMeta.ModelMeta;
             if (meta != null)
             {
                 Sprite = meta.IconPrefab;
