@@ -90,7 +90,7 @@ namespace Game.Tests
             Enter(run);
 
             Assert.False(GameManager.VersionValid);
-            Assert.True(UIView.GetViews("HomeScene", "客户端更新").Single().IsVisible);
+            Assert.True(GameRun.Visible("HomeScene", "客户端更新"));
             Assert.DoesNotContain("EnterGame", run.SentNames);
         }
 

@@ -85,6 +85,11 @@ namespace Game.Tests
             }));
         }
 
+        public static bool Visible(string category, string name)
+        {
+            return Doozy.Engine.UI.UIView.GetViews(category, name).Any(p => p.IsVisible);
+        }
+
         /// <summary>Runs frames until the condition holds; a millisecond a frame lets the server's thread answer.</summary>
         public bool RunUntil(Func<bool> condition, int frames = 300)
         {

@@ -1,6 +1,5 @@
 using System.Linq;
 using Components.IPL.Scripts;
-using Doozy.Engine.UI;
 using UnityEngine;
 using Xunit;
 
@@ -9,11 +8,6 @@ namespace Game.Tests
     /// <summary>Account, phone and WeChat login through the web API stand-in, and logout.</summary>
     public class LoginTests
     {
-        private static bool Visible(string category, string name)
-        {
-            return UIView.GetViews(category, name).Any(p => p.IsVisible);
-        }
-
         [Fact]
         public void AccountLoginStoresTheTokenAndFetchesTheNickname()
         {
@@ -27,7 +21,7 @@ namespace Game.Tests
             Assert.Equal("Bearer token-42", run.Server.WebRequests.Single(p => p.Path == "/userwechat").Authorization);
             Assert.Equal("player1", run.Get("视图_主页默认界面", "NickName"));
             Assert.Equal("欢迎回来:player1", run.Get("TopMessageViewModel", "Message"));
-            Assert.False(Visible("HomeScene", "用户登录"));
+            Assert.False(GameRun.Visible("HomeScene", "用户登录"));
         }
 
         [Theory]
@@ -45,7 +39,7 @@ namespace Game.Tests
 
             Assert.Equal(message, run.Get("TopMessageViewModel", "Message"));
             Assert.Equal(0, GameManager.UserId);
-            Assert.True(Visible("HomeScene", "用户登录"));
+            Assert.True(GameRun.Visible("HomeScene", "用户登录"));
         }
 
         [Fact]
@@ -56,7 +50,7 @@ namespace Game.Tests
             run.Server.Web("/sms/verify", GameRun.Login);
             run.StartToHome();
             视图_用户登录.Instance.点击注册按钮();
-            Assert.True(Visible("HomeScene", "用户注册"));
+            Assert.True(GameRun.Visible("HomeScene", "用户注册"));
             var view = 视图_用户注册.Instance;
             view.Phone = "13800000000";
 
@@ -73,7 +67,7 @@ namespace Game.Tests
             run.RunFrames(2);
             Assert.Contains("\"register\":\"1\"", run.Server.WebRequests.Single(p => p.Path == "/sms/verify").Body);
             Assert.Equal(42, GameManager.UserId);
-            Assert.False(Visible("HomeScene", "用户注册"));
+            Assert.False(GameRun.Visible("HomeScene", "用户注册"));
         }
 
         [Fact]
@@ -84,8 +78,8 @@ namespace Game.Tests
             视图_用户登录.Instance.点击注册按钮();
             视图_用户注册.Instance.点击取消按钮();
 
-            Assert.True(Visible("HomeScene", "用户登录"));
-            Assert.False(Visible("HomeScene", "用户注册"));
+            Assert.True(GameRun.Visible("HomeScene", "用户登录"));
+            Assert.False(GameRun.Visible("HomeScene", "用户注册"));
         }
 
         [Fact]
@@ -103,7 +97,7 @@ namespace Game.Tests
             Assert.StartsWith("/oauth/wechat/app/user?code=", run.Server.WebRequests.Single(p => p.Path == "/oauth/wechat/app/user").Url);
             Assert.Equal(42, GameManager.UserId);
             Assert.True(raised);
-            Assert.False(Visible("HomeScene", "用户登录"));
+            Assert.False(GameRun.Visible("HomeScene", "用户登录"));
         }
 
         [Fact]
@@ -140,7 +134,7 @@ namespace Game.Tests
             run.LogIn();
             var home = HomeMainViewModel.Instance;
             home.UserCenterCommand.Execute();
-            Assert.True(Visible("HomeScene", "用户中心"));
+            Assert.True(GameRun.Visible("HomeScene", "用户中心"));
             UserInfoViewModel.Instance.OnShow();
             Assert.Equal("player1", run.Get("UserInfoViewModel", "Username"));
 
@@ -149,7 +143,7 @@ namespace Game.Tests
 
             UserInfoViewModel.Instance.Logout();
             Assert.False(GameManager.IsLogin);
-            Assert.True(Visible("HomeScene", "用户登录"));
+            Assert.True(GameRun.Visible("HomeScene", "用户登录"));
             home.RefreshHome();
             Assert.False(home.IsLogin);
             home.UserCenterCommand.Execute();

@@ -35,8 +35,8 @@ namespace Game.Tests
             run.RunFrames(2);
             NetworkFactory.SendOperation(OperationCode.Logout, 5, "x");
             NetworkFactory.SendOperationEvent(OperationEventCode.ReloadProp, (byte)3);
+            run.WaitForSent(3);
             var sent = run.Server.Sent;
-            System.Threading.SpinWait.SpinUntil(() => (sent = run.Server.Sent).Count >= 3, 2000);
 
             Assert.Equal(new Dictionary<byte, object> { { 1, 5 }, { 2, "x" } }, sent[1].Parameters);
             Assert.Equal((short)OperationEventCode.ReloadProp, sent[2].Parameters[255]);

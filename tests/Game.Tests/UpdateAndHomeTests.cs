@@ -12,11 +12,6 @@ namespace Game.Tests
     /// <summary>Scene 0's update screen and the home scene it hands over to.</summary>
     public class UpdateAndHomeTests
     {
-        private static bool Visible(string category, string name)
-        {
-            return UIView.GetViews(category, name).Any(p => p.IsVisible);
-        }
-
         [Fact]
         public void UpdateLoadsSettingsTablesAndSpritesThenTheHomeScene()
         {
@@ -31,10 +26,10 @@ namespace Game.Tests
             Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
             // Level1_IPL: the announcement is fetched, and its event opens the home screen.
             Assert.Equal("开服公告", 视图_公告.Announcement.title);
-            Assert.True(Visible("HomeScene", "主页默认界面"));
+            Assert.True(GameRun.Visible("HomeScene", "主页默认界面"));
             Assert.Equal("请稍后", run.Get("LoadingViewModel", "Message"));
             // No user yet, so the home screen opens the login form.
-            Assert.True(Visible("HomeScene", "用户登录"));
+            Assert.True(GameRun.Visible("HomeScene", "用户登录"));
         }
 
         [Fact]
@@ -57,7 +52,7 @@ namespace Game.Tests
             run.Server.Web("/download/android.apk", "apk-bytes", 200, "application/octet-stream");
             SceneManager.LoadScene(0);
             视图_更新进度.Instance.LocalGameSettings.AppVersion = 0;
-            Assert.True(run.RunUntil(() => Visible("Level0", "客户端更新")));
+            Assert.True(run.RunUntil(() => GameRun.Visible("Level0", "客户端更新")));
             run.RunFrames(3);
 
             Assert.False(视图_更新进度.PatchReady);
@@ -100,7 +95,7 @@ namespace Game.Tests
             Assert.Equal("李逍遥", item.PlayerName);
             item.ClickCommand.Execute();
             Assert.Same(item.ServerObject, 视图_服务器列表.SelectedServer);
-            Assert.True(Visible("HomeScene", "主页默认界面"));
+            Assert.True(GameRun.Visible("HomeScene", "主页默认界面"));
         }
 
         [Fact]
@@ -111,7 +106,7 @@ namespace Game.Tests
             run.LogIn();
             HomeMainViewModel.Instance.Init();
 
-            Assert.True(Visible("HomeScene", "公告"));
+            Assert.True(GameRun.Visible("HomeScene", "公告"));
             Assert.Equal("开服公告", run.Get("视图_公告", "Title"));
             Assert.Equal("欢迎", run.Get("视图_公告", "Content"));
 
@@ -140,12 +135,12 @@ namespace Game.Tests
 
             ProgressMessageViewModel.Show("正在连接");
             Assert.Equal("正在连接", run.Get("ProgressMessageViewModel", "Message"));
-            Assert.True(Visible("HomeScene", "progress message"));
+            Assert.True(GameRun.Visible("HomeScene", "progress message"));
             ProgressMessageViewModel.Hide();
-            Assert.False(Visible("HomeScene", "progress message"));
+            Assert.False(GameRun.Visible("HomeScene", "progress message"));
 
             TopMessageViewModel.Show("你好");
-            Assert.True(Visible("GamePanel", "top message"));
+            Assert.True(GameRun.Visible("GamePanel", "top message"));
             TopMessageViewModel.Hide();
             Assert.Equal("", run.Get("TopMessageViewModel", "Message"));
 
