@@ -8,21 +8,21 @@ namespace DG.Tweening
     {
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
         {
-            Vector3 from = Vector3.zero;
-            Tweener t = new Tweener(duration,
-                () => from = target.localScale,
-                f => target.localScale = Vector3.LerpUnclamped(from, endValue, f));
-            t.unityTarget = target;
-            DOTween.Register(t);
-            return t;
+            return To(target, () => target.localScale, v => target.localScale = v, endValue, duration);
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
         {
+            return To(target, () => target.localPosition, v => target.localPosition = v, endValue, duration);
+        }
+
+        // Moves a vector property from its value on the first frame to endValue.
+        private static Tweener To(Transform target, System.Func<Vector3> getter, System.Action<Vector3> setter, Vector3 endValue, float duration)
+        {
             Vector3 from = Vector3.zero;
             Tweener t = new Tweener(duration,
-                () => from = target.localPosition,
-                f => target.localPosition = Vector3.LerpUnclamped(from, endValue, f));
+                () => from = getter(),
+                f => setter(Vector3.LerpUnclamped(from, endValue, f)));
             t.unityTarget = target;
             DOTween.Register(t);
             return t;
