@@ -68,6 +68,9 @@ namespace UnityEngine.CoreInternal
 
         internal static JObject Entries => Catalog["entries"] as JObject ?? new JObject();
 
+        // The "hosts" map that UnityWebRequest uses to point named hosts at this machine.
+        internal static JObject Hosts => Catalog["hosts"] as JObject ?? new JObject();
+
         internal static JObject GetEntry(string key)
         {
             return key != null ? Entries[key] as JObject : null;

@@ -1,8 +1,7 @@
 // Stand-in for the address resolution of Unity's UnityWebRequest (engine stand-in): the catalog's host map.
 using System;
-using System.Collections.Generic;
-using System.IO;
 using Newtonsoft.Json.Linq;
+using UnityEngine.CoreInternal;
 
 namespace UnityEngine.Networking
 {
@@ -12,50 +11,14 @@ namespace UnityEngine.Networking
     /// </summary>
     internal static class HostMap
     {
-        private static Dictionary<string, string> _hosts;
-        private static string _hostsRoot;
-
         public static Uri Resolve(Uri uri)
         {
-            if (!Hosts.TryGetValue(uri.Host, out var mappedBase))
+            var mappedBase = (string)ContentCatalog.Hosts.GetValue(uri.Host, StringComparison.OrdinalIgnoreCase);
+            if (mappedBase == null)
             {
                 return uri;
             }
             return new Uri(mappedBase.TrimEnd('/') + uri.PathAndQuery);
-        }
-
-        private static Dictionary<string, string> Hosts
-        {
-            get
-            {
-                // Read again when the frame driver is pointed at another content folder.
-                var root = FrameDriver.ContentRoot;
-                if (_hosts == null || _hostsRoot != root)
-                {
-                    _hosts = Load(root);
-                    _hostsRoot = root;
-                }
-                return _hosts;
-            }
-        }
-
-        private static Dictionary<string, string> Load(string root)
-        {
-            var hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            var path = string.IsNullOrEmpty(root) ? null : Path.Combine(root, "catalog.json");
-            if (path == null || !File.Exists(path))
-            {
-                return hosts;
-            }
-            var catalog = JObject.Parse(File.ReadAllText(path));
-            if (catalog["hosts"] is JObject map)
-            {
-                foreach (var pair in map)
-                {
-                    hosts[pair.Key] = (string)pair.Value;
-                }
-            }
-            return hosts;
         }
     }
 }
