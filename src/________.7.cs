@@ -145,13 +145,13 @@ public class 视图_服务器列表 : BaseViewModel<视图_服务器列表>
             return;
         }
 
+        // Static, so the choice outlives this view and is shared with other code.
+        SelectedServer = ivm.ServerObject;
+
         if (goBack)
         {
             Doozy.Engine.GameEventMessage.SendEvent(Doozy.Engine.SystemGameEvent.Back);
         }
-
-        // Static, so the choice outlives this view and is shared with other code.
-        SelectedServer = ivm.ServerObject;
     }
 
     public static ServerObject SelectedServer;

@@ -65,10 +65,13 @@ public static class Program
                 FrameDriver.RunFrames(int.Parse(words[1]));
                 return !FrameDriver.QuitRequested;
             case "show":
-                UIView.ShowView(words[1], words[2]);
+                UIView.ShowView(words[1], line.Split(' ', 3)[2]);
                 return true;
             case "hide":
-                UIView.HideView(words[1], words[2]);
+                UIView.HideView(words[1], line.Split(' ', 3)[2]);
+                return true;
+            case "event":
+                Doozy.Engine.GameEventMessage.SendEvent(line.Split(' ', 2)[1]);
                 return true;
             case "get":
                 var value = BindingUtility.GetValue(Source(words[1]), words[2]);

@@ -12,7 +12,7 @@
 //   "operations": {
 //     "<OperationCode member or number>": Answer,
 //     "OperationEvent:<OperationEventCode member or number>": Answer    (chosen by the sub code at key 255)
-//   },
+//   },                                           an Answer may be a list [Answer, ...]: taken in order, the last repeating
 //   "events": { "<name>": [ Event, ... ] }       pushed by name: PushScripted(name), or the start's `push NAME`
 // }
 // Answer = { "returnCode": <int, or a ReturnCode/ErrorCodes member name>, "debugMessage": "...",
@@ -90,7 +90,7 @@ namespace GameServer
                     case "operations":
                         foreach (var entry in RequireObject(property.Value, "operations").Properties())
                         {
-                            ApplyOperation(entry.Name, RequireObject(entry.Value, entry.Name));
+                            ApplyOperation(entry.Name, EventList(entry.Value).Select(item => RequireObject(item, entry.Name)).ToList());
                         }
                         break;
                     case "events":
@@ -131,19 +131,25 @@ namespace GameServer
             Web(path, body.Type == JTokenType.String ? (string)body : body.ToString(Formatting.None), status, contentType);
         }
 
-        private void ApplyOperation(string key, JObject answer)
+        private void ApplyOperation(string key, List<JObject> answers)
         {
-            BuildAnswer(answer, true);
+            if (answers.Count == 0)
+            {
+                throw new ArgumentException(key + ": an empty list of answers");
+            }
+            answers.ForEach(answer => BuildAnswer(answer, true));
+            var next = 0;
+            Func<SentOperation, Answer> handler = _ => BuildAnswer(answers[Math.Min(next++, answers.Count - 1)], false);
             const string prefix = "OperationEvent:";
             if (key.StartsWith(prefix, StringComparison.Ordinal))
             {
                 var subCode = Convert.ToInt16(GameCodes.Value(key.Substring(prefix.Length), "OperationEventCode"), CultureInfo.InvariantCulture);
-                OnOperationEvent(subCode, _ => BuildAnswer(answer, false));
+                OnOperationEvent(subCode, handler);
             }
             else
             {
                 var code = Convert.ToByte(GameCodes.Value(key, "OperationCode"), CultureInfo.InvariantCulture);
-                OnOperation(code, _ => BuildAnswer(answer, false));
+                OnOperation(code, handler);
             }
         }
 

@@ -34,9 +34,10 @@ namespace Game.Tests
         public void WithoutACharacterTheCreateScreenCreatesOneAndEntersTheGame()
         {
             using var run = LoggedIn();
-            run.Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.OK));
-            var entered = false;
-            run.Server.OnOperation((byte)OperationCode.EnterGame, op => entered ? null : new Answer(ErrorCodes.AssetsReq));
+            // As a server script answers: the first EnterGame finds no character, the second enters.
+            run.Server.ApplyScript("{\"operations\":{\"Auth\":{\"returnCode\":\"OK\"},\"CreatePlayer\":{\"returnCode\":\"OK\"}," +
+                "\"EnterGame\":[{\"returnCode\":\"AssetsReq\"},{\"returnCode\":\"OK\",\"parameters\":{\"1\":{\"ObjectId\":\"65a1b2c3d4e5f60718293a4b\"}," +
+                "\"2\":{\"byte\":2},\"3\":\"李逍遥\",\"4\":{\"int\":7},\"5\":{\"int\":1},\"6\":false}}]}}");
             Enter(run);
             Assert.True(run.RunUntil(() => CreateCharacterViewModel.Instance != null && CreateCharacterViewModel.Instance.ViewModelList.Count > 0));
             run.RunFrames(2);
@@ -44,6 +45,9 @@ namespace Game.Tests
             var create = CreateCharacterViewModel.Instance;
             Assert.Equal(MetaTable<CharacterObject>.ItemList.Select(p => p.CharacterName), create.ViewModelList.Select(p => p.Name));
             Assert.True(create.ViewModelList[0].Selected);
+            var first = MetaTable<CharacterObject>.ItemList[0];
+            Assert.Equal(new[] { first.Skill1.Name, first.Skill2.Name, first.RaceDesc1, first.RaceDesc4 },
+                new[] { create.Spell1Name, create.Spell2Name, create.RaceDesc1, create.RaceDesc4 });
             Assert.Single(create.ModelContainer.GetComponentsInChildren<CharacterModel>());
             create.NextCommand.Execute();
             Assert.True(create.ViewModelList[1].Selected);
@@ -52,8 +56,6 @@ namespace Game.Tests
             create.OnClickCreateCharacter();
             Assert.Equal("名字不能为空", run.Get("TopMessageViewModel", "Message"));
             create.PlayerName = "小龙女";
-            run.Server.OnOperation((byte)OperationCode.CreatePlayer, new Answer(ErrorCodes.OK));
-            run.AnswerEnterGame(characterId: 2);
             create.OnClickCreateCharacter();
             Assert.True(run.RunUntil(() => Level3_IPL.Instance != null && Level3_IPL.Instance.Ready));
 
@@ -195,6 +197,9 @@ namespace Game.Tests
             run.Server.Stop();
 
             Assert.True(run.RunUntil(() => SceneManager.GetActiveScene().name == "Level0", 30));
+            // Scene 0's own hub destroys itself in Awake, as the kept one exists, and never starts.
+            run.RunFrames(2);
+            Assert.DoesNotContain(run.Log, p => p.StartsWith("ADD SOURCE ERROR"));
         }
 
         [Fact]

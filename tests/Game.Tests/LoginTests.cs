@@ -135,7 +135,6 @@ namespace Game.Tests
             var home = HomeMainViewModel.Instance;
             home.UserCenterCommand.Execute();
             Assert.True(GameRun.Visible("HomeScene", "用户中心"));
-            UserInfoViewModel.Instance.OnShow();
             Assert.Equal("player1", run.Get("UserInfoViewModel", "Username"));
 
             home.ServerListCommand.Execute();

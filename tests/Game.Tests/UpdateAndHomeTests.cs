@@ -80,22 +80,27 @@ namespace Game.Tests
         public void ServerListKeepsAdminServersFromPlayersAndSelectsOnClick()
         {
             using var run = new GameRun();
+            run.Server.Web("/servers", GameRun.Servers.Replace("]}", ",{\"type\":\"servers\",\"id\":\"4\",\"attributes\":" +
+                "{\"id\":4,\"name\":\"二区\",\"url\":\"127.0.0.1:5055\",\"status\":1,\"category\":\"推荐\",\"recommend\":true}}]}"));
             run.StartToHome();
             var list = 视图_服务器列表.Instance;
-            UIView.ShowView("HomeScene", "服务器列表");
+            // The home screen's server button moves the home graph to the list.
+            Doozy.Engine.GameEventMessage.SendEvent("服务器列表");
+            Assert.False(GameRun.Visible("HomeScene", "主页默认界面"));
 
             Assert.DoesNotContain(list.CategoryModelList, p => p.CategoryName == "管理员专用");
             Assert.Equal(new[] { "已有角色", "推荐登录", "推荐" }, list.CategoryModelList.Select(p => p.CategoryName));
+            list.CategoryModelList[0].ClickCommand.Execute();
+            Assert.Equal("李逍遥", list.ViewModelList.Single().PlayerName);
+
             list.CategoryModelList[1].ClickCommand.Execute();
             // The stopped server (status -1) is never listed.
-            Assert.Equal(new[] { "一区" }, list.ViewModelList.Select(p => p.ServerObject.name));
-
-            list.CategoryModelList[0].ClickCommand.Execute();
-            var item = list.ViewModelList.Single();
-            Assert.Equal("李逍遥", item.PlayerName);
+            Assert.Equal(new[] { "一区", "二区" }, list.ViewModelList.Select(p => p.ServerObject.name));
+            var item = list.ViewModelList[1];
             item.ClickCommand.Execute();
             Assert.Same(item.ServerObject, 视图_服务器列表.SelectedServer);
-            Assert.True(GameRun.Visible("HomeScene", "主页默认界面"));
+            Assert.False(GameRun.Visible("HomeScene", "服务器列表"));
+            Assert.Equal("二区", run.Get("视图_主页默认界面", "ServerName"));
         }
 
         [Fact]

@@ -130,7 +130,8 @@ namespace UnityEngine
                 MonoBehaviour[] behaviours = Lifecycle.Behaviours.ToArray();
                 foreach (MonoBehaviour mb in behaviours)
                 {
-                    if (!mb.m_Started && mb.isActiveAndEnabled)
+                    // An object destroyed before its first frame is never started.
+                    if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_DestroyPending && !mb.m_GameObject.m_DestroyPending)
                     {
                         mb.m_Started = true;
                         MessageInvoker.Call(mb, "Start");

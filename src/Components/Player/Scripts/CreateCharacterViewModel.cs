@@ -229,19 +229,6 @@ namespace Components.Player.Scripts
             // selected.
             BindingHelper.AddSource(nameof(CreateCharacterViewModel), this);
             Init();
-           
-            // These fixed texts are set after Init and overwrite whatever the first selected item
-            // just wrote to the same fields.
-            Spell1Name = "横扫千军";
-            Spell1Desc = "连续攻击敌方三个目标,对每个目标造成100%物理伤害";
-            Spell2Name = "开山斩";
-            Spell2Desc = "对敌方一个目标连续造成三次200%物理伤害";
-            RaceDesc1 = "法术伤害";
-            RaceDesc2 = "阁下何不乘风起，扶摇直上九万里";
-            RaceDesc3 = "群体法术伤害";
-            RaceDesc4 = "天生具有超强的法术操控能力，群体伤害的王者";
-            
-
         }
         private void OnDestroy()
         {

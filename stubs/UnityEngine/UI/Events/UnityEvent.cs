@@ -1,16 +1,47 @@
 // Stand-in for Unity's UnityEngine.Events.UnityEvent and UnityAction (engine stand-in).
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
     /// <summary>
-    /// A list of listeners called in the order they were added.
+    /// A call wired to the event in the scene (Unity's inspector): a public method without
+    /// parameters, by name, on the target or, for a GameObject, on its first component that has it.
+    /// </summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object Target;
+        public string MethodName;
+
+        internal void Invoke()
+        {
+            var targets = Target is GameObject go ? (object[])go.GetComponents(typeof(Component)) : new object[] { Target };
+            foreach (var target in targets)
+            {
+                var method = target?.GetType().GetMethod(MethodName, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+                if (method != null)
+                {
+                    method.Invoke(target, null);
+                    return;
+                }
+            }
+            Debug.LogError("UnityEvent: no method " + MethodName + " on " + Target);
+        }
+    }
+
+    /// <summary>
+    /// The calls wired in the scene, then the listeners, called in the order they were added.
     /// </summary>
     public class UnityEvent
     {
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
+
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
         public void AddListener(UnityAction call)
         {
@@ -32,6 +63,13 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            foreach (var call in m_PersistentCalls)
+            {
+                if (call.Target != null)
+                {
+                    call.Invoke();
+                }
+            }
             // A snapshot lets a listener add or remove listeners while it runs.
             foreach (var listener in _listeners.ToArray())
             {
