@@ -59,16 +59,18 @@ public static class Program
     private static bool Run(GameServerStandIn server, string line)
     {
         var words = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+        // What follows the second word, spaces included: a view's name or an event's JSON.
+        var rest = line.Split(' ', 3).ElementAtOrDefault(2);
         switch (words[0])
         {
             case "frames":
                 FrameDriver.RunFrames(int.Parse(words[1]));
                 return !FrameDriver.QuitRequested;
             case "show":
-                UIView.ShowView(words[1], line.Split(' ', 3)[2]);
+                UIView.ShowView(words[1], rest);
                 return true;
             case "hide":
-                UIView.HideView(words[1], line.Split(' ', 3)[2]);
+                UIView.HideView(words[1], rest);
                 return true;
             case "event":
                 Doozy.Engine.GameEventMessage.SendEvent(line.Split(' ', 2)[1]);
@@ -84,7 +86,7 @@ public static class Program
                 Tap(Source(words[1]), words[2]);
                 return true;
             case "push":
-                if (!server.Push(words[1], line.Split(' ', 3).ElementAtOrDefault(2) ?? ""))
+                if (!server.Push(words[1], rest ?? ""))
                 {
                     Console.WriteLine("! not pushed: no client connected");
                 }
