@@ -2,8 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Animancer;
 using System;
-using Peppermint.DataBinding.Layouts;
-using UnityEngine.Device;
 using UnityEngine.AddressableAssets;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Components.Player.Scripts;
-using Components.UIViews;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;

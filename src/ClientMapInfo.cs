@@ -1,4 +1,3 @@
-using Unity.Profiling;
 using UnityEngine;
 
 public class ClientMapInfo : MonoBehaviour

@@ -1,15 +1,10 @@
 using DG.Tweening;
 using UnityEngine;
-using Animancer.Examples.Events;
-using Animancer.Examples.Optimization;
 using Doozy.Engine;
-using Doozy.Engine.Config;
 using Doozy.Engine.Nody.Models;
-using DoozyUI;
 using Hope.Common.Code;
 using Hope.Common.Meta.Model;
 using UnityEngine.SceneManagement;
-using D2dNativeDrag.UI.Backpack;
 
 public class DebugAnimation : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using DDebug;
 using Doozy.Engine.Nody;
 using UnityEngine;
 

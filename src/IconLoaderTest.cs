@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts;
-using Assets.Scripts.资源;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using UnityEngine.U2D;
 using Peppermint.DataBinding;
 
 /// <summary>

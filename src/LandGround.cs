@@ -1,5 +1,4 @@
 using Hope.Common;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using Vector = Hope.Common.Model.Vector;
 

@@ -1,4 +1,3 @@
-using DDebug;
 using Doozy.Engine.UI;
 using UnityEngine;
 using UnityEngine.Events;

@@ -17,7 +17,7 @@ namespace Animancer
     /// reaches the event's normalizedTime, and on the first frame its Time reaches its Length (the
     /// clip's length, 0 without a clip) its Events.OnEnd is called, once per play, after the events.
     /// So events and OnEnd come on a later frame, never inside Play, and callers may set them after
-    /// Play returns. Play gives the state an empty event list (the transitions carry no events).
+    /// Play returns. Play gives the state the transition's event sequence.
     /// </summary>
     public class AnimancerComponent : MonoBehaviour
     {
@@ -55,7 +55,7 @@ namespace Animancer
                 state.Time = 0f;
             }
             current = state;
-            state.Events = new AnimancerEvent.Sequence();
+            state.Events = transition.Events.Sequence;
             state.IsPlaying = true;
             return state;
         }

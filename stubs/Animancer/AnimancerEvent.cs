@@ -63,6 +63,17 @@ namespace Animancer
                 fired.Clear();
             }
 
+            // A transition's events as its asset holds them; Sequence is made on first use.
+            public class Serializable
+            {
+                private Sequence sequence;
+
+                public Sequence Sequence
+                {
+                    get { return sequence ?? (sequence = new Sequence()); }
+                }
+            }
+
             internal void ResetFired()
             {
                 for (int i = 0; i < fired.Count; i++)

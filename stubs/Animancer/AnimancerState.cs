@@ -109,11 +109,19 @@ namespace Animancer
             get { return clip != null ? clip.length : 0f; }
         }
 
-        // What a character's prefab sets up for one animation: its clip.
+        // What a character's prefab sets up for one animation: its clip and the events a state
+        // playing it gets.
         [Serializable]
         public class Transition
         {
             public AnimationClip Clip;
+
+            public AnimancerEvent.Sequence.Serializable Events = new AnimancerEvent.Sequence.Serializable();
+
+            public float MaximumDuration
+            {
+                get { return Clip != null ? Clip.length : 0f; }
+            }
         }
     }
 
@@ -127,8 +135,8 @@ namespace Animancer
         internal static AnimancerState EndingState;
 
         // Inside an OnEnd callback: the ending state's remaining time at its speed, at least
-        // minDuration; elsewhere minDuration.
-        public static float GetFadeOutDuration(float minDuration)
+        // minDuration (by default Animancer's default fade of 0.25 s); elsewhere minDuration.
+        public static float GetFadeOutDuration(float minDuration = 0.25f)
         {
             AnimancerState state = EndingState;
             if (state == null || state.Speed == 0f)

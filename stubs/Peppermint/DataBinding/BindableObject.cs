@@ -1,6 +1,7 @@
 // Stand-in for Peppermint DataBinding's INotifyPropertyChanged and BindableObject (data-binding stand-in).
 using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace Peppermint.DataBinding
@@ -34,6 +35,14 @@ namespace Peppermint.DataBinding
             field = value;
             NotifyPropertyChanged(propertyName);
             return true;
+        }
+
+        /// <summary>
+        /// Same as above, naming the property by an expression such as () => Name.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property)
+        {
+            return SetProperty(ref field, value, ((MemberExpression)property.Body).Member.Name);
         }
 
         protected void NotifyPropertyChanged(string propertyName)

@@ -7,8 +7,16 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+    }
+
     public static class Screen
     {
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
+
         public static int width => 1920;
 
         public static int height => 1080;

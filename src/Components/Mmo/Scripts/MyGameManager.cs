@@ -1,8 +1,5 @@
-using Bear.Logger;
-using cue.proto;
 using DG.Tweening;
 using MoreMountains.Tools;
-using UI.飘字;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

@@ -1,3 +1,6 @@
+using Hope.Common.Protocol;
+using MongoDB.Bson;
+
 namespace Hope.Common.Model
 {
     /// <summary>
@@ -5,5 +8,6 @@ namespace Hope.Common.Model
     /// </summary>
     public class PropEntity
     {
+        [NetworkDataMember(Code = 0)] public ObjectId Id { get; set; }
     }
 }

@@ -11,7 +11,12 @@ namespace UnityEngine.UI
         public virtual string text
         {
             get { return _text; }
-            set { _text = value ?? ""; }
+            set
+            {
+                if (_text == (value ?? "")) return;
+                _text = value ?? "";
+                SetVerticesDirty();
+            }
         }
     }
 }

@@ -1,0 +1,13 @@
+using Hope.Common.Protocol;
+using MongoDB.Bson;
+
+namespace Hope.Common.Model
+{
+    /// <summary>
+    /// A companion (武将) the player owns, as the Animal table sends it.
+    /// </summary>
+    public class AnimalEntity
+    {
+        [NetworkDataMember(Code = 0)] public ObjectId Id { get; set; }
+    }
+}
