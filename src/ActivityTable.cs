@@ -56,8 +56,7 @@ public class ActivityTable : DBManager.ITable
     public object Update(object userData)
     {
         var data = (Dictionary<byte, object>)userData;
-        // Update reads the id from key 1, while Add reads it from key 0.
-        var id = (ObjectId)data[1];
+        var id = (ObjectId)data[0];
         var activity = ItemList.FirstOrDefault(p => p.Id == id);
         if (activity == null) return null;
         NetworkDataContract<ActivityEntity>.Deserialize(data, activity);

@@ -46,6 +46,7 @@ public static class DBManager
     {
         tableDic = new Dictionary<TableTypeCode, ITable>();
         tableDic.Add(TableTypeCode.CharacterSingle, _CharacterTable);
+        tableDic.Add(TableTypeCode.Player, _CharacterTable);
         tableDic.Add(TableTypeCode.Prop, _PropTable);
         tableDic.Add(TableTypeCode.Animal, _AnimalTable);
         tableDic.Add(TableTypeCode.Activity, _ActivityTable);

@@ -32,9 +32,7 @@ public static class GameUtils
         }
         catch (Exception e)
         {
-            // v is still default here, so the ValueType slot logs the default value, not the
-            // stored type.
-            Debug.LogFormat("读取Dic失败. key={0},ValueType={1},{2}", key, v,e.Message);
+            Debug.LogFormat("读取Dic失败. key={0},ValueType={1},{2}", key, dic[key]?.GetType(),e.Message);
         }
 
         return false;

@@ -156,6 +156,8 @@ public class NetworkFactory : MonoBehaviour, IPhotonPeerListener
         GameUtils.TryReadDic(eventData.Parameters, 0, out TableTypeCode tableTypeCode);
         GameUtils.TryReadDic(eventData.Parameters, 1, out TableOperationCode tableOperationCode);
         Debug.LogFormat("on db event : {0},{1}", tableTypeCode, tableOperationCode);
+        eventData.Parameters.TryGetValue(2, out object userData);
+        DBManager.TableOperation(tableTypeCode, tableOperationCode, userData);
     }
 
     // Update is called once per frame
@@ -401,6 +403,10 @@ public class NetworkFactory : MonoBehaviour, IPhotonPeerListener
     public void OnOperationResponse(OperationResponse operationResponse)
     {
         SendResponseMessage((OperationCode)operationResponse.OperationCode, operationResponse);
+        if (Hope.Components.Responses.ResponseFactory.TryGetResponse(operationResponse.OperationCode, operationResponse.Parameters, out var response))
+        {
+            response.Invoke();
+        }
 
         if (operationResponse.ReturnCode != 0)
         {

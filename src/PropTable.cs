@@ -35,8 +35,10 @@ public class PropTable : DBManager.ITable
             视图_冒泡消息.ShowMessage("错误的道具类型{0}", propTypeId);
             return null;
         }
-        // A valid new item also returns null, so no add event fires for it.
-        return null;
+        var prop = new PropEntity();
+        NetworkDataContract<PropEntity>.Deserialize(data, prop);
+        ItemList.Add(prop);
+        return prop;
     }
 
     //从表中删除道具

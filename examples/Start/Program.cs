@@ -83,7 +83,7 @@ public static class Program
                 BindingUtility.SetValue(Source(words[1]), words[2], words.Length > 3 ? words[3] : "");
                 return true;
             case "do":
-                Tap(Source(words[1]), words[2]);
+                Tap(Source(words[1]), words[2], words.ElementAtOrDefault(3));
                 return true;
             case "push":
                 if (!server.Push(words[1], rest ?? ""))
@@ -121,17 +121,19 @@ public static class Program
     }
 
     /// <summary>
-    /// Runs the command at the path, or, where a button calls a method directly, that method.
+    /// Runs the command at the path, or, where a button calls a method directly (wired in the
+    /// editor, with the string argument set there, or in the component's Awake), that method.
     /// </summary>
-    private static void Tap(object source, string path)
+    private static void Tap(object source, string path, string argument)
     {
         var dot = path.LastIndexOf('.');
         var owner = dot < 0 ? source : BindingUtility.GetValue(source, path.Substring(0, dot));
         var member = path.Substring(dot + 1);
-        var method = owner.GetType().GetMethod(member, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+        var method = owner.GetType().GetMethod(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
+            argument == null ? Type.EmptyTypes : new[] { typeof(string) });
         if (method != null)
         {
-            method.Invoke(owner, null);
+            method.Invoke(owner, argument == null ? null : new object[] { argument });
             return;
         }
         var command = BindingUtility.GetCommand(source, path) ?? throw new ArgumentException("no command at " + path);

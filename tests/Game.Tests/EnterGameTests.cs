@@ -134,20 +134,10 @@ namespace Game.Tests
             Assert.Equal("进入\n游戏", run.Get("视图_主页默认界面", "EnterText"));
         }
 
-        private static GameRun InLevel()
-        {
-            var run = LoggedIn();
-            run.AnswerEnterGame();
-            Enter(run);
-            Assert.True(run.RunUntil(() => Level3_IPL.Instance != null && Level3_IPL.Instance.Ready));
-            run.RunFrames(2);
-            return run;
-        }
-
         [Fact]
         public void TheLevelLoadsItsInterfaceAndRerunsOnASecondEnter()
         {
-            using var run = InLevel();
+            using var run = GameRun.InLevel();
             // The interface prefabs fill 0.7 of the bar, the shrunk ones another 0.1.
             Assert.Equal(0.8f, LevelLoadingScreen.Instance._Image.fillAmount, 3);
             Assert.NotNull(视图_小地图HUD.Instance);
@@ -165,7 +155,7 @@ namespace Game.Tests
         [Fact]
         public void LosingTheConnectionInTheLevelPromptsAndReconnects()
         {
-            using var run = InLevel();
+            using var run = GameRun.InLevel();
             // The prompt waits for a few checks of the connection after the level starts.
             run.RunFrames(60);
             run.Server.ClearSent();
@@ -183,7 +173,7 @@ namespace Game.Tests
         [Fact]
         public void AStoppedReconnectReturnsToTheHomeSceneOnTheNextStatusChange()
         {
-            using var run = InLevel();
+            using var run = GameRun.InLevel();
             视图_网络异常.Instance.StopReconnect = true;
             NetworkFactory.Instance.Disconnect();
 
@@ -193,7 +183,7 @@ namespace Game.Tests
         [Fact]
         public void TheServerEndingTheSessionSendsThePlayerHome()
         {
-            using var run = InLevel();
+            using var run = GameRun.InLevel();
             run.Server.Stop();
 
             Assert.True(run.RunUntil(() => SceneManager.GetActiveScene().name == "Level0", 30));
@@ -205,7 +195,7 @@ namespace Game.Tests
         [Fact]
         public void LoadingBarClampsItsProgress()
         {
-            using var run = InLevel();
+            using var run = GameRun.InLevel();
             LevelLoadingScreen.SetProgress(-1);
             Assert.Equal(0f, LevelLoadingScreen.Instance._Image.fillAmount);
             LevelLoadingScreen.AddProgress(0.4f);

@@ -75,6 +75,19 @@ namespace Game.Tests
             FrameDriver.RunFrames(5);
         }
 
+        /// <summary>Logs in and enters the game; returns once the level has loaded its interface.</summary>
+        public static GameRun InLevel()
+        {
+            var run = new GameRun();
+            run.StartToHome();
+            run.LogIn();
+            run.AnswerEnterGame();
+            视图_主页默认界面.Instance.EnterGame();
+            Assert.True(run.RunUntil(() => Components.IPL.Scripts.Level3_IPL.Instance != null && Components.IPL.Scripts.Level3_IPL.Instance.Ready));
+            run.RunFrames(2);
+            return run;
+        }
+
         public void AnswerEnterGame(byte characterId = 1)
         {
             Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.OK));

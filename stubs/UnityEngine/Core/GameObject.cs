@@ -29,14 +29,18 @@ namespace UnityEngine
         {
         }
 
+        // As in Unity, RectTransform among the components makes the transform a RectTransform.
         public GameObject(string name, params Type[] components)
-            : this(name, false, null)
+            : this(name, components != null && Array.IndexOf(components, typeof(RectTransform)) >= 0, null)
         {
             if (components != null)
             {
                 foreach (Type t in components)
                 {
-                    AddComponent(t);
+                    if (t != typeof(RectTransform))
+                    {
+                        AddComponent(t);
+                    }
                 }
             }
         }

@@ -62,5 +62,17 @@ namespace Hope.Common.Protocol
         {
             return new ObjectId(data);
         }
+
+        /// <summary>
+        /// Sets value from the parameter whose key is code (a byte written as text); a missing key
+        /// leaves it unchanged.
+        /// </summary>
+        public static void ConvertSingleString(Dictionary<byte, object> data, string code, ref ObjectId value)
+        {
+            if (data != null && data.TryGetValue(byte.Parse(code), out var v))
+            {
+                value = (ObjectId)v;
+            }
+        }
     }
 }

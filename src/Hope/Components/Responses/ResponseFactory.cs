@@ -79,9 +79,6 @@ namespace Hope.Components.Responses
                             }
                         }
                     }
-                    // The first public constructor is used and must take (string, Dictionary<byte,
-                    // object>).
-                    var ctorInfo = type.GetConstructors().FirstOrDefault();
                     var t = Expression.Label(type);
                     var body = Expression.Block(func4Expressions);
                     var args = new ParameterExpression[]
@@ -89,7 +86,7 @@ namespace Hope.Components.Responses
                             p
                     };
                     var expressions = new Expression[] {
-                            Expression.Assign(p, Expression.New(ctorInfo, new ParameterExpression[] { code, data })),
+                            Expression.Assign(p, Expression.New(type)),
                             body,
                             Expression.Return(t, p),
                             Expression.Label(t, p)};
