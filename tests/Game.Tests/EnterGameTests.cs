@@ -16,14 +16,6 @@ namespace Game.Tests
     /// <summary>Connect, auth and enter game from the home screen, and what follows in the level.</summary>
     public class EnterGameTests
     {
-        private static GameRun LoggedIn()
-        {
-            var run = new GameRun();
-            run.StartToHome();
-            run.LogIn();
-            return run;
-        }
-
         private static void Enter(GameRun run)
         {
             视图_主页默认界面.Instance.EnterGame();
@@ -33,7 +25,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutACharacterTheCreateScreenCreatesOneAndEntersTheGame()
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             // As a server script answers: the first EnterGame finds no character, the second enters.
             run.Server.ApplyScript("{\"operations\":{\"Auth\":{\"returnCode\":\"OK\"},\"CreatePlayer\":{\"returnCode\":\"OK\"}," +
                 "\"EnterGame\":[{\"returnCode\":\"AssetsReq\"},{\"returnCode\":\"OK\",\"parameters\":{\"1\":{\"ObjectId\":\"65a1b2c3d4e5f60718293a4b\"}," +
@@ -68,7 +60,7 @@ namespace Game.Tests
         [Fact]
         public void ARejectedCreateLetsThePlayerTryAgain()
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             run.Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.OK));
             run.Server.OnOperation((byte)OperationCode.EnterGame, new Answer(ErrorCodes.AssetsReq));
             run.Server.OnOperation((byte)OperationCode.CreatePlayer, new Answer(5, null, "名字已被占用"));
@@ -87,7 +79,7 @@ namespace Game.Tests
         [Fact]
         public void AnOutdatedClientOpensTheUpdateViewInsteadOfEntering()
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             run.Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.VersionInvalid));
             Enter(run);
 
@@ -101,7 +93,7 @@ namespace Game.Tests
         [InlineData("token expired", "token expired")]
         public void ARefusedAuthShowsWhyAndReenablesEnter(string debugMessage, string shown)
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             run.Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.AuthInvalid, null, debugMessage));
             Enter(run);
 
@@ -114,7 +106,7 @@ namespace Game.Tests
         [Fact]
         public void AFailedEnterShowsTheServersMessage()
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             run.Server.OnOperation((byte)OperationCode.Auth, new Answer(ErrorCodes.OK));
             run.Server.OnOperation((byte)OperationCode.EnterGame, new Answer(9, null, "服务器维护中"));
             Enter(run);
@@ -126,7 +118,7 @@ namespace Game.Tests
         [Fact]
         public void AConnectionRefusedReenablesEnter()
         {
-            using var run = LoggedIn();
+            using var run = GameRun.LoggedIn();
             run.Server.Stop();
             Enter(run);
 

@@ -75,12 +75,19 @@ namespace Game.Tests
             FrameDriver.RunFrames(5);
         }
 
-        /// <summary>Logs in and enters the game; returns once the level has loaded its interface.</summary>
-        public static GameRun InLevel()
+        /// <summary>Starts and logs in on the home screen.</summary>
+        public static GameRun LoggedIn()
         {
             var run = new GameRun();
             run.StartToHome();
             run.LogIn();
+            return run;
+        }
+
+        /// <summary>Logs in and enters the game; returns once the level has loaded its interface.</summary>
+        public static GameRun InLevel()
+        {
+            var run = LoggedIn();
             run.AnswerEnterGame();
             视图_主页默认界面.Instance.EnterGame();
             Assert.True(run.RunUntil(() => Components.IPL.Scripts.Level3_IPL.Instance != null && Components.IPL.Scripts.Level3_IPL.Instance.Ready));
