@@ -1,10 +1,8 @@
 using Animancer;
 using Hope.Common.Meta.Model;
-using Unity.Profiling;
 using UnityEngine;
 
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 
 /*
 

@@ -5,8 +5,6 @@ using System.Linq;
 using Assets.Other.Components.Map.Scripts;
 using Doozy.Engine;
 using Doozy.Engine.UI;
-using DRK.Ray2DController.Demo;
-using DRK.Ray2DController.Demo.Scripts;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;

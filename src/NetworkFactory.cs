@@ -24,7 +24,7 @@ using Hope.Common.Protocol;
 public class NetworkFactory : MonoBehaviour, IPhotonPeerListener
 {
     public static NetworkFactory Instance;
-    private static readonly Dictionary<byte, System.Func<EventComponent>> eventDic = new Dictionary<byte, System.Func<EventComponent>>();
+    private static readonly Dictionary<byte, System.Func<EventComponent>> eventDic = new Dictionary<byte, System.Func<EventComponent>> { { (byte)EventCode.GoldUpdated, () => new CurrencyUpdated() } };
 
     public delegate void ResponseDelegate(OperationResponse response);
 
@@ -394,6 +394,13 @@ public class NetworkFactory : MonoBehaviour, IPhotonPeerListener
         }
         
         SendEventMessage((EventCode)eventData.Code, eventData);
+        if (eventDic.TryGetValue(eventData.Code, out var create))
+        {
+            var component = create();
+            component.Parameters = eventData.Parameters;
+            NetworkDataContract<EventComponent>.Deserialize(eventData.Parameters, component);
+            component.Invoke();
+        }
     }
 
     /// <summary>

@@ -1,17 +1,13 @@
 using System;
 using System.Linq;
-using Cinemachine.Utility;
-using DD;
 using Doozy.Engine;
 using Doozy.Engine.UI;
-using Doozy.Engine.UI.Base;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Model;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Task bar view model. Mirrors server-pushed task bar entities into ItemList and drives the

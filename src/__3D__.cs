@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Doozy.Engine.Settings;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Peppermint.DataBinding;

@@ -1,6 +1,4 @@
-using DDebug;
 using ExitGames.Client.Photon;
-using Extension;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Other.Components.Map.Scripts;
-using DDebug;
 using ExitGames.Client.Photon;
-using Extension;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
 using Hope.Common.Protocol;
 using Peppermint.DataBinding;
-using UI;
-using Unity;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DarkTonic.MasterAudio;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Peppermint.DataBinding;

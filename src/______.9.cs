@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AStar;
 using Assets.Other.Components.Map.Scripts;
 using Doozy.Engine.UI;
 using Hope.Common.Code;
@@ -15,7 +14,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
-using UnityEngine.U2D;
 
 
 /// <summary>

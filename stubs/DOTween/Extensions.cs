@@ -54,6 +54,13 @@ namespace DG.Tweening
             s.AppendStep(t);
             return s;
         }
+
+        // Runs the action once the tween completes.
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+        {
+            t.onComplete = action;
+            return t;
+        }
     }
 
     public static class TweenExtensions

@@ -1,8 +1,5 @@
-using DDebug;
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 using Peppermint.DataBinding;
-using Peppermint.DataBinding.Extension;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

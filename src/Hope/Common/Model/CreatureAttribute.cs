@@ -5,5 +5,9 @@ namespace Hope.Common.Model
     /// </summary>
     public class CreatureAttribute
     {
+        public int Hp { get; set; }
+        public int HpMax { get; set; }
+        public int Mp { get; set; }
+        public int MpMax { get; set; }
     }
 }

@@ -8,5 +8,6 @@ namespace Hope.Common.Model
     public class PlayerEntity
     {
         [NetworkDataMember(Code = 1)] public int Level { get; set; }
+        [NetworkDataMember(Code = 2)] public CreatureAttribute Attribute { get; set; }
     }
 }

@@ -17,6 +17,8 @@ namespace Hope.Common.Model
             Y = y;
         }
 
+        public bool IsZero => X == 0 && Y == 0;
+
         public static Vector operator +(Vector a, Vector b)
         {
             return new Vector(a.X + b.X, a.Y + b.Y);

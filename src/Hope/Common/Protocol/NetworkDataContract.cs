@@ -18,6 +18,20 @@ namespace Hope.Common.Protocol
         {
             NetworkDataFiller.Fill(data, target);
         }
+
+        /// <summary>
+        /// The [NetworkDataMember] values of source, by their codes.
+        /// </summary>
+        public static Dictionary<byte, object> Serialize(T source)
+        {
+            var data = new Dictionary<byte, object>();
+            foreach (var member in NetworkMembers.Of(source.GetType()).Members)
+            {
+                data[member.Code] = member.Get(source);
+            }
+
+            return data;
+        }
     }
 
     internal static class NetworkDataFiller

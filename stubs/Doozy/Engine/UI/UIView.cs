@@ -55,6 +55,11 @@ namespace Doozy.Engine.UI
 
         public VisibilityState Visibility { get; private set; } = VisibilityState.Visible;
 
+        public RectTransform RectTransform
+        {
+            get { return transform as RectTransform; }
+        }
+
         public bool IsVisible
         {
             get { return Visibility == VisibilityState.Visible; }

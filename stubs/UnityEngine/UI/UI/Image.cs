@@ -8,6 +8,8 @@ namespace UnityEngine.UI
     {
         private float _fillAmount = 1f;
 
+        public Sprite sprite { get; set; }
+
         /// <summary>
         /// The filled part, kept between 0 and 1.
         /// </summary>

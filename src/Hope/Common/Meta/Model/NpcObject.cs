@@ -14,6 +14,7 @@ namespace Hope.Common.Meta.Model
         public byte MapId { get; set; }
         public int ModelId { get; set; }
         public Vector Position { get; set; }
+        public bool ShowInMiniMap { get; set; }
 
         /// <summary>
         /// The MapObject row with MapId, or null.
