@@ -4,6 +4,7 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using GameServer;
 using Hope.Common.Code;
+using Hope.Common.Model;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using UnityEngine;
@@ -92,6 +93,23 @@ namespace Game.Tests
             视图_主页默认界面.Instance.EnterGame();
             Assert.True(run.RunUntil(() => Components.IPL.Scripts.Level3_IPL.Instance != null && Components.IPL.Scripts.Level3_IPL.Instance.Ready));
             run.RunFrames(2);
+            return run;
+        }
+
+        /// <summary>Enters the game, then pushes the hero and map 1 at (5, 4) as the server does after Level3EnterGame.</summary>
+        public static GameRun InWorld()
+        {
+            var run = InLevel();
+            var hero = new MmoClientItem { Id = ObjectId.Parse("65a1b2c3d4e5f60718293a4b"), Name = "李逍遥", Title = "少侠", ModelTypeId = 1 };
+            run.Server.Push(ServerEvent.Sub(SubEventCode.MmoSetControllerId, new Dictionary<byte, object>
+            {
+                { 1, hero }, { 2, new MmoClientItem[0] }, { 3, (byte)1 }, { 4, new Vector(5, 4) }
+            }));
+            run.Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object>
+            {
+                { ParameterCode.MapId, (byte)1 }, { ParameterCode.Vector, new Vector(5, 4) }
+            }));
+            Assert.True(run.RunUntil(() => run.SentNames.Contains("OperationEvent:ArrivesLand") && HeroManager.Instance.ViewModel?.MyBinder != null), string.Join("\n", run.Log));
             return run;
         }
 

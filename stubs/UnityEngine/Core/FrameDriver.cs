@@ -150,6 +150,17 @@ namespace UnityEngine
                 Phase = FramePhase.Coroutines;
                 CoroutineScheduler.Tick(false);
 
+                // Behaviours created during Update start in the same frame, before LateUpdate.
+                Phase = FramePhase.Start;
+                foreach (MonoBehaviour mb in Lifecycle.Behaviours.ToArray())
+                {
+                    if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_DestroyPending && !mb.m_GameObject.m_DestroyPending)
+                    {
+                        mb.m_Started = true;
+                        MessageInvoker.Call(mb, "Start");
+                    }
+                }
+
                 Phase = FramePhase.LateUpdate;
                 foreach (MonoBehaviour mb in Lifecycle.Behaviours.ToArray())
                 {

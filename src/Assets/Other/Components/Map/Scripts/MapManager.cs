@@ -155,6 +155,7 @@ namespace Assets.Other.Components.Map.Scripts
                 _mapHandler.PathHandler = Addressables.LoadAssetAsync<TextAsset>($"地图/路径/{map.Prefab}.bytes");
                 yield return _mapHandler.PathHandler;
                 grid = _mapHandler.PathHandler.Result.bytes;
+                _graphCache[map.Name] = grid;
             }
 
             AstarPath.active.data.DeserializeGraphs(grid);

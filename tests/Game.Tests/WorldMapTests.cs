@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Other.Components.Map.Scripts;
+using Com.LuisPedroFonseca.ProCamera2D;
+using GameServer;
+using Hope.Common.Code;
+using Hope.Common.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class WorldMapTests
+    {
+        [Fact]
+        public void LoadWorldBuildsTheMapAroundTheHeroAndTellsTheServer()
+        {
+            using var run = GameRun.InWorld();
+            run.RunFrames(3);
+
+            Assert.Equal("长安城", 视图_小地图HUD.Instance.MapName);
+                        // The 3 x 2 tiles of map 1 all lie within 8 units of (5, 4).
+            var clips = GameObject.Find("Map/Clips").transform;
+            Assert.Equal(6, clips.childCount);
+            Assert.True(clips.GetChild(0).gameObject.activeSelf);
+            var teleporter = GameObject.Find("Map/Teleports").GetComponentInChildren<MmoTeleporter>();
+            Assert.Equal("城外", teleporter.TargetName);
+            Assert.Equal(10.24f, Object.FindObjectOfType<ProCamera2DNumericBoundaries>().TopBoundary);
+            Assert.Equal(new Vector3(5, 4, GameManager.MmoZOrder), HeroManager.Instance.ViewModel.MyBinder.transform.position);
+
+            // Another map drops the first map's tiles and portals.
+            run.Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object>
+            {
+                { ParameterCode.MapId, (byte)2 }, { ParameterCode.Vector, new Vector(2, 3) }
+            }));
+            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:ArrivesLand") == 2));
+            run.RunFrames(3);
+            Assert.Equal(4, clips.childCount);
+            Assert.Equal("长安城", GameObject.Find("Map/Teleports").GetComponentInChildren<MmoTeleporter>().TargetName);
+        }
+    }
+}
