@@ -34,6 +34,7 @@ public static class DBManager
     public static PropTable _PropTable = new PropTable();
     public static AnimalTable _AnimalTable = new AnimalTable();
     public static ActivityTable _ActivityTable = new ActivityTable();
+    public static TaskBarTable _TaskBarTable = new TaskBarTable();
 
     public static PlayerEntity Player;
     /// <summary>
@@ -50,6 +51,7 @@ public static class DBManager
         tableDic.Add(TableTypeCode.Prop, _PropTable);
         tableDic.Add(TableTypeCode.Animal, _AnimalTable);
         tableDic.Add(TableTypeCode.Activity, _ActivityTable);
+        tableDic.Add(TableTypeCode.TaskBarEntity, _TaskBarTable);
         // Player points to the same object the character table updates in place, so it stays
         // current.
         Player = _CharacterTable.Item;

@@ -64,12 +64,11 @@ public class 视图_3D模型 : BindableMonoBehaviour
         yield return Instance.StartCoroutine(viewModel.LoadModel(meta));
 
 
-        // Spaces previews 10 units apart by list index; e.g. index 2 sits at x=20. The Space field
-        // is not used here.
+        // Spaces previews Space units apart by list index; e.g. with 10, index 2 sits at x=20.
         for (int i = 0; i < ViewModelList.Count; i++)
         {
             var viewModelItem = ViewModelList[i];
-            var pos = new Vector3(i * 10, 0, 0);
+            var pos = new Vector3(i * Space, 0, 0);
 
             viewModelItem.Transform.localPosition = pos;
         }
@@ -92,6 +91,11 @@ public class 视图_3D模型 : BindableMonoBehaviour
         {
             this.RawModelLoader = rawModelLoader;
             this.Meta = modelObject;
+            // Each preview gets its own stage under the view, with a camera looking at the model.
+            this.Transform = new GameObject(modelObject.Name).transform;
+            this.Transform.SetParent(Instance.transform, false);
+            this.Camera = new GameObject("Camera").AddComponent<Camera>();
+            this.Camera.transform.SetParent(this.Transform, false);
         }
 
         public IEnumerator LoadModel(ModelObject modelObject)

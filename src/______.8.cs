@@ -204,8 +204,8 @@ public class 视图_任务栏 : BaseViewModel<视图_任务栏>
 
     private void OnTaskBarDelete(EventData data)
     {
-        // The id is read as an int while row ids are bytes; a reply without key 1 is ignored.
-        if (!data.Parameters.TryReadDic((byte)1, out int id)) return;
+        // A reply without key 1 is ignored.
+        if (!data.Parameters.TryReadDic((byte)1, out byte id)) return;
         ItemViewModel item = ItemList.FirstOrDefault(p => p.Id == id);
         if (item != null)
         {

@@ -38,5 +38,20 @@ namespace Game.Tests
             Assert.Equal(4, clips.childCount);
             Assert.Equal("长安城", GameObject.Find("Map/Teleports").GetComponentInChildren<MmoTeleporter>().TargetName);
         }
+
+        [Fact]
+        public void AFollowerSnapsOntoItsTargetEveryFrame()
+        {
+            FrameDriver.Reset();
+            var target = new GameObject("target");
+            var follower = new GameObject("follower").AddComponent<movetoposition>();
+            follower.target = target;
+            target.transform.position = new Vector3(1, 2, 0);
+            FrameDriver.RunFrames(1);
+            target.transform.position = new Vector3(3, 4, 0);
+            FrameDriver.RunFrames(1);
+            Assert.Equal(new Vector3(3, 4, 0), follower.transform.position);
+            FrameDriver.Reset();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using Hope.Common.Protocol;
+
 namespace Hope.Common.Model
 {
     /// <summary>
@@ -5,9 +7,9 @@ namespace Hope.Common.Model
     /// </summary>
     public class CreatureAttribute
     {
-        public int Hp { get; set; }
-        public int HpMax { get; set; }
-        public int Mp { get; set; }
-        public int MpMax { get; set; }
+        [NetworkDataMember(Code = 1)] public int Hp { get; set; }
+        [NetworkDataMember(Code = 2)] public int HpMax { get; set; }
+        [NetworkDataMember(Code = 3)] public int Mp { get; set; }
+        [NetworkDataMember(Code = 4)] public int MpMax { get; set; }
     }
 }
