@@ -263,6 +263,7 @@ namespace Peppermint.DataBinding
             model.transform.localPosition = Vector3.zero;
 
             ModelBox.Model = model.GetComponent<CharacterModel>();
+            ModelBox.Model.ModelMeta = modelMeta;
             
             if (modelMeta != null)
             {

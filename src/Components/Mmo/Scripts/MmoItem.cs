@@ -133,9 +133,9 @@ namespace Components.Mmo.Scripts
         /// <param name="target"></param>
         public void StartFollowUp(Transform target)
         {
-            // Only the flag is set. followTarget is not assigned from the argument, so Update
-            // moves the unit only if followTarget was set elsewhere.
+            // Update then steers the path toward the target each frame.
             isFollowUp = true;
+            followTarget = target;
         }
         /// <summary>
         /// 停止跟随

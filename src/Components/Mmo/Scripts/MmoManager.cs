@@ -340,6 +340,8 @@ namespace Components.Mmo.Scripts
 			{
 				return;
 			}
+
+			MmoViewModelList.FirstOrDefault(p => p.Id == memberId && p.Leader == leader)?.DisableFollowUp();
 		}
 
 		private void Mmo_跟随者_添加(EventData response)
@@ -347,7 +349,8 @@ namespace Components.Mmo.Scripts
 			response.Parameters.TryReadDic((byte) ParameterCode.Key1, out ObjectId id);
 			response.Parameters.TryReadDic((byte) ParameterCode.Key2, out Dictionary<byte, object> read);
 			Debug.LogFormat("Mmo_添加跟随者");
-
+			// Key2 carries a team as BatchAddMmo reads it (leader, members, map, position, team id).
+			BatchAddMmo(read);
 		}
 
 		private void OnMMEvent(BattleStartMessage obj)
