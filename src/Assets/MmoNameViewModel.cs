@@ -195,8 +195,11 @@ namespace Assets
 
         private IEnumerator BindMountPoint(Transform mountPoint, ItemViewModel vm, Vector3 offset)
         {
-            // By the end of the frame WorldTargetBinder must be assigned. The name is copied from
-            // MmoName once, so later SetName calls do not rename the object.
+            // The item's view, made when it was listed, follows the mount point from now on.
+            vm.WorldTargetBinder = WorldTargetBinder.Pin(transform, vm, mountPoint, offset);
+            vm.Transform = vm.WorldTargetBinder.GetComponent<RectTransform>();
+            // The name is copied from MmoName once at the end of the frame, after the caller's
+            // SetName, so later SetName calls do not rename the object.
             yield return new WaitForEndOfFrame();
 
             vm.WorldTargetBinder.gameObject.name = vm.MmoName;

@@ -1,3 +1,5 @@
+using System.Linq;
+using Peppermint.DataBinding;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,6 +24,17 @@ namespace Assets
 		{
 			_uiRectTransform = GetComponent<RectTransform>();
 			_parent = transform.parent.GetComponent<RectTransform>();
+		}
+
+		/// <summary>
+		/// The view that the list binder under views made for item, pinned to target at offset.
+		/// </summary>
+		public static WorldTargetBinder Pin(Transform views, object item, Transform target, Vector3 offset)
+		{
+			var binder = views.GetComponentsInChildren<DataContext>().First(p => p.Source == item).GetComponent<WorldTargetBinder>();
+			binder.TargetTransform = target;
+			binder.Offset = offset;
+			return binder;
 		}
 
 		Vector3 lastPosition = Vector3.zero;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets;
+using Assets.Scripts;
 using Assets.Scripts.视图;
 using Components.Mmo.Scripts;
 using GameServer;
@@ -124,6 +126,60 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => MmoManager.NpcList.Keys.Any(p => p.Name == "山贼")));
             Assert.Equal("城外", MmoManager.NpcList.Last().Value.Name);
             Assert.Equal("长安城", MmoManager.NpcList.Single(p => p.Key.Id == Player(11, "").Id).Value.Name);
+        }
+
+        [Fact]
+        public void TheNameOverlayPinsALabelToItsMountPointUntilUnbound()
+        {
+            using var run = GameRun.InWorld();
+            var hero = HeroManager.Instance.ViewModel.MyBinder.transform;
+            var vm = MmoNameViewModel.Bind(hero, new Vector3(0, 1, 0));
+            vm.SetName("李逍遥", Color.green);
+            run.RunFrames(1);
+            var label = vm.WorldTargetBinder;
+            Assert.Same(hero, label.TargetTransform);
+            Assert.Equal("李逍遥", label.gameObject.name);
+            Assert.Equal("李逍遥", run.Get("MmoNameViewModel", "ViewModelList[0].MmoName"));
+            var y = vm.Transform.anchoredPosition.y;
+            vm.WorldTargetBinder.Offset = Vector3.zero;
+            run.RunFrames(1);
+            Assert.True(vm.Transform.anchoredPosition.y < y);
+
+            MmoNameViewModel.OnTargetDisable(hero);
+            Assert.False(label.gameObject.activeSelf);
+            MmoNameViewModel.UnBind(hero);
+            run.RunFrames(1);
+            Assert.Empty(MmoNameViewModel.Instance.ViewModelList);
+            Assert.True(label == null);
+        }
+
+        [Fact]
+        public void FloatingTextFadesAndIsDropped()
+        {
+            using var run = GameRun.InWorld();
+            var vm = MmoTextViewModel.Bind(HeroManager.Instance.ViewModel.MyBinder.transform, Vector3.zero);
+            vm.SetMessage("+100", Color.yellow);
+            run.RunFrames(1);
+            var text = vm.Text;
+            Assert.Equal("+100", run.Get("MmoTextViewModel", "ViewModelList[0].Message"));
+            Assert.True(run.RunUntil(() => MmoTextViewModel.Instance.ViewModelList.Count == 0, 120));
+            run.RunFrames(1);
+            Assert.True(text == null);
+        }
+
+        [Fact]
+        public void TheTeamFlagFollowsItsCharacterUntilUnbound()
+        {
+            using var run = GameRun.InWorld();
+            var post = new GameObject("post").transform;
+            var vm = TeamFlagViewModel.Bind(post, Vector3.zero);
+            run.RunFrames(1);
+            var x = vm.Transform.anchoredPosition.x;
+            post.position += new Vector3(1, 0, 0);
+            run.RunFrames(1);
+            Assert.True(vm.Transform.anchoredPosition.x > x);
+            TeamFlagViewModel.UnBind(post);
+            Assert.Empty(TeamFlagViewModel.Instance.ViewModelList);
         }
     }
 }

@@ -42,8 +42,8 @@ namespace Assets.Scripts
                 Debug.LogErrorFormat("BattleUnitBarViewModel not ready, pls check BattleUnitBarViewModel");
                 return null;
             }
-            // The entry is added to the list before its Text exists; the bound UI is expected to
-            // fill Text, Transform and WorldTargetBinder by the end of the frame.
+            // Adding the entry makes its view; BindMountPoint hands the view's Text, Transform and
+            // WorldTargetBinder to it.
             var vm = new ItemViewModel();
             Instance.ViewModelList.Add(vm);
             Instance.StartCoroutine(Instance.BindMountPoint(mountPoint, vm, offset));
@@ -100,13 +100,16 @@ namespace Assets.Scripts
         /// </summary>
         private IEnumerator BindMountPoint(Transform mountPoint, ItemViewModel vm, Vector3 offset)
         {
-            // Waiting until the end of the frame gives the view created from the list time to
-            // assign Text before the fade starts.
+            vm.WorldTargetBinder = WorldTargetBinder.Pin(transform, vm, mountPoint, offset);
+            vm.Transform = vm.WorldTargetBinder.GetComponent<RectTransform>();
+            vm.Text = vm.WorldTargetBinder.GetComponent<Text>();
+            // Waiting until the end of the frame lets the caller set the message before the fade
+            // starts.
             yield return new WaitForEndOfFrame();
-            // Fades alpha to 0 over 1.5 seconds and then destroys the Text object; the entry
-            // itself stays in ViewModelList until UnBind removes it.
+            // Fades alpha to 0 over 1.5 seconds, then destroys the Text object and drops the entry.
             vm.Text.DOFade(0, 1.5f).OnComplete(()=> {
                 Destroy(vm.Text.gameObject);
+                ViewModelList.Remove(vm);
             });
         }
 

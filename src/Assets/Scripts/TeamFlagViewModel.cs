@@ -90,10 +90,13 @@ namespace Assets.Scripts
             }
         }
         /// <summary>
-        /// Only waits one frame; nothing fades here, so a flag stays until UnBind removes it.
+        /// Pins the flag's view to the mount point; nothing fades here, so a flag stays until
+        /// UnBind removes it.
         /// </summary>
         private IEnumerator BindMountPoint(Transform mountPoint, ItemViewModel vm, Vector3 offset)
         {
+            vm.WorldTargetBinder = WorldTargetBinder.Pin(transform, vm, mountPoint, offset);
+            vm.Transform = vm.WorldTargetBinder.GetComponent<RectTransform>();
             yield return new WaitForEndOfFrame();
         }
 
