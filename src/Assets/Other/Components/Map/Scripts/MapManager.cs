@@ -212,6 +212,7 @@ namespace Assets.Other.Components.Map.Scripts
 
             // MMO
             Instance.LoadTeleports();
+            MmoManager.Instance.LoadStaticNpc(map.Id);
             // Unused assets are unloaded after old tiles were destroyed so their sprites can be
             // freed.
             Resources.UnloadUnusedAssets();
