@@ -85,6 +85,11 @@ public static class Program
             case "do":
                 Tap(Source(words[1]), words[2], words.ElementAtOrDefault(3));
                 return true;
+            case "tap":
+                // tap CLASS X Y: the pointer goes down and up at screen point (X, Y) on that component.
+                Input.mousePosition = new Vector3(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture));
+                ((UnityEngine.EventSystems.IPointerClickHandler)Source(words[1])).OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
+                return true;
             case "push":
                 if (!server.Push(words[1], rest ?? ""))
                 {

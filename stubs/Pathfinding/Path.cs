@@ -25,7 +25,8 @@ namespace Pathfinding
         internal ABPath(Vector3 start, Vector3 end)
         {
             vectorPath.Add(start);
-            vectorPath.Add(end);
+            // The maps' graphs are 2D: A* puts the path on the graph's plane, so it keeps the mover's depth.
+            vectorPath.Add(new Vector3(end.x, end.y, start.z));
         }
     }
 }

@@ -1,8 +1,8 @@
-// Stand-in for Unity's UnityEngine.Input (engine stand-in): no device; the pointer rests at the screen's corner.
+// Stand-in for Unity's UnityEngine.Input (engine stand-in): no device; the pointer rests where it was last put (the screen's corner at first).
 namespace UnityEngine
 {
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; }
     }
 }
