@@ -117,9 +117,6 @@ public class MapUiViewModel : BindableMonoBehaviour
         // Hidden until the sprite loads and the rect is resized, so an unsized map never shows.
         MiniMapCanvas.enabled = false;
         StartCoroutine(ShowMiniMap(o_map_width,o_map_height));
-        // Markers are placed from MiniMapRect's current size, before the coroutine resizes it.
-        LoadNpcs();
-        LoadTeleport();
     }
 
     /// <summary>
@@ -156,6 +153,9 @@ public class MapUiViewModel : BindableMonoBehaviour
         }
 
         MiniMapRect.sizeDelta = miniMapSize;
+        // Markers are placed from MiniMapRect's final size.
+        LoadNpcs();
+        LoadTeleport();
         MiniMapCanvas.enabled = true;
     }
 

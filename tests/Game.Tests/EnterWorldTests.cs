@@ -24,7 +24,7 @@ namespace Game.Tests
             Assert.Equal("Level3", SceneManager.GetActiveScene().name);
             Assert.Equal("李逍遥", HeroManager.HeroName);
             Assert.Equal(7, HeroManager.PlayerId);
-            Assert.Equal(new[] { "Auth", "EnterGame", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp" }, run.WaitForSent(4));
+            Assert.Equal(new[] { "Auth", "EnterGame", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp" }, run.WaitForSent(5));
             var auth = run.Server.Sent[0].Parameters;
             Assert.Equal(42, auth[1]);
             Assert.Equal("token-42", auth[2]);
