@@ -285,6 +285,7 @@ public class HeroManager : BindableMonoBehaviour
         if (map == null)
         {
             Debug.LogErrorFormat("目标地图不存在:{0}",mapId);
+            IsTeleporting = false;
             yield break;
         }
         
