@@ -59,7 +59,7 @@ namespace Game.Tests
 
                 // The player's row is updated in place, under either of its table names.
                 var player = DBManager.Player;
-                PushDb(run, TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 30 } });
+                PushDb(run, TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 30 }, { 2, new Hope.Common.Model.CreatureAttribute { HpMax = 1, MpMax = 1 } } });
                 Assert.Same(player, ((DBUpdateEvent)messages.Last()).Item);
                 Assert.Equal(30, DBManager.Player.Level);
 
