@@ -105,12 +105,34 @@ namespace Game.Tests
             {
                 { 1, hero }, { 2, new MmoClientItem[0] }, { 3, (byte)1 }, { 4, new Vector(5, 4) }
             }));
-            run.Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object>
-            {
-                { ParameterCode.MapId, (byte)1 }, { ParameterCode.Vector, new Vector(5, 4) }
-            }));
-            Assert.True(run.RunUntil(() => run.SentNames.Contains("OperationEvent:ArrivesLand") && HeroManager.Instance.ViewModel?.MyBinder != null), string.Join("\n", run.Log));
+            run.LoadWorld(1, new Vector(5, 4));
+            Assert.True(run.RunUntil(() => HeroManager.Instance.ViewModel?.MyBinder != null), string.Join("\n", run.Log));
             return run;
+        }
+
+        /// <summary>Pushes LoadWorld and runs frames until the client reports it arrived on the map.</summary>
+        public void LoadWorld(byte mapId, Vector position)
+        {
+            var arrived = SentNames.Count(p => p == "OperationEvent:ArrivesLand");
+            Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object>
+            {
+                { ParameterCode.MapId, mapId }, { ParameterCode.Vector, position }
+            }));
+            Assert.True(RunUntil(() => SentNames.Count(p => p == "OperationEvent:ArrivesLand") > arrived), string.Join("\n", Log));
+        }
+
+        /// <summary>Pushes a DbEvent on a table and runs the frames that deliver it.</summary>
+        public void PushDb(TableTypeCode table, TableOperationCode operation, object data)
+        {
+            Server.Push((byte)EventCode.DbEvent, new Dictionary<byte, object> { { 0, (byte)table }, { 1, (byte)operation }, { 2, data } });
+            RunFrames(2);
+        }
+
+        /// <summary>The last operation of that name the server recorded, once it has one.</summary>
+        public SentOperation LastSent(string name)
+        {
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => SentNames.Contains(name), 2000), name);
+            return Server.Sent.Last(p => p.Name == name);
         }
 
         public void AnswerEnterGame(byte characterId = 1)

@@ -17,12 +17,6 @@ namespace Game.Tests
     {
         private static readonly ObjectId Sword = ObjectId.Parse("65a1b2c3d4e5f60718290001");
 
-        private static void PushDb(GameRun run, TableTypeCode table, TableOperationCode operation, object data)
-        {
-            run.Server.Push((byte)EventCode.DbEvent, new Dictionary<byte, object> { { 0, (byte)table }, { 1, (byte)operation }, { 2, data } });
-            run.RunFrames(2);
-        }
-
         private static Dictionary<byte, object> Row(ObjectId id, object second = null)
         {
             var row = new Dictionary<byte, object> { { 0, id } };
@@ -43,7 +37,7 @@ namespace Game.Tests
             try
             {
                 // A row of an unknown prop type is refused with a bubble message; the rest are kept.
-                PushDb(run, TableTypeCode.Prop, TableOperationCode.List, new[] { Row(Sword, 1001), Row(ObjectId.GenerateNewId(), 9999) });
+                run.PushDb(TableTypeCode.Prop, TableOperationCode.List, new[] { Row(Sword, 1001), Row(ObjectId.GenerateNewId(), 9999) });
                 var list = Assert.IsType<DBListEvent>(messages.Single());
                 Assert.Equal(Sword, Assert.Single(DBManager._PropTable.ItemList).Id);
                 Assert.Same(DBManager._PropTable.ItemList, list.ItemList);
@@ -51,22 +45,22 @@ namespace Game.Tests
                 Assert.True(GameRun.Visible("Level3", "冒泡消息"));
 
                 // A known id is not added twice; a delete is told even for an id the table lacks.
-                PushDb(run, TableTypeCode.Prop, TableOperationCode.Add, Row(Sword, 1001));
-                PushDb(run, TableTypeCode.Prop, TableOperationCode.Delete, Sword);
-                PushDb(run, TableTypeCode.Prop, TableOperationCode.Delete, Sword);
+                run.PushDb(TableTypeCode.Prop, TableOperationCode.Add, Row(Sword, 1001));
+                run.PushDb(TableTypeCode.Prop, TableOperationCode.Delete, Sword);
+                run.PushDb(TableTypeCode.Prop, TableOperationCode.Delete, Sword);
                 Assert.Equal(new[] { "DBListEvent", "DBDeleteEvent", "DBDeleteEvent" }, messages.Select(p => p.GetType().Name));
                 Assert.Empty(DBManager._PropTable.ItemList);
 
                 // The player's row is updated in place, under either of its table names.
                 var player = DBManager.Player;
-                PushDb(run, TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 30 }, { 2, new Hope.Common.Model.CreatureAttribute { HpMax = 1, MpMax = 1 } } });
+                run.PushDb(TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 30 }, { 2, new Hope.Common.Model.CreatureAttribute { HpMax = 1, MpMax = 1 } } });
                 Assert.Same(player, ((DBUpdateEvent)messages.Last()).Item);
                 Assert.Equal(30, DBManager.Player.Level);
 
                 // An activity is found again by the id it was added under.
                 var activity = ObjectId.GenerateNewId();
-                PushDb(run, TableTypeCode.Activity, TableOperationCode.Add, Row(activity));
-                PushDb(run, TableTypeCode.Activity, TableOperationCode.Update, Row(activity));
+                run.PushDb(TableTypeCode.Activity, TableOperationCode.Add, Row(activity));
+                run.PushDb(TableTypeCode.Activity, TableOperationCode.Update, Row(activity));
                 Assert.Equal(new[] { "DBAddEvent", "DBUpdateEvent" }, messages.Skip(4).Select(p => p.GetType().Name));
             }
             finally

@@ -37,8 +37,6 @@ namespace Game.Tests
 
         private static Vector3 Hero => HeroManager.Instance.ViewModel.MyBinder.transform.position;
 
-        private static SentOperation Last(GameRun run, string name) => run.Server.Sent.Last(p => p.Name == name);
-
         [Fact]
         public void AGroundTapWalksTheHeroThereAndTheHudFollows()
         {
@@ -48,7 +46,7 @@ namespace Game.Tests
 
             var focus = GameObject.Find("PlayerInput/MouseFocus").transform.position;
             Assert.Equal(GameManager.MmoZOrder, focus.z);
-            Assert.Equal(7, ((Vector)Last(run, "SetDestination").Parameters[1]).X, 3);
+            Assert.Equal(7, ((Vector)run.LastSent("SetDestination").Parameters[1]).X, 3);
             Assert.Equal(7, 视图_小地图HUD.Instance.CurrentX);
             Assert.Equal(5, 视图_小地图HUD.Instance.CurrentY);
         }
@@ -60,8 +58,8 @@ namespace Game.Tests
             run.Server.Push((byte)EventCode.HeroSetDestination, new Dictionary<byte, object> { { 1, new Vector(9, 4) } });
             Assert.True(run.RunUntil(() => Hero.x > 8.8f && run.Server.Sent.Any(p => p.Name == "MmoMove" && ((Vector)p.Parameters[1]).X > 6f), 400));
 
-            Assert.Equal(new Vector(9, 4), Last(run, "SetDestination").Parameters[1]);
-            var move = Last(run, "MmoMove");
+            Assert.Equal(new Vector(9, 4), run.LastSent("SetDestination").Parameters[1]);
+            var move = run.LastSent("MmoMove");
             Assert.False(move.Reliable);
             Assert.Equal(10, move.ChannelId);
             // Without a target nothing is taken on arrival.
@@ -76,7 +74,7 @@ namespace Game.Tests
             run.Server.Push((byte)EventCode.HeroSetDestination, new Dictionary<byte, object> { { 1, new Vector(6, 4) }, { 2, Zhao } });
 
             Assert.True(run.RunUntil(() => !GameRun.Visible("Level3", "path finding")));
-            Assert.Equal(Zhao, Last(run, "OperationEvent:ClientTakeTeleport").Parameters[1]);
+            Assert.Equal(Zhao, run.LastSent("OperationEvent:ClientTakeTeleport").Parameters[1]);
             Assert.Equal(ObjectId.Empty, HeroManager.TargetMmoId);
         }
 
@@ -92,7 +90,7 @@ namespace Game.Tests
 
             TapGround(11, 4.5f);
             Assert.True(run.RunUntil(() => run.SentNames.Contains("OperationEvent:ClientTakeTeleport")));
-            Assert.Equal(Zhao, Last(run, "OperationEvent:ClientTakeTeleport").Parameters[1]);
+            Assert.Equal(Zhao, run.LastSent("OperationEvent:ClientTakeTeleport").Parameters[1]);
 
             // The item sorts first; picking it asks for its options instead of walking.
             TapGround(8, 4.5f);
@@ -102,7 +100,7 @@ namespace Game.Tests
             var moves = run.Server.Sent.Count(p => p.Name == "SetDestination");
             picker.ItemList[0].ClickCommand.Execute();
             run.WaitForSent(run.Server.Sent.Count + 1);
-            Assert.Equal(Chest, Last(run, "OperationEvent:MmoItemOption").Parameters[1]);
+            Assert.Equal(Chest, run.LastSent("OperationEvent:MmoItemOption").Parameters[1]);
             Assert.Equal(moves, run.Server.Sent.Count(p => p.Name == "SetDestination"));
             Assert.False(GameRun.Visible("Level3", "选择点击目标"));
         }
@@ -181,8 +179,8 @@ namespace Game.Tests
 
             marker.OnClickNpcName();
             Assert.True(run.RunUntil(() => run.SentNames.Contains("OperationEvent:ClientTakeTeleport")));
-            Assert.Equal(chief, Last(run, "OperationEvent:ClientTakeTeleport").Parameters[1]);
-            Assert.Equal(new Vector(4, 5), Last(run, "SetDestination").Parameters[1]);
+            Assert.Equal(chief, run.LastSent("OperationEvent:ClientTakeTeleport").Parameters[1]);
+            Assert.Equal(new Vector(4, 5), run.LastSent("SetDestination").Parameters[1]);
         }
     }
 }

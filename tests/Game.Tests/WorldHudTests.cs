@@ -20,18 +20,6 @@ namespace Game.Tests
             run.RunFrames(2);
         }
 
-        private static void PushDb(GameRun run, TableTypeCode table, TableOperationCode operation, object data)
-        {
-            run.Server.Push((byte)EventCode.DbEvent, new Dictionary<byte, object> { { 0, (byte)table }, { 1, (byte)operation }, { 2, data } });
-            run.RunFrames(2);
-        }
-
-        private static Dictionary<byte, object> LastSent(GameRun run, string name)
-        {
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => run.SentNames.Contains(name), 2000), name);
-            return run.Server.Sent.Last(p => p.Name == name).Parameters;
-        }
-
         private static CreatureAttribute Attribute(int hp, int mp)
         {
             return new CreatureAttribute { Hp = hp, HpMax = 120, Mp = mp, MpMax = 80 };
@@ -41,7 +29,7 @@ namespace Game.Tests
         public void TheHudShowsTheCharacterAndCompanionFromServerEvents()
         {
             using var run = GameRun.InWorld();
-            LastSent(run, "OperationEvent:CharAttribute");
+            run.LastSent("OperationEvent:CharAttribute");
 
             PushSub(run, SubEventCode.CharAttribute, new Dictionary<byte, object>
             {
@@ -70,7 +58,7 @@ namespace Game.Tests
         public void ThePlayerHudFollowsThePlayerRowAndTheCurrencyItsEvent()
         {
             using var run = GameRun.InWorld();
-            PushDb(run, TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 14 }, { 2, Attribute(60, 40) } });
+            run.PushDb(TableTypeCode.Player, TableOperationCode.Update, new Dictionary<byte, object> { { 1, 14 }, { 2, Attribute(60, 40) } });
             Assert.Equal(14, run.Get("PlayerHudViewModel", "Level"));
             Assert.Equal(0.5f, run.Get("PlayerHudViewModel", "HpBar"));
             Assert.Equal("avatar_1", run.Get("PlayerHudViewModel", "Sprite"));
@@ -106,17 +94,17 @@ namespace Game.Tests
             var rows = new[] { 3, 1 }.Select(id => new Dictionary<byte, object> { { 0, id }, { 1, "任务" + id }, { 2, "内容" } });
             foreach (var row in rows)
             {
-                PushDb(run, TableTypeCode.TaskBarEntity, TableOperationCode.Add, row);
+                run.PushDb(TableTypeCode.TaskBarEntity, TableOperationCode.Add, row);
             }
-            PushDb(run, TableTypeCode.TaskBarEntity, TableOperationCode.Add, new Dictionary<byte, object> { { 0, 3 }, { 1, "任务3" }, { 2, "新内容" } });
+            run.PushDb(TableTypeCode.TaskBarEntity, TableOperationCode.Add, new Dictionary<byte, object> { { 0, 3 }, { 1, "任务3" }, { 2, "新内容" } });
             Assert.Equal(2, run.Get("TaskBarViewModel", "ItemList.Count"));
             Assert.Equal("任务1", run.Get("TaskBarViewModel", "ItemList[0].Title"));
             Assert.Equal("新内容", run.Get("TaskBarViewModel", "ItemList[1].Content"));
 
             BindingUtility.GetCommand(BindingManager.Instance.GetSource("TaskBarViewModel"), "ItemList[1].ClickCommand").Execute();
-            Assert.Equal(3, LastSent(run, "ReloadTaskEntityList").Values.First());
+            Assert.Equal(3, run.LastSent("ReloadTaskEntityList").Parameters.Values.First());
 
-            PushDb(run, TableTypeCode.TaskBarEntity, TableOperationCode.Delete, 1);
+            run.PushDb(TableTypeCode.TaskBarEntity, TableOperationCode.Delete, 1);
             Assert.Equal(1, run.Get("TaskBarViewModel", "ItemList.Count"));
 
             BindingUtility.GetCommand(BindingManager.Instance.GetSource("TaskBarViewModel"), "ToggleCommand").Execute();
@@ -135,7 +123,7 @@ namespace Game.Tests
             BindingUtility.GetCommand(视图_任务栏.Instance, "ItemList[1].ClickCommand").Execute();
             Assert.Equal(5, 视图_任务栏.TrackingId);
             Assert.Equal("送信", run.Get("视图_任务栏", "ItemList[0].Title"));
-            LastSent(run, "OperationEvent:任务_追踪");
+            run.LastSent("OperationEvent:任务_追踪");
 
             // The delete event carries the same byte id as the add.
             PushSub(run, SubEventCode.任务栏删除, new Dictionary<byte, object> { { 1, (byte)5 } });
@@ -171,7 +159,7 @@ namespace Game.Tests
 
             BindingUtility.GetCommand(视图_NPC交互面板.Instance, "ItemList[0].ClickCommand").Execute();
             Assert.False(GameRun.Visible("Level3", "NPC交互面板"));
-            var sent = LastSent(run, "OperationEvent:ClickNpcMenuItem");
+            var sent = run.LastSent("OperationEvent:ClickNpcMenuItem").Parameters;
             Assert.Equal("3 1", string.Join(" ", sent.Where(p => p.Key != 255).Select(p => p.Value)));
         }
 

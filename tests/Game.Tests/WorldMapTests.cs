@@ -1,9 +1,4 @@
-using System.Collections.Generic;
-using System.Linq;
-using Assets.Other.Components.Map.Scripts;
 using Com.LuisPedroFonseca.ProCamera2D;
-using GameServer;
-using Hope.Common.Code;
 using Hope.Common.Model;
 using UnityEngine;
 using Xunit;
@@ -29,11 +24,7 @@ namespace Game.Tests
             Assert.Equal(new Vector3(5, 4, GameManager.MmoZOrder), HeroManager.Instance.ViewModel.MyBinder.transform.position);
 
             // Another map drops the first map's tiles and portals.
-            run.Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object>
-            {
-                { ParameterCode.MapId, (byte)2 }, { ParameterCode.Vector, new Vector(2, 3) }
-            }));
-            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:ArrivesLand") == 2));
+            run.LoadWorld(2, new Vector(2, 3));
             run.RunFrames(3);
             Assert.Equal(4, clips.childCount);
             Assert.Equal("长安城", GameObject.Find("Map/Teleports").GetComponentInChildren<MmoTeleporter>().TargetName);

@@ -114,8 +114,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => chief.MyBinder?.ModelBox.Model != null));
             Assert.Equal(new Vector3(4, 5, 0), chief.MyBinder.transform.position);
             Assert.Equal("电脑", chief.MmoTitle);
-            run.Server.Push(ServerEvent.Sub(SubEventCode.LoadWorld, new Dictionary<byte, object> { { ParameterCode.MapId, (byte)2 }, { ParameterCode.Vector, new Vector(2, 3) } }));
-            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:ArrivesLand") == 2));
+            run.LoadWorld(2, new Vector(2, 3));
             Assert.Equal(new[] { "山贼" }, MmoManager.Instance.NpcViewModelList.Select(p => p.MmoName));
 
             // Each key is a map id; the sub code at 255 names no map.

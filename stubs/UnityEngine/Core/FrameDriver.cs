@@ -98,6 +98,20 @@ namespace UnityEngine
             s_NextFrame.Add(action);
         }
 
+        // Calls Start on the behaviours not started yet; an object destroyed before its first
+        // frame is never started.
+        private static void StartNew(MonoBehaviour[] behaviours)
+        {
+            foreach (MonoBehaviour mb in behaviours)
+            {
+                if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_DestroyPending && !mb.m_GameObject.m_DestroyPending)
+                {
+                    mb.m_Started = true;
+                    MessageInvoker.Call(mb, "Start");
+                }
+            }
+        }
+
         // One frame: pending loads and completions, Start, Update, coroutines, LateUpdate,
         // end-of-frame coroutines, destroys, then the clock advances by FrameStep.
         public static void Frame()
@@ -128,15 +142,7 @@ namespace UnityEngine
 
                 Phase = FramePhase.Start;
                 MonoBehaviour[] behaviours = Lifecycle.Behaviours.ToArray();
-                foreach (MonoBehaviour mb in behaviours)
-                {
-                    // An object destroyed before its first frame is never started.
-                    if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_DestroyPending && !mb.m_GameObject.m_DestroyPending)
-                    {
-                        mb.m_Started = true;
-                        MessageInvoker.Call(mb, "Start");
-                    }
-                }
+                StartNew(behaviours);
 
                 Phase = FramePhase.Update;
                 foreach (MonoBehaviour mb in behaviours)
@@ -152,14 +158,7 @@ namespace UnityEngine
 
                 // Behaviours created during Update start in the same frame, before LateUpdate.
                 Phase = FramePhase.Start;
-                foreach (MonoBehaviour mb in Lifecycle.Behaviours.ToArray())
-                {
-                    if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_DestroyPending && !mb.m_GameObject.m_DestroyPending)
-                    {
-                        mb.m_Started = true;
-                        MessageInvoker.Call(mb, "Start");
-                    }
-                }
+                StartNew(Lifecycle.Behaviours.ToArray());
 
                 Phase = FramePhase.LateUpdate;
                 foreach (MonoBehaviour mb in Lifecycle.Behaviours.ToArray())
