@@ -5,11 +5,10 @@ using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
+using Hope.Common.Model;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using UnityEngine;
-using BindingSource = Peppermint.DataBinding.BindingSource;
-using Command = DataBinding.Command;
 
 public class BI_道具 : BattleInstruction
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
-using Hope.Common.Header;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;

@@ -1,6 +1,5 @@
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
-using Hope.Common.Header;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Doozy.Engine.UI;
-using Doozy.Engine.UI.Base;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Peppermint.DataBinding;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Doozy.Engine.UI.Base;
 using Hope.Common.Code;
 using Hope.Common.Model;
 using Peppermint.DataBinding;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.AI;
 
 /// <summary>
 /// Client-side battle unit. Holds the model box, seat, HP/MP and the buff visuals attached to the

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Other.Components.ButtonWithConfirm.Scripts;
 using MongoDB.Bson;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using MongoDB.Bson;
 using Hope.Common.Model;
-using Assets.Other.Components.Effect.Base;
 using Hope.Common.Code;
-using Components.Effect.Base;
 using UnityEngine;
 
 public class LoadBattleSkill : MonoBehaviour

@@ -1,5 +1,4 @@
 using System.Collections;
-using Components.Effect.Base;
 using Hope.Common;
 using UnityEngine;
 

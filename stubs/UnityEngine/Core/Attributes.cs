@@ -8,7 +8,7 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method, Inherited = true)]
     public sealed class HideInInspector : Attribute
     {
     }

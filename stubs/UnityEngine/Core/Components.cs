@@ -33,6 +33,10 @@ namespace UnityEngine
     {
     }
 
+    public class BoxCollider : Behaviour
+    {
+    }
+
     public class Collision2D
     {
         public Collider2D collider { get; set; }

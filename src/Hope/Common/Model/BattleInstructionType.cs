@@ -12,8 +12,8 @@ namespace Hope.Common.Model
         HurtHp = 4,
         Escape = 5,
         Common = 6,
-        Normal = 7,
-        技能 = 8,
-        物理 = 9
+        Normal = Common,
+        技能 = HurtHp,
+        物理 = Common
     }
 }

@@ -12,6 +12,11 @@ namespace Hope.Common.Model
         /// </summary>
         public static readonly BattleUnitId Nil = new BattleUnitId();
 
+        /// <summary>
+        /// The defenders' back row, third seat.
+        /// </summary>
+        public static readonly BattleUnitId B_B_3 = new BattleUnitId(BattleCamp.Defender, BattleRow.Back, BattleUnitOrder.Third);
+
         public BattleCamp Camp;
         public BattleRow Row;
         public BattleUnitOrder Order;
@@ -21,6 +26,15 @@ namespace Hope.Common.Model
             Camp = camp;
             Row = row;
             Order = order;
+        }
+
+        /// <summary>
+        /// Reads a video record's unit key: 100 + camp * 10 + row * 5 + order - 1.
+        /// </summary>
+        public static BattleUnitId FromByte(byte key)
+        {
+            var index = key - 100;
+            return new BattleUnitId((BattleCamp)(index / 10), (BattleRow)(index % 10 / 5), (BattleUnitOrder)(index % 5 + 1));
         }
 
         /// <summary>

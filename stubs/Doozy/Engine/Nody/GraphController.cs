@@ -30,6 +30,11 @@ namespace Doozy.Engine.Nody
             }
         }
 
+        public void GoToNode(Node node)
+        {
+            Graph?.SetActiveNode(node);
+        }
+
         private void Awake()
         {
             if (!Database.Exists(c => ReferenceEquals(c, this)))

@@ -1,7 +1,6 @@
 using System.Linq;
 using Animancer;
-using Assets.Scripts.视图.战斗_音效特效;
-using Assets.Scripts.视图类;
+using Assets.Scripts.视图;
 using Components.Battle.Scripts;
 using Hope.Common.Code;
 using Hope.Common.Meta;

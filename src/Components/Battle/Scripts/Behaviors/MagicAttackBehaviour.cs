@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Animancer;
 using Assets.Scripts.视图;
-using Assets.Scripts.视图.战斗_音效特效;
-using Assets.Scripts.视图类;
 using Components.Battle.Scripts;
 using Components.Battle.Scripts.Behaviors;
 using DG.Tweening;
@@ -13,7 +11,6 @@ using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.AI;
 
 namespace Components.Battle.Scripts.Behaviors
 {

@@ -5,6 +5,13 @@ namespace Hope.Common.Meta.Model
     /// </summary>
     public class PropObject
     {
-        public int Id { get; set; }
+        public short Id { get; set; }
+        public string Name { get; set; }
+        public string Desc { get; set; }
+
+        /// <summary>
+        /// Name of the item's icon sprite.
+        /// </summary>
+        public string Icon { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace Hope.Common.Meta.Model
     {
         public int Id { get; set; }
         public string Name { get; set; }
+        public string Icon { get; set; }
+        public string Category { get; set; }
 
         /// <summary>
         /// Description of the skill at level 1.
