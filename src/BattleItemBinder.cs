@@ -1,11 +1,66 @@
+using System.Collections;
+using System.Collections.Generic;
 using Assets.Scripts.视图;
+using Peppermint.DataBinding;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 /// <summary>
 /// Battle unit in the scene: its model box and the view model it shows.
+/// One copy stands for each unit of BattleManager's list; its data context holds the unit.
 /// </summary>
 public class BattleItemBinder : MonoBehaviour
 {
     public CharacterModelBox ModelBox;
     public BattleItemViewModel ViewModel;
+
+    private IDataContext dataContext;
+    private List<IBinding> bindingList;
+
+    /// <summary>
+    /// The unit stands on its seat and loads its model, facing the unit's angle; then the unit
+    /// holds this binder and the model.
+    /// </summary>
+    public BattleItemViewModel Unit
+    {
+        set
+        {
+            ViewModel = value;
+            transform.position = value.TeleportPosition;
+            StartCoroutine(LoadModelAsync(value));
+        }
+    }
+
+    void Start()
+    {
+        ModelBox = GetComponent<CharacterModelBox>();
+        bindingList = new List<IBinding> { new Binding("ViewModel", this, "Unit") };
+        BindingUtility.AddBinding(bindingList, transform, out dataContext);
+    }
+
+    void OnDestroy()
+    {
+        BindingUtility.RemoveBinding(bindingList, dataContext);
+    }
+
+    private IEnumerator LoadModelAsync(BattleItemViewModel vm)
+    {
+        if (vm.Meta == null)
+        {
+            yield break;
+        }
+
+        var handle = Addressables.InstantiateAsync(vm.Meta.ModelPrefab, transform.position, Quaternion.identity, transform);
+        yield return handle;
+        if (handle.Status != AsyncOperationStatus.Succeeded)
+        {
+            yield break;
+        }
+
+        ModelBox.Model = handle.Result.GetComponent<CharacterModel>();
+        ModelBox.Model.ModelMeta = vm.Meta;
+        ModelBox.Model.SetAngle(vm.Angle, true);
+        vm.SetModelReady(this);
+    }
 }

@@ -29,6 +29,7 @@
 //   {"byte[]":[1,2]} (or a base64 string) {"int[]":[..]} {"string[]":[..]} {"short[]":[..]} ... {"X[]":[..]} for any X below
 //   {"object[]":[TypedValue, ...]} or a plain JSON array of TypedValues
 //   {"dict":{"1":TypedValue}}                     a Dictionary<byte, object>; {"dict[]":[{...}, ...]}
+//   {"dict<K,V>":{"key":value}}                   a Dictionary<K, V> of the types above, e.g. {"dict<byte,byte>":{"0":2}}
 //   {"<EnumTypeName>":"Member"}                   a game enum, sent as its underlying integral value
 //   {"<TypeName>": {JSON object}}                 a custom type registered with PhotonPeer.RegisterType,
 //                                                 built with Newtonsoft (ObjectId fields as hex strings)
@@ -368,6 +369,23 @@ namespace GameServer
                     array.SetValue(elementName == "object" ? ToValue(items[i], check) : Typed(elementName, items[i], check), i);
                 }
                 return array;
+            }
+
+            if (typeName.StartsWith("dict<", StringComparison.Ordinal) && typeName.EndsWith(">", StringComparison.Ordinal))
+            {
+                var names = typeName.Substring(5, typeName.Length - 6).Split(',').Select(p => p.Trim()).ToArray();
+                var keyType = ClrType(names[0]);
+                var valueType = ClrType(names[1]);
+                if (keyType == null || valueType == null)
+                {
+                    return check ? null : throw new ArgumentException("unknown type in '" + typeName + "'");
+                }
+                var map = (System.Collections.IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyType, valueType));
+                foreach (var pair in RequireObject(value, typeName).Properties())
+                {
+                    map.Add(Typed(names[0], new JValue(pair.Name), check), Typed(names[1], pair.Value, check));
+                }
+                return map;
             }
 
             switch (typeName)

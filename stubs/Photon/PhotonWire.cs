@@ -34,7 +34,7 @@ namespace ExitGames.Client.Photon
     /// The stand-in's wire format: frames are [int32 length][byte WireFrame][body], little endian.
     /// Values are written with a type tag: null, byte, bool, short, int, long, float, double, string,
     /// byte[], int[], string[], object[], other arrays (element type + tagged elements),
-    /// Dictionary&lt;byte, object&gt;, and registered custom types (code + their serializer's bytes).
+    /// Dictionary&lt;byte, object&gt;, other dictionaries (key and value types + pairs), and registered custom types (code + their serializer's bytes).
     /// Enums are written as their underlying integral value. The custom type registry is static and
     /// shared by everything in the process.
     /// </summary>
@@ -59,6 +59,7 @@ namespace ExitGames.Client.Photon
         private const byte TagTypedArray = 14;
         private const byte TagCustom = 15;
         private const byte TagObject = 16;
+        private const byte TagTypedDictionary = 17;
 
         private sealed class CustomType
         {
@@ -288,6 +289,20 @@ namespace ExitGames.Client.Photon
                 return;
             }
 
+            if (value is IDictionary map && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                writer.Write(TagTypedDictionary);
+                WriteTypeDescriptor(writer, type.GetGenericArguments()[0]);
+                WriteTypeDescriptor(writer, type.GetGenericArguments()[1]);
+                writer.Write(map.Count);
+                foreach (DictionaryEntry entry in map)
+                {
+                    WriteValue(writer, entry.Key);
+                    WriteValue(writer, entry.Value);
+                }
+                return;
+            }
+
             throw new ArgumentException("PhotonWire cannot serialize a value of type " + type.FullName + " (register it as a custom type)");
         }
 
@@ -423,6 +438,17 @@ namespace ExitGames.Client.Photon
                         items.SetValue(ReadValue(reader), i);
                     }
                     return items;
+                }
+                case TagTypedDictionary:
+                {
+                    var keyType = ReadTypeDescriptor(reader);
+                    var map = (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyType, ReadTypeDescriptor(reader)));
+                    var count = ReadLength(reader);
+                    for (int i = 0; i < count; i++)
+                    {
+                        map.Add(ReadValue(reader), ReadValue(reader));
+                    }
+                    return map;
                 }
                 case TagCustom:
                 {

@@ -121,6 +121,30 @@ namespace Game.Tests
             Assert.True(RunUntil(() => SentNames.Count(p => p == "OperationEvent:ArrivesLand") > arrived), string.Join("\n", Log));
         }
 
+        /// <summary>A fighter as the battle start and enter records carry it: model 1 (剑客), HP and MP of 100 and 50 at most.</summary>
+        public static Dictionary<byte, object> Fighter(BattleCamp camp, BattleUnitOrder order, string name, int hp = 100, int mp = 50)
+        {
+            return new Dictionary<byte, object>
+            {
+                { 1, new BattleUnitId(camp, BattleRow.第一排, order) }, { 2, name }, { 3, 1 }, { 4, hp }, { 5, 100 },
+                { 6, mp }, { 7, 50 }, { 15, new Dictionary<byte, byte>() }, { 16, (byte)1 }
+            };
+        }
+
+        /// <summary>Pushes an EventCode.Fight event with its FightEventCode.</summary>
+        public void PushFight(FightEventCode code, Dictionary<byte, object> parameters)
+        {
+            parameters[ParameterCode.FightEventCode] = (byte)code;
+            Server.Push((byte)EventCode.Fight, parameters);
+        }
+
+        /// <summary>Starts a battle with the hero's camp as attacker and runs until the client asks for the video.</summary>
+        public void StartBattle(params Dictionary<byte, object>[] fighters)
+        {
+            PushFight(FightEventCode.BattleStart, new Dictionary<byte, object> { { 3, (byte)BattleCamp.Attacker }, { 6, fighters } });
+            Assert.True(RunUntil(() => SentNames.Contains("GetFightVideos")), string.Join("\n", Log));
+        }
+
         /// <summary>Pushes a DbEvent on a table and runs the frames that deliver it.</summary>
         public void PushDb(TableTypeCode table, TableOperationCode operation, object data)
         {
