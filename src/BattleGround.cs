@@ -105,7 +105,7 @@ public class BattleGround : MonoBehaviour
                     break;
                 //单体减血
                 case BattleClientBehaviorTypeCode.KillOne:
-                    behaviorObj = gameObject.AddComponent<群体特效行为>();
+                    behaviorObj = gameObject.AddComponent<单体特效行为>();
                     break;
                 //群体减血效果
                 case BattleClientBehaviorTypeCode.KillAll:

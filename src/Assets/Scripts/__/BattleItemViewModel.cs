@@ -52,7 +52,19 @@ namespace Assets.Scripts.视图
 
         public int HpMax;
         public Vector3 LocalOriginalPosition;
-        public Vector3 LocalPosition;
+        /// <summary>
+        /// Puts the unit's view there, once it has one.
+        /// </summary>
+        public Vector3 LocalPosition
+        {
+            set
+            {
+                if (Binder != null)
+                {
+                    Binder.transform.localPosition = value;
+                }
+            }
+        }
         public int MpMax;
         /// <summary>
         /// Assigning a dictionary rebuilds every effect flag from its keys alone; the byte values
