@@ -11,9 +11,9 @@ namespace Hope.Common.Code
         BattleInputStageEvent = 3,
         BattleCursorEvent = 4,
         BattleVideoEvent = 5,
-        BattleRoundStage = 6,
-        BattleInputStage = 7,
-        BattleUnits = 8,
-        BattleVideo = 9
+        BattleRoundStage = BattleRoundStageEvent,
+        BattleInputStage = BattleInputStageEvent,
+        BattleUnits = BattleCursorEvent,
+        BattleVideo = BattleVideoEvent
     }
 }
