@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Doozy.Engine.UI;
+using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Peppermint.DataBinding;
@@ -23,6 +25,23 @@ public class BattleCharacterSkill : BindableMonoBehaviour
     private void Awake()
     {
         Instance = this;
+        // The reply to the GetSkillList request that LoadBattleSkill sends when the view shows.
+        NetworkFactory.AddResponseListener(OperationCode.GetSkillList, OnGetSkillList);
+    }
+
+    private void OnDestroy()
+    {
+        NetworkFactory.RemoveResponseListener(OperationCode.GetSkillList, OnGetSkillList);
+    }
+
+    /// <summary>
+    /// The reply holds the current MP under key 1, the maximum under key 2 and the skill list under
+    /// key 3, in the order SetSkillInfo takes them.
+    /// </summary>
+    private void OnGetSkillList(ExitGames.Client.Photon.OperationResponse response)
+    {
+        var p = response.Parameters;
+        SetSkillInfo((int)p[1], (int)p[2], ((IList)p[3]).Cast<Dictionary<byte, object>>().ToList());
     }
 
     public int CurrentMp
@@ -96,14 +115,14 @@ public class BattleCharacterSkill : BindableMonoBehaviour
 
 
         /// <summary>
-        /// consume is never stored, so Consume stays 0. If no meta entry matches skillId, _skill is
-        /// null and reading Icon throws.
+        /// If no meta entry matches skillId, _skill is null and reading Icon throws.
         /// </summary>
         public ItemViewModel(int skillId, int consume)
         {
             _skill = MetaTable<BattleInstructionObject>.ItemList.FirstOrDefault(p => p.Id == skillId);
             ClickCommand = new DelegateCommand(OnClick);
             Sprite = _skill.Icon;
+            Consume = consume;
         }
 
         private void OnClick()

@@ -56,9 +56,7 @@ public class BattleProps : BindableMonoBehaviour
             var Id = (ObjectId)data[1];
             var propmetaId = (int)data[2];
             var amount = (int)data[3];
-            // The meta id is used as a list index, so it must lie within the meta table's range or
-            // this throws.
-            var meta = MetaTable<PropObject>.ItemList[propmetaId];
+            var meta = MetaTable<PropObject>.ItemList.Find(p => p.Id == propmetaId);
 
             var model = new ItemViewModel { Id = Id, Icon = "", Amount = amount, Tag = "", };
             // The lambda captures this iteration's model, so each button reports its own item.
