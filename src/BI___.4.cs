@@ -61,6 +61,7 @@ public class BI_技能 : BattleInstruction
         public ItemViewModel(SpellObject spellObject, int consume)
         {
             Spell = spellObject;
+            Consume = consume;
             ClickCommand = new DelegateCommand(OnClick);
             Sprite = Spell.Icon;
             Debug.LogFormat("load skill " + Sprite);
@@ -114,6 +115,9 @@ public class BI_技能 : BattleInstruction
 
     void Awake()
     {
+        Instance = this;
+        vm = new 技能视图();
+        BindingHelper.AddSource("技能视图", vm);
     }
 
     // Use this for initialization

@@ -216,10 +216,12 @@ public class 战斗界面 : BindableMonoBehaviour
 
     public void SetFunctionId(object fid)
     {
+        _functionId = fid;
     }
 
     public void SetTarget(BattleUnitId id)
     {
+        _targetUnitId = id;
     }
 
     /// <summary>
