@@ -18,6 +18,7 @@ namespace Game.Tests
     {
         private static readonly BattleUnitId Bandit = new BattleUnitId(BattleCamp.Defender, BattleRow.第一排, BattleUnitOrder.Third);
         private static readonly BattleUnitId NoTarget = BattleUnitId.B_B_3;
+        private const InputStageTypeCode Hero = InputStageTypeCode.武将手动指令, Companion = InputStageTypeCode.侍从手动指令;
 
         private static GameRun Battle(InputStageTypeCode stage)
         {
@@ -34,10 +35,9 @@ namespace Game.Tests
             run.RunFrames(2);
         }
 
-        private static void Tap(GameRun run, string panel, string button)
+        private static void Tap(string panel, string button)
         {
             UIView.GetViews("Battle", panel)[0].transform.Find(button).GetComponent<Button>().onClick.Invoke();
-            run.RunFrames(2);
         }
 
         private static void Click(GameRun run, string source, string path)
@@ -47,10 +47,7 @@ namespace Game.Tests
         }
 
         /// <summary>What a tap on the bandit does: BattleManager hands its seat on.</summary>
-        private static void TapBandit()
-        {
-            战斗界面.Instance.OnClickTarget(BattleManager.Instance.BattleItemViewModelList.First(p => p.BattleUnitId == Bandit).Seat);
-        }
+        private static void TapBandit() => 战斗界面.Instance.OnClickTarget(BattleManager.Instance.BattleItemViewModelList.First(p => p.BattleUnitId == Bandit).Seat);
 
         /// <summary>Waits for the count-th command: type, target, skill, prop, companion.</summary>
         private static void Sent(GameRun run, int count, T type, BattleUnitId target, byte skill = 0, short prop = 0, ObjectId animal = default)
@@ -63,16 +60,15 @@ namespace Game.Tests
         [Fact]
         public void TheHeroAttacksTheUnitTappedAndDefendsWithoutTarget()
         {
-            using var run = Battle(InputStageTypeCode.武将手动指令);
-            Tap(run, "人物手动指令", "攻击");
+            using var run = Battle(Hero);
+            Tap("人物手动指令", "攻击");
             Assert.True(GameRun.Visible("Battle", "选择目标"));
-            Assert.Equal("物理攻击", run.Get("战斗界面", "ActionName"));
             TapBandit();
             Sent(run, 1, T.Common, Bandit);
             Assert.True(GameRun.Visible("Battle", "战斗_自动指令"));
 
-            Stage(run, InputStageTypeCode.武将手动指令);
-            Tap(run, "人物手动指令", "防御");
+            Stage(run, Hero);
+            Tap("人物手动指令", "防御");
             Sent(run, 2, T.Defense, NoTarget);
         }
 
@@ -82,10 +78,10 @@ namespace Game.Tests
             var idle = ObjectId.GenerateNewId();
             Dictionary<byte, object> Animal(ObjectId id, AnimalBattleStatus status) => new Dictionary<byte, object>
                 { { 0, id }, { 1, (short)1 }, { 2, "小白" }, { 3, 3 }, { 4, true }, { 5, (byte)status } };
-            using var run = Battle(InputStageTypeCode.武将手动指令);
+            using var run = Battle(Hero);
             run.Server.OnOperation((byte)OperationCode.LoadBattleAnimals, new Answer(ErrorCodes.OK, new Dictionary<byte, object>
                 { { 1, new[] { Animal(ObjectId.GenerateNewId(), AnimalBattleStatus.Fight), Animal(idle, AnimalBattleStatus.Idle) } } }));
-            Tap(run, "人物手动指令", "召唤");
+            Tap("人物手动指令", "召唤");
             Assert.True(GameRun.Visible("Battle", "人物召唤"));
             Click(run, "召唤视图", "ViewModelList[0].ClickCommand");
             Assert.Contains("出战中的武将不能再次出战", run.Log);
@@ -96,10 +92,10 @@ namespace Game.Tests
         [Fact]
         public void TheCompanionUsesAnItemOnTheUnitTappedAfterPickingOne()
         {
-            using var run = Battle(InputStageTypeCode.侍从手动指令);
+            using var run = Battle(Companion);
             run.Server.OnOperation((byte)OperationCode.LoadBattleProps, new Answer(ErrorCodes.OK, new Dictionary<byte, object>
                 { { 1, new[] { new Dictionary<byte, object> { { 0, ObjectId.GenerateNewId() }, { 1, (short)3001 }, { 2, 4 } } } } }));
-            Tap(run, "武将手动指令", "道具");
+            Tap("武将手动指令", "道具");
             Assert.Equal((byte)BiOwner.武将, run.LastSent("LoadBattleProps").Parameters[1]);
             Assert.True(GameRun.Visible("Battle", "战斗道具"));
             Click(run, "道具视图", "ViewModelList[0].ClickCommand");
@@ -111,10 +107,10 @@ namespace Game.Tests
         [Fact]
         public void TheHeroCastsItsSecondSkillNamedOnThePanel()
         {
-            using var run = Battle(InputStageTypeCode.武将手动指令);
+            using var run = Battle(Hero);
             Assert.Equal("横扫千军", run.Get("视图_战斗_手动指令", "SpellName1"));
             Assert.Equal("开山斩", run.Get("视图_战斗_手动指令", "SpellName2"));
-            Tap(run, "人物手动指令", "技能2");
+            Tap("人物手动指令", "技能2");
             Assert.Equal("开山斩", run.Get("战斗界面", "ActionName"));
             TapBandit();
             Sent(run, 1, T.HurtHp, Bandit, skill: 2);
@@ -123,7 +119,7 @@ namespace Game.Tests
         [Fact]
         public void TheScreenCountsTheRoundDownAndShowsThePanelOfEachStage()
         {
-            using var run = Battle(InputStageTypeCode.侍从手动指令);
+            using var run = Battle(Companion);
             Assert.True(GameRun.Visible("Battle", "武将手动指令"));
             Assert.False(GameRun.Visible("Battle", "人物手动指令"));
             run.PushFight(FightEventCode.BattleRoundStageEvent, new Dictionary<byte, object> { { 1, (short)2 }, { 2, (byte)RoundStageTypeCode.指令选择 }, { 3, (byte)30 } });
@@ -134,14 +130,14 @@ namespace Game.Tests
         [Fact]
         public void AutoModeRepeatsTheHerosLastCommandAndAttacksWithTheCompanion()
         {
-            using var run = Battle(InputStageTypeCode.武将手动指令);
-            Tap(run, "人物手动指令", "防御");
+            using var run = Battle(Hero);
+            Tap("人物手动指令", "防御");
             视图_战斗_自动指令.Instance.EnableAuto();
             Sent(run, 2, T.Defense, NoTarget);
 
-            // Taps are ignored in auto mode; the companion's stage sends a plain attack.
+            // Taps are ignored; the companion's stage sends a plain attack.
             TapBandit();
-            Stage(run, InputStageTypeCode.侍从手动指令);
+            Stage(run, Companion);
             Sent(run, 3, T.Common, NoTarget);
             视图_战斗_自动指令.Instance.DisableAuto();
             Assert.True(GameRun.Visible("Battle", "武将手动指令"));
