@@ -84,11 +84,11 @@ namespace Game.Tests
 
             // The item's meta row is found by its id, not by its place in the table.
             var item = ObjectId.GenerateNewId();
-            BattleProps.Instance.SetPropInfo(new List<Dictionary<byte, object>> { new Dictionary<byte, object> { { 1, item }, { 2, 900 }, { 3, 5 } } });
+            BattleProps.Instance.SetPropInfo(new List<Dictionary<byte, object>> { new Dictionary<byte, object> { { 1, item }, { 2, 3001 }, { 3, 5 } } });
             var prop = Assert.Single(BattleProps.Instance.ViewModelList);
-            Assert.Equal(("金疮药", 5), (prop.Name, prop.Amount));
+            Assert.Equal(("金创药", 5), (prop.Name, prop.Amount));
             prop.ClickCommand.Execute();
-            Assert.Equal(("金疮药", "选择目标"), (BattleViewModel.Instance.ActionName, Node()));
+            Assert.Equal(("金创药", "选择目标"), (BattleViewModel.Instance.ActionName, Node()));
             BattleViewModel.Instance.GoBackCommand.Execute();
             Assert.Equal("战斗指令", Node());
 
