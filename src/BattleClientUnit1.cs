@@ -63,7 +63,8 @@ public class BattleClientUnit1 : MonoBehaviour
     private List<GameObject> buffGameObjectList = new List<GameObject>();
     public ClientUnitBuff 灼烧 = new ClientUnitBuff();
     /// <summary>
-    /// Assigning Buffs destroys the previously attached buff objects, then handles each entry.
+    /// Assigning Buffs destroys the previously attached buff objects, then flames the weapon for a
+    /// 灼烧 entry.
     /// </summary>
     public Dictionary<byte, byte> Buffs
     {
@@ -76,22 +77,21 @@ public class BattleClientUnit1 : MonoBehaviour
             {
                 Destroy(go);
             }
+            if (灼烧.BuffInstance != null)
+            {
+                foreach (var item in 灼烧.BuffInstance.ToList())
+                {
+                    Destroy(item);
+                    灼烧.BuffInstance.Remove(item);
+                }
+            }
 
             //添加buff到game Object当中，
             foreach (var kv in buffs)
             {
                 //灼烧作为状态比较特殊，不能作为血条的状态，因为会和中毒的特效冲突
                 //暂时为了让用户知道灼烧，会作为武器的火焰添加
-                if (灼烧.BuffInstance != null)
-                {
-                    foreach (var item in 灼烧.BuffInstance.ToList())
-                    {
-                        Destroy(item);
-                        灼烧.BuffInstance.Remove(item);
-                    }
-                }
-                
-                if (ModelBox.MeshRenderers != null)
+                if (ModelBox.MeshRenderers != null && (BattleBuffType)kv.Key == BattleBuffType.灼烧)
                 {
                     // The flame is parented to the first mesh renderer, which is treated as the
                     // weapon.

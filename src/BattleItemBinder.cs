@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts;
 using Assets.Scripts.视图;
 using Peppermint.DataBinding;
 using UnityEngine;
@@ -14,13 +15,29 @@ public class BattleItemBinder : MonoBehaviour
 {
     public CharacterModelBox ModelBox;
     public BattleItemViewModel ViewModel;
+    public Vector3 NameOffset = new Vector3(0, 0.6f, 0);
+    public Vector3 BarOffset = new Vector3(0, 0.3f, 0);
 
     private IDataContext dataContext;
     private List<IBinding> bindingList;
+    private BattleUnitBarViewModel.ItemViewModel barVm;
+
+    /// <summary>
+    /// The unit's bars follow its HpBar and MpBar once they stand over its head.
+    /// </summary>
+    public float HpBar
+    {
+        set { barVm?.SetHpBar(value); }
+    }
+
+    public float MpBar
+    {
+        set { barVm?.SetMpBar(value); }
+    }
 
     /// <summary>
     /// The unit stands on its seat and loads its model, facing the unit's angle; then the unit
-    /// holds this binder and the model.
+    /// holds this binder and the model, and its name and bars stand over its head.
     /// </summary>
     public BattleItemViewModel Unit
     {
@@ -35,13 +52,18 @@ public class BattleItemBinder : MonoBehaviour
     void Start()
     {
         ModelBox = GetComponent<CharacterModelBox>();
-        bindingList = new List<IBinding> { new Binding("ViewModel", this, "Unit") };
+        bindingList = new List<IBinding> { new Binding("ViewModel", this, "Unit"), new Binding("HpBar", this, "HpBar"), new Binding("MpBar", this, "MpBar") };
         BindingUtility.AddBinding(bindingList, transform, out dataContext);
     }
 
     void OnDestroy()
     {
         BindingUtility.RemoveBinding(bindingList, dataContext);
+        if (barVm != null)
+        {
+            BattleNameViewModel.UnBind(ModelBox.Header);
+            BattleUnitBarViewModel.UnBind(ModelBox.Header);
+        }
     }
 
     private IEnumerator LoadModelAsync(BattleItemViewModel vm)
@@ -62,5 +84,9 @@ public class BattleItemBinder : MonoBehaviour
         ModelBox.Model.ModelMeta = vm.Meta;
         ModelBox.Model.SetAngle(vm.Angle, true);
         vm.SetModelReady(this);
+        BattleNameViewModel.Bind(ModelBox.Header, NameOffset).SetName(vm.MmoName, Color.white);
+        barVm = BattleUnitBarViewModel.Bind(ModelBox.Header, BarOffset);
+        barVm.SetHpBar(vm.HpBar);
+        barVm.SetMpBar(vm.MpBar);
     }
 }

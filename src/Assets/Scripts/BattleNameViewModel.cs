@@ -192,9 +192,11 @@ namespace Assets.Scripts
 
         private IEnumerator BindMountPoint(Transform mountPoint, ItemViewModel vm, Vector3 offset)
         {
-            // Waits until the end of the frame, so WorldTargetBinder must be assigned by then. The
-            // object takes MmoName as it is at that moment, and a later SetName does not rename
-            // it.
+            // The item's view, made when it was listed, follows the mount point from now on.
+            vm.WorldTargetBinder = WorldTargetBinder.Pin(transform, vm, mountPoint, offset);
+            vm.Transform = vm.WorldTargetBinder.GetComponent<RectTransform>();
+            // The object takes MmoName as it is at the end of the frame, and a later SetName does
+            // not rename it.
             yield return new WaitForEndOfFrame();
 
             vm.WorldTargetBinder.gameObject.name = vm.MmoName;

@@ -165,7 +165,9 @@ namespace Assets.Scripts
 
         private IEnumerator BindMountPoint(Transform mountPoint, ItemViewModel vm, Vector3 offset)
         {
-            // Only waits for the end of the frame and changes nothing.
+            // The item's view, made when it was listed, follows the mount point from now on.
+            vm.WorldTargetBinder = WorldTargetBinder.Pin(transform, vm, mountPoint, offset);
+            vm.Transform = vm.WorldTargetBinder.GetComponent<RectTransform>();
             yield return new WaitForEndOfFrame();
         }
     }

@@ -143,9 +143,19 @@ namespace Assets.Scripts.视图
         public ObservableList<HeaderMessageTextItemViewModel> UserMessageList { get; set; } =
             new ObservableList<HeaderMessageTextItemViewModel>();
 
+        /// <summary>
+        /// Shows the critical-hit effect 0.6 over the unit's head once it has loaded, as
+        /// BattleClientUnit1.暴击 does; the effect removes itself.
+        /// </summary>
         public void 暴击()
         {
-            
+            UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("特效/暴击.prefab").Completed += (obj) =>
+            {
+                var t = obj.Result;
+                var flame = GameObject.Instantiate(t, Binder.ModelBox.Header, true);
+                flame.transform.localPosition = new Vector3(0, 0.6f, 0);
+                flame.transform.localRotation = t.transform.rotation;
+            };
         }
         /// <summary>
         /// Message entries use fixed byte keys: 1 holds the text, 2 the ClientMessageStyle, and 3
