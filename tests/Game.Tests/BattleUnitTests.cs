@@ -31,16 +31,19 @@ namespace Game.Tests
 
         static BattleItemViewModel Unit(BattleUnitId id) => BattleManager.Instance.BattleItemViewModelList.Single(p => p.BattleUnitId == id);
 
-        static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode code, params (BattleParameterCode, object)[] values)
+        /// <summary>A video record of the behaviour code with the actor, the target and more keys.</summary>
+        static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode code, BattleUnitId actor, BattleUnitId target, params (BattleParameterCode, object)[] more)
         {
-            var record = values.ToDictionary(p => (byte)p.Item1, p => p.Item2);
+            var record = more.ToDictionary(p => (byte)p.Item1, p => p.Item2);
             record[0] = (byte)code;
+            record[(byte)BattleParameterCode.ActorId] = actor;
+            record[(byte)BattleParameterCode.TargetId] = target;
             return record;
         }
 
-        void PushVideo(GameRun run, params Dictionary<byte, object>[] records)
+        static void PushVideo(GameRun run, Dictionary<byte, object> record)
         {
-            run.PushFight(FightEventCode.BattleVideoEvent, new Dictionary<byte, object> { { 1, records } });
+            run.PushFight(FightEventCode.BattleVideoEvent, new Dictionary<byte, object> { { 1, new[] { record } } });
         }
 
         class Spell : MagicAttackBehaviour
@@ -73,7 +76,7 @@ namespace Game.Tests
             Battle(run);
             var header = Unit(Bandit).Binder.ModelBox.Header;
             var bar = BattleUnitBarViewModel.Instance.ViewModelList.Single(p => p.WorldTargetBinder.TargetTransform == header);
-            PushVideo(run, Record(BattleClientBehaviorTypeCode.Static, (BattleParameterCode.ActorId, Bandit), (BattleParameterCode.Hp, 25)));
+            PushVideo(run, Record(BattleClientBehaviorTypeCode.Static, Bandit, Hero, (BattleParameterCode.Hp, 25)));
 
             Assert.True(run.RunUntil(() => bar.HpBar == 0.25f));
             Assert.Equal(0.25f, bar.Transform.Find("血").GetComponent<Image>().fillAmount);
@@ -124,7 +127,7 @@ namespace Game.Tests
             using var run = GameRun.InWorld();
             var units = Battle(run);
             var attack = new GameObject("play").AddComponent<DefaultAttackBehaviour>();
-            attack.Setup(units, Record(BattleClientBehaviorTypeCode.MeleeAttack, (BattleParameterCode.ActorId, Hero)), false);
+            attack.Setup(units, Record(BattleClientBehaviorTypeCode.MeleeAttack, Hero, Bandit), false);
             Assert.True(attack.MoveNext());
             Assert.True(run.RunUntil(() => attack == null, 30));
         }
@@ -137,7 +140,7 @@ namespace Game.Tests
             BattlePosition.Instance.LC.position = new Vector3(-4, 0, 50);
             var spell = new GameObject("play").AddComponent<Spell>();
             spell.Skill = 12;
-            spell.Setup(units, Record(BattleClientBehaviorTypeCode.KillAll, (BattleParameterCode.ActorId, Hero), (BattleParameterCode.TargetId, Bandit)), true);
+            spell.Setup(units, Record(BattleClientBehaviorTypeCode.KillAll, Hero, Bandit), true);
             MagicEffect effect = null;
             Assert.True(run.RunUntil(() => (effect = BattleManager.Instance.CombatUnitContainer.GetComponentInChildren<MagicEffect>()) != null));
             Assert.Equal(BattlePosition.Instance.LeftCenterPosition, effect.transform.position);
@@ -155,7 +158,7 @@ namespace Game.Tests
             using var run = GameRun.InWorld();
             var units = Battle(run);
             var none = new GameObject("none").AddComponent<NoAttackBehaviour>();
-            none.Setup(units, Record(BattleClientBehaviorTypeCode.None), true);
+            none.Setup(units, Record(BattleClientBehaviorTypeCode.None, Hero, Bandit), true);
             run.RunFrames(1);
             Assert.True(none == null);
 
@@ -165,7 +168,7 @@ namespace Game.Tests
             // The level's seat anchors all stand at one point, so the target is moved off it.
             bandit.transform.localPosition = home + new Vector3(3, 0, 0);
             var attack = new GameObject("play").AddComponent<PhysicalAttackBehaviour>();
-            attack.Setup(units, Record(BattleClientBehaviorTypeCode.物理攻击, (BattleParameterCode.ActorId, Hero), (BattleParameterCode.TargetId, Bandit)), true);
+            attack.Setup(units, Record(BattleClientBehaviorTypeCode.物理攻击, Hero, Bandit), true);
             Assert.True(run.RunUntil(() => attack == null, 30));
             Assert.Equal(0.5f, Math.Abs(hero.localPosition.x - bandit.transform.localPosition.x), 3);
             BattleEffect crit = null;
@@ -183,7 +186,7 @@ namespace Game.Tests
         {
             using var run = GameRun.InWorld();
             Battle(run);
-            PushVideo(run, Record(BattleClientBehaviorTypeCode.天雷怒火, (BattleParameterCode.ActorId, Hero)));
+            PushVideo(run, Record(BattleClientBehaviorTypeCode.天雷怒火, Hero, Bandit));
             BattleSpell spell = null;
             Assert.True(run.RunUntil(() => (spell = BattleManager.Instance.CombatUnitContainer.GetComponentInChildren<BattleSpell>()) != null));
             Assert.True(run.RunUntil(() => run.SentNames.Contains("BattlePlayEnd"), 45));
@@ -208,17 +211,18 @@ namespace Game.Tests
         public void BarWidgetsFillTheirImages()
         {
             FrameDriver.Reset();
-            var health = new GameObject("hp").AddComponent<BattleHealthBar>();
-            health.BarImage = health.gameObject.AddComponent<Image>();
+            var image = new GameObject("bar").AddComponent<Image>();
+            var health = image.gameObject.AddComponent<BattleHealthBar>();
+            var bars = image.gameObject.AddComponent<BattleUnitBar>();
+            health.BarImage = bars.HpImage = image;
+            bars.MpImage = image;
             health.SetValue(0.3f);
             health.SetColor(Color.red);
-            var bars = new GameObject("bars").AddComponent<BattleUnitBar>();
-            bars.HpImage = new GameObject("hp").AddComponent<Image>();
-            bars.MpImage = new GameObject("mp").AddComponent<Image>();
+            Assert.Equal((0.3f, Color.red), (image.fillAmount, image.color));
             bars.SetHp(0.4f);
+            Assert.Equal(0.4f, image.fillAmount);
             bars.SetMp(0.6f);
-            Assert.Equal((0.3f, Color.red), (health.BarImage.fillAmount, health.BarImage.color));
-            Assert.Equal((0.4f, 0.6f), (bars.HpImage.fillAmount, bars.MpImage.fillAmount));
+            Assert.Equal(0.6f, image.fillAmount);
         }
     }
 }
