@@ -46,6 +46,7 @@ namespace Game.Tests
             run.PushFight(FightEventCode.BattleVideoEvent, new Dictionary<byte, object> { { 1, new[] { record } } });
         }
 
+        /// <summary>The legacy magic attack with the skill that its old caller would have set.</summary>
         class Spell : MagicAttackBehaviour
         {
             public int Skill { set { FunctionId = value; } }
