@@ -16,15 +16,13 @@ namespace Game.Tests
     /// <summary>The battle command panels, their commands, the battle screen and auto mode.</summary>
     public class BattleCommandTests
     {
-        private static readonly BattleUnitId Bandit = new BattleUnitId(BattleCamp.Defender, BattleRow.第一排, BattleUnitOrder.Third);
+        private static readonly BattleUnitId Bandit = BattleTests.Bandit;
         private static readonly BattleUnitId NoTarget = BattleUnitId.B_B_3;
         private const InputStageTypeCode Hero = InputStageTypeCode.武将手动指令, Companion = InputStageTypeCode.侍从手动指令;
 
         private static GameRun Battle(InputStageTypeCode stage)
         {
-            var run = GameRun.InWorld();
-            run.StartBattle(GameRun.Fighter(BattleCamp.Attacker, BattleUnitOrder.Third, "李逍遥"),
-                GameRun.Fighter(BattleCamp.Defender, BattleUnitOrder.Third, "山贼"));
+            var run = BattleTests.InBattle();
             Stage(run, stage);
             return run;
         }

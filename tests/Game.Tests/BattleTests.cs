@@ -11,10 +11,10 @@ namespace Game.Tests
 {
     public class BattleTests
     {
-        private static readonly BattleUnitId Hero = new BattleUnitId(BattleCamp.Attacker, BattleRow.第一排, BattleUnitOrder.Third);
-        private static readonly BattleUnitId Bandit = new BattleUnitId(BattleCamp.Defender, BattleRow.第一排, BattleUnitOrder.Third);
+        internal static readonly BattleUnitId Hero = new BattleUnitId(BattleCamp.Attacker, BattleRow.第一排, BattleUnitOrder.Third);
+        internal static readonly BattleUnitId Bandit = new BattleUnitId(BattleCamp.Defender, BattleRow.第一排, BattleUnitOrder.Third);
 
-        private static GameRun InBattle()
+        internal static GameRun InBattle()
         {
             var run = GameRun.InWorld();
             run.StartBattle(GameRun.Fighter(BattleCamp.Attacker, BattleUnitOrder.Third, "李逍遥"),
@@ -25,9 +25,9 @@ namespace Game.Tests
 
         private static IList<BattleItemViewModel> Units => BattleManager.Instance.BattleItemViewModelList;
 
-        private static BattleItemViewModel Unit(BattleUnitId id) => Units.First(p => p.BattleUnitId == id);
+        internal static BattleItemViewModel Unit(BattleUnitId id) => Units.First(p => p.BattleUnitId == id);
 
-        private static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode type, BattleUnitId actor, params (BattleParameterCode, object)[] values)
+        internal static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode type, BattleUnitId actor, params (BattleParameterCode, object)[] values)
         {
             var record = new Dictionary<byte, object> { { 0, (byte)type }, { (byte)BattleParameterCode.ActorId, actor } };
             foreach (var (key, value) in values)
@@ -37,7 +37,7 @@ namespace Game.Tests
             return record;
         }
 
-        private static void PlayVideo(GameRun run, params Dictionary<byte, object>[] records)
+        internal static void PlayVideo(GameRun run, params Dictionary<byte, object>[] records)
         {
             var ends = run.SentNames.Count(p => p == "BattlePlayEnd");
             run.PushFight(FightEventCode.BattleVideoEvent, new Dictionary<byte, object> { { 1, records } });

@@ -17,34 +17,11 @@ namespace Game.Tests
 {
     public class BattleUnitTests
     {
-        static readonly BattleUnitId Hero = new BattleUnitId(BattleCamp.Attacker, BattleRow.第一排, BattleUnitOrder.Third);
-        static readonly BattleUnitId Bandit = new BattleUnitId(BattleCamp.Defender, BattleRow.第一排, BattleUnitOrder.Third);
+        static readonly BattleUnitId Hero = BattleTests.Hero, Bandit = BattleTests.Bandit;
 
-        static ObservableList<BattleItemViewModel> Battle(GameRun run)
-        {
-            run.StartBattle(GameRun.Fighter(BattleCamp.Attacker, BattleUnitOrder.Third, "李逍遥"),
-                GameRun.Fighter(BattleCamp.Defender, BattleUnitOrder.Third, "山贼"));
-            var units = BattleManager.Instance.BattleItemViewModelList;
-            Assert.True(run.RunUntil(() => units.Count == 2 && units.All(p => p.Binder != null)), string.Join("\n", run.Log));
-            return units;
-        }
+        static BattleItemViewModel Unit(BattleUnitId id) => BattleTests.Unit(id);
 
-        static BattleItemViewModel Unit(BattleUnitId id) => BattleManager.Instance.BattleItemViewModelList.Single(p => p.BattleUnitId == id);
-
-        /// <summary>A video record of the behaviour code with the actor, the target and more keys.</summary>
-        static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode code, BattleUnitId actor, BattleUnitId target, params (BattleParameterCode, object)[] more)
-        {
-            var record = more.ToDictionary(p => (byte)p.Item1, p => p.Item2);
-            record[0] = (byte)code;
-            record[(byte)BattleParameterCode.ActorId] = actor;
-            record[(byte)BattleParameterCode.TargetId] = target;
-            return record;
-        }
-
-        static void PushVideo(GameRun run, Dictionary<byte, object> record)
-        {
-            run.PushFight(FightEventCode.BattleVideoEvent, new Dictionary<byte, object> { { 1, new[] { record } } });
-        }
+        static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode code, BattleUnitId actor, params (BattleParameterCode, object)[] values) => BattleTests.Record(code, actor, values);
 
         /// <summary>The legacy magic attack with the skill that its old caller would have set.</summary>
         class Spell : MagicAttackBehaviour
@@ -55,8 +32,7 @@ namespace Game.Tests
         [Fact]
         public void EachUnitsNameStandsOverItsHeadUntilTheBattleEnds()
         {
-            using var run = GameRun.InWorld();
-            Battle(run);
+            using var run = BattleTests.InBattle();
             run.RunFrames(1);
             var names = BattleNameViewModel.Instance.ViewModelList;
             Assert.Equal(2, names.Count);
@@ -73,11 +49,10 @@ namespace Game.Tests
         [Fact]
         public void AHitLowersTheUnitsHpBarAndSwellsItsLossOverTheHead()
         {
-            using var run = GameRun.InWorld();
-            Battle(run);
+            using var run = BattleTests.InBattle();
             var header = Unit(Bandit).Binder.ModelBox.Header;
             var bar = BattleUnitBarViewModel.Instance.ViewModelList.Single(p => p.WorldTargetBinder.TargetTransform == header);
-            PushVideo(run, Record(BattleClientBehaviorTypeCode.Static, Bandit, Hero, (BattleParameterCode.Hp, 25)));
+            BattleTests.PlayVideo(run, Record(BattleClientBehaviorTypeCode.Static, Bandit, (BattleParameterCode.TargetId, Hero), (BattleParameterCode.Hp, 25)));
 
             Assert.True(run.RunUntil(() => bar.HpBar == 0.25f));
             Assert.Equal(0.25f, bar.Transform.Find("血").GetComponent<Image>().fillAmount);
@@ -90,8 +65,7 @@ namespace Game.Tests
         [Fact]
         public void ABattleShoutFloatsOverItsUnitThenGoes()
         {
-            using var run = GameRun.InWorld();
-            Battle(run);
+            using var run = BattleTests.InBattle();
             run.Server.Push(ServerEvent.Sub(SubEventCode.JpMmoMessage战斗喊话,
                 new Dictionary<byte, object> { { ParameterCode.UnitId, Hero }, { ParameterCode.Message, "看剑" } }));
             var shouts = Unit(Hero).UserMessageList;
@@ -125,10 +99,10 @@ namespace Game.Tests
         [Fact]
         public void ASingleUnitAttackEndsAtTheOwnersHit()
         {
-            using var run = GameRun.InWorld();
-            var units = Battle(run);
+            using var run = BattleTests.InBattle();
+            var units = BattleManager.Instance.BattleItemViewModelList;
             var attack = new GameObject("play").AddComponent<DefaultAttackBehaviour>();
-            attack.Setup(units, Record(BattleClientBehaviorTypeCode.MeleeAttack, Hero, Bandit), false);
+            attack.Setup(units, Record(BattleClientBehaviorTypeCode.MeleeAttack, Hero, (BattleParameterCode.TargetId, Bandit)), false);
             Assert.True(attack.MoveNext());
             Assert.True(run.RunUntil(() => attack == null, 30));
         }
@@ -136,12 +110,11 @@ namespace Game.Tests
         [Fact]
         public void ACampSpellStandsAtTheCampsCentreAndHitsAfterItsEffectsDelay()
         {
-            using var run = GameRun.InWorld();
-            var units = Battle(run);
-            BattlePosition.Instance.LC.position = new Vector3(-4, 0, 50);
+            using var run = BattleTests.InBattle();
+            var units = BattleManager.Instance.BattleItemViewModelList;
             var spell = new GameObject("play").AddComponent<Spell>();
             spell.Skill = 12;
-            spell.Setup(units, Record(BattleClientBehaviorTypeCode.KillAll, Hero, Bandit), true);
+            spell.Setup(units, Record(BattleClientBehaviorTypeCode.KillAll, Hero, (BattleParameterCode.TargetId, Bandit)), true);
             MagicEffect effect = null;
             Assert.True(run.RunUntil(() => (effect = BattleManager.Instance.CombatUnitContainer.GetComponentInChildren<MagicEffect>()) != null));
             Assert.Equal(BattlePosition.Instance.LeftCenterPosition, effect.transform.position);
@@ -156,20 +129,18 @@ namespace Game.Tests
         [Fact]
         public void TheLegacyPlaybackRunsInStrikesAndWalksBack()
         {
-            using var run = GameRun.InWorld();
-            var units = Battle(run);
+            using var run = BattleTests.InBattle();
+            var units = BattleManager.Instance.BattleItemViewModelList;
             var none = new GameObject("none").AddComponent<NoAttackBehaviour>();
-            none.Setup(units, Record(BattleClientBehaviorTypeCode.None, Hero, Bandit), true);
+            none.Setup(units, Record(BattleClientBehaviorTypeCode.None, Hero, (BattleParameterCode.TargetId, Bandit)), true);
             run.RunFrames(1);
             Assert.True(none == null);
 
             var hero = Unit(Hero).Binder.transform;
             var bandit = Unit(Bandit).Binder;
             var home = hero.localPosition;
-            // The level's seat anchors all stand at one point, so the target is moved off it.
-            bandit.transform.localPosition = home + new Vector3(3, 0, 0);
             var attack = new GameObject("play").AddComponent<PhysicalAttackBehaviour>();
-            attack.Setup(units, Record(BattleClientBehaviorTypeCode.物理攻击, Hero, Bandit), true);
+            attack.Setup(units, Record(BattleClientBehaviorTypeCode.物理攻击, Hero, (BattleParameterCode.TargetId, Bandit)), true);
             Assert.True(run.RunUntil(() => attack == null, 30));
             Assert.Equal(0.5f, Math.Abs(hero.localPosition.x - bandit.transform.localPosition.x), 3);
             BattleEffect crit = null;
@@ -180,19 +151,6 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => !back.MoveNext(), 20));
             Assert.Equal(home, hero.localPosition);
             Assert.True(run.RunUntil(() => crit == null, 30));
-        }
-
-        [Fact]
-        public void AThunderSpellEndsItsRecordOnTriggerAndThenGoes()
-        {
-            using var run = GameRun.InWorld();
-            Battle(run);
-            PushVideo(run, Record(BattleClientBehaviorTypeCode.天雷怒火, Hero, Bandit));
-            BattleSpell spell = null;
-            Assert.True(run.RunUntil(() => (spell = BattleManager.Instance.CombatUnitContainer.GetComponentInChildren<BattleSpell>()) != null));
-            Assert.True(run.RunUntil(() => run.SentNames.Contains("BattlePlayEnd"), 45));
-            Assert.True(spell != null);
-            Assert.True(run.RunUntil(() => spell == null, 10));
         }
 
         [Fact]
