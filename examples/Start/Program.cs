@@ -121,8 +121,17 @@ public static class Program
         {
             return source;
         }
-        source = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(p => p.GetType().Name == name);
+        // CLASS@PATH: the component of that class on the object whose path ends with PATH.
+        var at = name.IndexOf('@');
+        var type = at < 0 ? name : name.Substring(0, at);
+        source = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(p => p.GetType().Name == type
+            && (at < 0 || PathOf(p.transform).EndsWith(name.Substring(at + 1), StringComparison.Ordinal)));
         return source ?? throw new ArgumentException("no source named " + name);
+    }
+
+    private static string PathOf(Transform transform)
+    {
+        return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
     }
 
     /// <summary>
