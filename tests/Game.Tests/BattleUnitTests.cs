@@ -12,17 +12,12 @@ using Peppermint.DataBinding;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.BattleTests;
 
 namespace Game.Tests
 {
     public class BattleUnitTests
     {
-        static readonly BattleUnitId Hero = BattleTests.Hero, Bandit = BattleTests.Bandit;
-
-        static BattleItemViewModel Unit(BattleUnitId id) => BattleTests.Unit(id);
-
-        static Dictionary<byte, object> Record(BattleClientBehaviorTypeCode code, BattleUnitId actor, params (BattleParameterCode, object)[] values) => BattleTests.Record(code, actor, values);
-
         /// <summary>The legacy magic attack with the skill that its old caller would have set.</summary>
         class Spell : MagicAttackBehaviour
         {
@@ -32,7 +27,7 @@ namespace Game.Tests
         [Fact]
         public void EachUnitsNameStandsOverItsHeadUntilTheBattleEnds()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             run.RunFrames(1);
             var names = BattleNameViewModel.Instance.ViewModelList;
             Assert.Equal(2, names.Count);
@@ -49,10 +44,10 @@ namespace Game.Tests
         [Fact]
         public void AHitLowersTheUnitsHpBarAndSwellsItsLossOverTheHead()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             var header = Unit(Bandit).Binder.ModelBox.Header;
             var bar = BattleUnitBarViewModel.Instance.ViewModelList.Single(p => p.WorldTargetBinder.TargetTransform == header);
-            BattleTests.PlayVideo(run, Record(BattleClientBehaviorTypeCode.Static, Bandit, (BattleParameterCode.TargetId, Hero), (BattleParameterCode.Hp, 25)));
+            PlayVideo(run, Record(BattleClientBehaviorTypeCode.Static, Bandit, (BattleParameterCode.TargetId, Hero), (BattleParameterCode.Hp, 25)));
 
             Assert.True(run.RunUntil(() => bar.HpBar == 0.25f));
             Assert.Equal(0.25f, bar.Transform.Find("血").GetComponent<Image>().fillAmount);
@@ -65,7 +60,7 @@ namespace Game.Tests
         [Fact]
         public void ABattleShoutFloatsOverItsUnitThenGoes()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             run.Server.Push(ServerEvent.Sub(SubEventCode.JpMmoMessage战斗喊话,
                 new Dictionary<byte, object> { { ParameterCode.UnitId, Hero }, { ParameterCode.Message, "看剑" } }));
             var shouts = Unit(Hero).UserMessageList;
@@ -99,7 +94,7 @@ namespace Game.Tests
         [Fact]
         public void ASingleUnitAttackEndsAtTheOwnersHit()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             var units = BattleManager.Instance.BattleItemViewModelList;
             var attack = new GameObject("play").AddComponent<DefaultAttackBehaviour>();
             attack.Setup(units, Record(BattleClientBehaviorTypeCode.MeleeAttack, Hero, (BattleParameterCode.TargetId, Bandit)), false);
@@ -110,7 +105,7 @@ namespace Game.Tests
         [Fact]
         public void ACampSpellStandsAtTheCampsCentreAndHitsAfterItsEffectsDelay()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             var units = BattleManager.Instance.BattleItemViewModelList;
             var spell = new GameObject("play").AddComponent<Spell>();
             spell.Skill = 12;
@@ -129,7 +124,7 @@ namespace Game.Tests
         [Fact]
         public void TheLegacyPlaybackRunsInStrikesAndWalksBack()
         {
-            using var run = BattleTests.InBattle();
+            using var run = InBattle();
             var units = BattleManager.Instance.BattleItemViewModelList;
             var none = new GameObject("none").AddComponent<NoAttackBehaviour>();
             none.Setup(units, Record(BattleClientBehaviorTypeCode.None, Hero, (BattleParameterCode.TargetId, Bandit)), true);
