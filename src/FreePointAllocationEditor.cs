@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using Hope.Common.Code;
 using Animancer;
-using Components.UIViews;
+using Components.Player.Scripts;
 using DG.Tweening;
 
-using GoTo.Scripts;
 using Hope.Common.Meta.Model;
 using Peppermint.DataBinding;
 using UnityEngine;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public class ValueEditor : MonoBehaviour
 {
-    public PlayerPointEditor playerPointEditor;
+    public FreePointAllocationEditor playerPointEditor;
     public string elementName;
     public int initPoint;
 

@@ -1,18 +1,15 @@
 using System.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using DALNETRO_Tools;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using TMPro;
-using 梦回仙境.UnityPlugins;
 using Hope.Common.Model;
 using System.Linq;
 using UnityEngine;
-using VRTK.Examples;
 using Assets.Scripts.视图;
 
 /// <summary>

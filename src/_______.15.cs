@@ -4,7 +4,6 @@ using Peppermint.DataBinding;
 using System.Linq;
 using MongoDB.Bson;
 using UnityEngine.UI;
-using static Assets.Scripts.Utils.StrConst;
 using System;
 using Hope.Common.Model;
 using System.Collections;

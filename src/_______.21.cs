@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;

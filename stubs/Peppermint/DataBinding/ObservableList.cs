@@ -98,6 +98,14 @@ namespace Peppermint.DataBinding
             Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, _items.Count - 1));
         }
 
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
+
         public void Insert(int index, T item)
         {
             _items.Insert(index, item);

@@ -11,6 +11,10 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
+    public class RenderTexture : Texture
+    {
+    }
+
     public enum TextureFormat
     {
         RGB24 = 3,

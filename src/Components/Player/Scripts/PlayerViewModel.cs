@@ -1,13 +1,8 @@
-using Constant;
-using ET.Client;
-using Game.Event;
-using GameScript.Components.Battle.Scripts;
 using Peppermint.DataBinding;
 using UnityEngine.Events;
 using Doozy.Engine;
 using Doozy.Engine.UI;
 using Hope.Client;
-using Hope.Common.Battle;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;

@@ -11,5 +11,9 @@ namespace Hope.Common.Model
         [NetworkDataMember(Code = 2)] public int HpMax { get; set; }
         [NetworkDataMember(Code = 3)] public int Mp { get; set; }
         [NetworkDataMember(Code = 4)] public int MpMax { get; set; }
+        [NetworkDataMember(Code = 5)] public int Ap { get; set; }
+        [NetworkDataMember(Code = 6)] public int Sp { get; set; }
+        [NetworkDataMember(Code = 7)] public int Df { get; set; }
+        [NetworkDataMember(Code = 8)] public int Mf { get; set; }
     }
 }

@@ -10,6 +10,7 @@ namespace Hope.Common.Meta.Model
     {
         public int Id { get; set; }
         public int ModelId { get; set; }
+        public CountryTypeCode Country { get; set; }
 
         /// <summary>
         /// The ModelObject row with ModelId, or null.

@@ -34,6 +34,19 @@ namespace Hope.Common.Meta.Model
         [JsonIgnore]
         public SpellObject Skill1 => MetaTable<SpellObject>.ItemList.FirstOrDefault(p => p.Id == Skill1Id);
 
+        /// <summary>
+        /// The attributes that the four point totals give: each Hp point 10 health, each Mp point
+        /// 10 mana, each Ap point 2 attack power and each Sp point 2 defence.
+        /// </summary>
+        public static void CalculateAttribute(int hpPoint, int mpPoint, int apPoint, int spPoint,
+            out int health, out int mana, out int attackPower, out int def)
+        {
+            health = hpPoint * 10;
+            mana = mpPoint * 10;
+            attackPower = apPoint * 2;
+            def = spPoint * 2;
+        }
+
         [JsonIgnore]
         public SpellObject Skill2 => MetaTable<SpellObject>.ItemList.FirstOrDefault(p => p.Id == Skill2Id);
     }

@@ -20,6 +20,8 @@ namespace Hope.Common.Meta.Model
         /// </summary>
         public string IconPrefab { get; set; }
 
+        public string BodySprite { get; set; }
+
         /// <summary>
         /// Degrees added to the facing angle, for models drawn turned.
         /// </summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Hope.Common.Meta.Model
 {
     /// <summary>
@@ -13,5 +15,21 @@ namespace Hope.Common.Meta.Model
         /// Name of the item's icon sprite.
         /// </summary>
         public string Icon { get; set; }
+
+        public string DisplayName { get; set; }
+        public string Category1 { get; set; }
+
+        /// <summary>
+        /// What the prop is used as: 神兵, 仙器, 普通装备 or another kind.
+        /// </summary>
+        public string FunctionTypeName { get; set; }
+
+        /// <summary>
+        /// How many fit in one bag slot.
+        /// </summary>
+        public int Stack { get; set; }
+
+        public List<PropMenuCode> ActionCodes { get; set; } = new List<PropMenuCode>();
+        public List<PropFromItem> FromItems { get; set; } = new List<PropFromItem>();
     }
 }

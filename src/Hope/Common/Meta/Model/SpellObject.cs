@@ -14,5 +14,7 @@ namespace Hope.Common.Meta.Model
         /// Description of the skill at level 1.
         /// </summary>
         public string Level1 { get; set; }
+        public string Level2 { get; set; }
+        public string Level3 { get; set; }
     }
 }
