@@ -158,7 +158,7 @@ public class 视图_道具实例详情 : BaseViewModel<视图_道具实例详情
 
     protected override void OnShowStart()
     {
-        // The id is sent when showing starts; Show assigns it after this call.
+        // The id is sent when showing starts; Show assigns it before showing.
         NetworkFactory.SendOperationEvent(OperationEventCode.道具属性_请求静态信息, new object[] { _id });
     }
 
@@ -185,15 +185,15 @@ public class 视图_道具实例详情 : BaseViewModel<视图_道具实例详情
     }
 
     /// <summary>
-    /// Show is called before the id and the other fields are set, so anything that runs during
-    /// OnShowStart uses the id from the previous call.
+    /// The id is set before showing, so OnShowStart asks for this item's static info; the other
+    /// fields are filled after.
     /// </summary>
     public static void Show(ObjectId id, PropObject meta, ObjectId animalId)
     {
         Instance._meta = meta;
         Instance._animalId = animalId;
-        Instance.View.Show();
         Instance._id = id;
+        Instance.View.Show();
         Instance.EquipmentName = meta.DisplayName;
         Instance.StaticContent = meta.Desc;
         Instance.DynamicContent = "";

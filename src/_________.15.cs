@@ -169,6 +169,7 @@ public class 视图_道具静态详情 : BaseViewModel<视图_道具静态详情
         Instance.Sprite = meta.Icon;
         Instance.BaseGain.Clear();
         Instance.FromItemList.Clear();
+        Instance.ShowFromList = false;
         Instance.Category = "普通装备";
 
         // Gain entries whose id has no GainObject are skipped, so ShowEquipment can be false even
@@ -209,6 +210,7 @@ public class 视图_道具静态详情 : BaseViewModel<视图_道具静态详情
         Instance.Sprite = meta.Icon;
         Instance.BaseGain.Clear();
         Instance.FromItemList.Clear();
+        Instance.ShowFromList = false;
         Instance.Category = "普通装备";
 
         foreach (var item in meta.PlayerBaseGain)

@@ -67,7 +67,7 @@ namespace Components.Inventory.Scripts
                 var listClassType = prop.PropertyType.GetInterfaces().FirstOrDefault(p => p == typeof(IList));
                 if (listClassType != null)
                 {
-                    var convertMethodInfo = typeof(HopeProtocol).GetMethods().FirstOrDefault(p => p.Name == "ConvertList");
+                    var convertMethodInfo = typeof(PropFactory).GetMethods().FirstOrDefault(p => p.Name == "ConvertList");
                     // Takes the first generic argument as the element type, so a non-generic IList
                     // property type would fail here.
                     convertMethodInfo = convertMethodInfo.MakeGenericMethod(prop.PropertyType.GetGenericArguments()[0]);

@@ -74,5 +74,16 @@ namespace Hope.Common.Protocol
                 value = (ObjectId)v;
             }
         }
+
+        /// <summary>
+        /// Sets value from the parameter under code; a missing key leaves it unchanged.
+        /// </summary>
+        public static void ConvertSingle<T>(Dictionary<byte, object> data, byte code, ref T value)
+        {
+            if (data.TryGetValue(code, out var v))
+            {
+                value = (T)v;
+            }
+        }
     }
 }
