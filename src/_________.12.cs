@@ -130,8 +130,7 @@ public class 视图_角色使用道具 : BaseViewModel<视图_角色使用道具
     
     
     /// <summary>
-    /// A missing meta is only logged; construction still goes on and the constructor reads
-    /// meta.Icon, so an unknown kind id throws here.
+    /// A kind id with no meta row is logged and skipped.
     /// </summary>
     private void AddItem(MongoDB.Bson.ObjectId id, int propTypeId, int amount)
     {
@@ -139,6 +138,7 @@ public class 视图_角色使用道具 : BaseViewModel<视图_角色使用道具
         if (meta == null)
         {
             Debug.LogErrorFormat("道具_角色使用道具列表 找不到道具 {0}", propTypeId);
+            return;
         }
         var vm = new ItemViewModel(id, meta, amount);
         // The lambda captures this vm, so each row's tap sends its own id.
