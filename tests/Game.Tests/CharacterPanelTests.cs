@@ -19,27 +19,16 @@ namespace Game.Tests
         private static readonly ObjectId Item1 = ObjectId.Parse("65a1b2c3d4e5f60718293f01");
         private static readonly ObjectId Item2 = ObjectId.Parse("65a1b2c3d4e5f60718293f02");
 
-        private static void PushSub(GameRun run, SubEventCode code, Dictionary<byte, object> data)
-        {
-            run.Server.Push(ServerEvent.Sub(code, data));
-            run.RunFrames(2);
-        }
-
         /// <summary>Shows the panel and pushes its details: 剑客 level 12, total power 5000, PK honour 77, own power 3200.</summary>
         private static void ShowPanel(GameRun run, int ap = 30, int hpMax = 120)
         {
             UIView.ShowView("Level3", "角色");
-            PushSub(run, SubEventCode.角色_详情, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.角色_详情, new Dictionary<byte, object>
             {
                 { 3, "李逍遥" }, { 4, (byte)1 }, { 5, 12 }, { 6, 250L }, { 7, 1000L }, { 20, 5000 }, { 22, 77 }, { 25, 3200 },
                 { 13, new CreatureAttribute { Hp = 60, HpMax = hpMax, Mp = 40, MpMax = 80, Ap = ap, Sp = 20 } },
                 { 11, new[] { new IntItem { Id = 1, V = 15 }, new IntItem { Id = 3, V = 250 } } }
             });
-        }
-
-        private static void Do(string source, string path)
-        {
-            BindingUtility.GetCommand(BindingManager.Instance.GetSource(source), path).Execute();
         }
 
         private static Dictionary<byte, object> Row(ObjectId id, short kind, int amount)
@@ -66,22 +55,22 @@ namespace Game.Tests
         {
             using var run = GameRun.InWorld();
             ShowPanel(run);
-            PushSub(run, SubEventCode.角色_装备_列表, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.角色_装备_列表, new Dictionary<byte, object>
             {
                 { 1, new[] { new Dictionary<byte, object> { { 1, (byte)EquipmentPartTypeCode.武器 }, { 2, (byte)2 }, { 3, (short)0 }, { 4, (short)0 } } } }
             });
             Assert.Equal(2, run.Get("视图_角色", "EquipmentList[0].Level"));
-            Do("视图_角色", "EquipmentList[0].ClickCommand");
+            GameRun.Do("视图_角色", "EquipmentList[0].ClickCommand");
             Assert.True(GameRun.Visible("Level3", "装备库"));
 
             视图_角色.Instance.ClickPageTab("天赋");
             run.LastSent("OperationEvent:角色_天赋_详情");
-            PushSub(run, SubEventCode.角色_天赋_获取, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.角色_天赋_获取, new Dictionary<byte, object>
             {
                 { 1, new[] { new ByteItem { Id = 3, V = 2 } } }, { 2, new[] { new ByteItem { Id = 4, V = 1 } } }, { 3, (byte)2 }, { 4, (short)10 }
             });
             Assert.True((bool)run.Get("视图_角色", "HasUnsaved"));
-            Do("视图_角色", "RandomSpells[0].ClickCommand");
+            GameRun.Do("视图_角色", "RandomSpells[0].ClickCommand");
             Assert.Equal("天雷怒火", run.Get("视图_武将技能介绍", "SpellName"));
 
             视图_角色.Instance.称谓();
@@ -98,7 +87,7 @@ namespace Game.Tests
             Assert.Equal("李逍遥", run.Get("视图_角色_改名", "PlayerName"));
 
             BindingUtility.SetValue(视图_角色_改名.Instance, "PlayerName", "逍遥子");
-            Do("视图_角色_改名", "SubmitCommand");
+            GameRun.Do("视图_角色_改名", "SubmitCommand");
             Assert.Equal("逍遥子", run.LastSent("OperationEvent:角色改名").Parameters[1]);
             Assert.False(GameRun.Visible("Level3", "角色_改名"));
         }
@@ -113,14 +102,14 @@ namespace Game.Tests
             Assert.True(GameRun.Visible("Level3", "角色使用道具"));
             Assert.Equal("经验丹", run.Get("视图_角色使用道具", "PropName"));
 
-            PushSub(run, SubEventCode.角色_使用道具返回, new Dictionary<byte, object> { { 1, new[] { Row(Item1, 16, 5), Row(Item2, 16, 2) } } });
-            Do("视图_角色使用道具", "ViewModelList[1].ClickCommand");
+            run.PushSub(SubEventCode.角色_使用道具返回, new Dictionary<byte, object> { { 1, new[] { Row(Item1, 16, 5), Row(Item2, 16, 2) } } });
+            GameRun.Do("视图_角色使用道具", "ViewModelList[1].ClickCommand");
             var use = run.LastSent("OperationEvent:角色_使用道具").Parameters;
             Assert.Equal((Item2, (byte)1), ((ObjectId)use[1], (byte)use[2]));
 
-            PushSub(run, SubEventCode.道具_道具更新返回, new Dictionary<byte, object> { { 1, Item2 }, { 2, 1 } });
+            run.PushSub(SubEventCode.道具_道具更新返回, new Dictionary<byte, object> { { 1, Item2 }, { 2, 1 } });
             Assert.Equal(1, run.Get("视图_角色使用道具", "ViewModelList[1].Amount"));
-            PushSub(run, SubEventCode.道具_道具脱垂返回, new Dictionary<byte, object> { { 1, Item1 } });
+            run.PushSub(SubEventCode.道具_道具脱垂返回, new Dictionary<byte, object> { { 1, Item1 } });
             Assert.Equal(Item2, Assert.Single(视图_角色使用道具.Instance.ViewModelList).Id);
         }
 
@@ -133,7 +122,7 @@ namespace Game.Tests
             Assert.DoesNotContain("OperationEvent:角色_使用道具列表", run.SentNames);
             Assert.False(GameRun.Visible("Level3", "角色使用道具"));
 
-            PushSub(run, SubEventCode.角色_使用道具返回, new Dictionary<byte, object> { { 1, new[] { Row(Item1, 999, 1), Row(Item2, 16, 2) } } });
+            run.PushSub(SubEventCode.角色_使用道具返回, new Dictionary<byte, object> { { 1, new[] { Row(Item1, 999, 1), Row(Item2, 16, 2) } } });
             Assert.Contains("道具_角色使用道具列表 找不到道具 999", run.Log);
             Assert.Equal(Item2, Assert.Single(视图_角色使用道具.Instance.ViewModelList).Id);
         }
@@ -173,7 +162,7 @@ namespace Game.Tests
 
         private static FreePointAllocationEditor OpenEditor(GameRun run)
         {
-            Do("PlayerViewModel", "AttributeDataContext.AllocateFreePointCommand");
+            GameRun.Do("PlayerViewModel", "AttributeDataContext.AllocateFreePointCommand");
             run.RunFrames(2);
             return (FreePointAllocationEditor)BindingManager.Instance.GetSource("FreePointAllocationEditor");
         }

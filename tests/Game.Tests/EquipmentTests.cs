@@ -21,17 +21,6 @@ namespace Game.Tests
             return ObjectId.Parse("65a1b2c3d4e5f607182961" + n.ToString("00"));
         }
 
-        private static void Push(GameRun run, SubEventCode code, Dictionary<byte, object> data)
-        {
-            run.Server.Push(ServerEvent.Sub(code, data));
-            run.RunFrames(3);
-        }
-
-        private static void Do(string source, string path)
-        {
-            BindingUtility.GetCommand(BindingManager.Instance.GetSource(source), path).Execute();
-        }
-
         private static IntItem[] Gains(byte id, int v)
         {
             return new[] { new IntItem { Id = id, V = v } };
@@ -42,11 +31,11 @@ namespace Game.Tests
         {
             var run = GameRun.InWorld();
             UIView.ShowView("Level3", "角色");
-            Push(run, SubEventCode.角色_装备_列表, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.角色_装备_列表, new Dictionary<byte, object>
             {
                 { 1, new[] { new Dictionary<byte, object> { { 1, (byte)EquipmentPartTypeCode.武器 }, { 2, level } } } }
             });
-            Do("视图_角色", "EquipmentList[0].ClickCommand");
+            GameRun.Do("视图_角色", "EquipmentList[0].ClickCommand");
             Assert.True(GameRun.Visible("Level3", "装备库"));
             return run;
         }
@@ -59,12 +48,12 @@ namespace Game.Tests
 
         private static void Needs(GameRun run, SubEventCode code, int btHas, short type, params ObjectId[] candidates)
         {
-            Push(run, code, new Dictionary<byte, object> { { 1, 800 }, { 2, 2 }, { 3, btHas }, { 101, Props(type, candidates) } });
+            run.PushSub(code, new Dictionary<byte, object> { { 1, 800 }, { 2, 2 }, { 3, btHas }, { 101, Props(type, candidates) } });
         }
 
         private static void Silver(GameRun run, long silver)
         {
-            Push(run, SubEventCode.货币更新, new Dictionary<byte, object> { { 3, silver } });
+            run.PushSub(SubEventCode.货币更新, new Dictionary<byte, object> { { 3, silver } });
         }
 
         [Fact]
@@ -74,7 +63,7 @@ namespace Game.Tests
             Assert.Equal((byte)1, run.LastSent("OperationEvent:GetEquipmentForUser").Parameters[1]);
             Assert.Equal("+10", run.Get("视图_装备库", "ZBGain[0].GainValue"));
 
-            Push(run, SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object>
             {
                 { 31, (short)6001 }, { 39, (short)7001 }, { 1, Gains(1, 40) }, { 2, Gains(3, 250) }, { 3, Gains(1, 30) }
             });
@@ -88,14 +77,14 @@ namespace Game.Tests
         public void AnAttachmentWithoutGainsStaysHiddenAndAnotherSlotStartsBlank()
         {
             using var run = WeaponSlot();
-            Push(run, SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, Gains(1, 40) }, { 3, Gains(2, 5) } });
+            run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, Gains(1, 40) }, { 3, Gains(2, 5) } });
             Assert.Equal(true, run.Get("视图_装备库", "HasSB"));
             // A refine gain without a range for the part gets no row.
             Assert.Equal(0, run.Get("视图_装备库", "LHGain.Count"));
 
-            Do("视图_角色", "EquipmentList[1].ClickCommand");
+            GameRun.Do("视图_角色", "EquipmentList[1].ClickCommand");
             Assert.Equal(false, run.Get("视图_装备库", "HasSB"));
-            Push(run, SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, new IntItem[0] } });
+            run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, new IntItem[0] } });
             Assert.Equal(false, run.Get("视图_装备库", "HasSB"));
         }
 
@@ -103,21 +92,21 @@ namespace Game.Tests
         public void UpgradeShowsTheNextLevelAndTheCostOfTheSelectedPart()
         {
             using var run = WeaponSlot();
-            Do("视图_装备库", "ZBUpCommand");
+            GameRun.Do("视图_装备库", "ZBUpCommand");
             Assert.True(GameRun.Visible("Level3", "角色装备升级"));
             run.LastSent("OperationEvent:玩家_装备列表");
             Assert.Equal((byte)1, run.LastSent("OperationEvent:玩家_当前装备升级需求").Parameters[1]);
             Assert.Equal("2级武器", run.Get("视图_角色装备升级", "NextName"));
             Assert.Equal(20, run.Get("视图_角色装备升级", "NextBaseGain[0].GainValue"));
 
-            Push(run, SubEventCode.玩家_装备列表返回, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.玩家_装备列表返回, new Dictionary<byte, object>
             {
                 { 1, new[] { new Dictionary<byte, object> { { 1, (byte)EquipmentPartTypeCode.武器 }, { 2, (byte)2 } } } }
             });
             Assert.Equal(2, run.Get("视图_角色装备升级", "Level"));
             Assert.Equal(false, run.Get("视图_角色装备升级", "HasNextLevel"));
 
-            Push(run, SubEventCode.玩家_当前装备升级需求返回, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.玩家_当前装备升级需求返回, new Dictionary<byte, object>
             {
                 { 1, 500 }, { 2, 800 }, { 3, new[] { new PropRequirementItem { PropTypeId = 8001, RealAmount = 5, RequirementAmount = 5 } } }
             });
@@ -136,7 +125,7 @@ namespace Game.Tests
             UIView.ShowView("Level3", "角色装备详情");
             Assert.Equal((byte)1, run.LastSent("OperationEvent:角色_装备_详情").Parameters[1]);
             Assert.Equal("+300", run.Get("视图_角色装备详情", "BaseGain[0].GainValue"));
-            Push(run, SubEventCode.角色_装备_详情, new Dictionary<byte, object> { { 1, Gains(3, 250) } });
+            run.PushSub(SubEventCode.角色_装备_详情, new Dictionary<byte, object> { { 1, Gains(3, 250) } });
             Assert.Equal("+2.5%", run.Get("视图_角色装备详情", "RefineGain[0].GainValue"));
 
             视图_角色装备详情.Instance.点击装备炼化按钮();
@@ -160,11 +149,11 @@ namespace Game.Tests
         public void RefiningShowsTheStonesAndGainsAndSendsThePartWithTheEnhanceFlag()
         {
             using var run = WeaponSlot(30);
-            Do("视图_装备库", "ZBRefineCommand");
+            GameRun.Do("视图_装备库", "ZBRefineCommand");
             Assert.True(GameRun.Visible("Level3", "角色装备炼化"));
             Assert.Equal((byte)1, run.LastSent("OperationEvent:角色_装备_炼化需求").Parameters[1]);
 
-            Push(run, SubEventCode.角色_装备_炼化需求, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.角色_装备_炼化需求, new Dictionary<byte, object>
             {
                 { 1, true }, { 2, 10 }, { 3, 9 }, { 4, Gains(1, 30) }, { 5, Gains(3, 150) }
             });
@@ -187,7 +176,7 @@ namespace Game.Tests
             Silver(run, 1000);
             UIView.ShowView("Level3", "神兵升级");
             run.LastSent("OperationEvent:道具_获取未装备神兵");
-            Push(run, SubEventCode.道具_获取未装备神兵, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.道具_获取未装备神兵, new Dictionary<byte, object>
             {
                 { 1, Props(6001, Item).Concat(Props(6002, Id(2))).ToArray() }, { 2, Item }
             });
@@ -198,9 +187,9 @@ namespace Game.Tests
 
             Needs(run, SubEventCode.神兵_获取升级需求, 3, 6001, Id(3), Id(4));
             Assert.Equal("3/2", run.Get("视图_神兵升级", "BTStr"));
-            Do("视图_神兵升级", "ClickCommand1");
-            Do("视图_神兵升级", "CandidateList[1].SelectCommand");
-            Do("视图_神兵升级", "SubmitCommand");
+            GameRun.Do("视图_神兵升级", "ClickCommand1");
+            GameRun.Do("视图_神兵升级", "CandidateList[1].SelectCommand");
+            GameRun.Do("视图_神兵升级", "SubmitCommand");
             var upgrade = run.LastSent("OperationEvent:神兵_升级").Parameters;
             Assert.Equal(new object[] { Item, Id(4) }, new[] { upgrade[1], upgrade[2] });
         }
@@ -212,16 +201,16 @@ namespace Game.Tests
             Silver(run, 1000);
             UIView.ShowView("Level3", "仙器升阶");
             run.LastSent("OperationEvent:道具_获取未装备的道具请求");
-            Push(run, SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
+            run.PushSub(SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
             Assert.Equal("2级玲珑塔", run.Get("视图_仙器升阶", "LabelTarget"));
             Assert.Equal(Item, run.LastSent("OperationEvent:仙器升级信息").Parameters[1]);
 
             Needs(run, SubEventCode.获取仙器升级信息, 3, 7001, Id(3), Id(4));
-            Do("视图_仙器升阶", "ClickCommand1");
-            Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
-            Do("视图_仙器升阶", "ClickCommand2");
-            Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
-            Do("视图_仙器升阶", "SubmitCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand1");
+            GameRun.Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand2");
+            GameRun.Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "SubmitCommand");
             var upgrade = run.LastSent("OperationEvent:仙器升级").Parameters;
             Assert.Equal(new object[] { Item, Id(3), Id(4) }, new[] { upgrade[1], upgrade[2], upgrade[3] });
         }
@@ -232,23 +221,23 @@ namespace Game.Tests
             using var run = GameRun.InWorld();
             Silver(run, 100);
             UIView.ShowView("Level3", "仙器升阶");
-            Push(run, SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
+            run.PushSub(SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
             Needs(run, SubEventCode.获取仙器升级信息, 1, 7001, Id(3), Id(4));
-            Do("视图_仙器升阶", "ClickCommand1");
-            Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
-            Do("视图_仙器升阶", "SubmitCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand1");
+            GameRun.Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "SubmitCommand");
             Assert.Contains("还不具备升级条件", run.Log);
 
-            Do("视图_仙器升阶", "ClickCommand2");
-            Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
-            Do("视图_仙器升阶", "SubmitCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand2");
+            GameRun.Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "SubmitCommand");
             Assert.Contains("补天数量不足", run.Log);
 
             Needs(run, SubEventCode.获取仙器升级信息, 3, 7001, Id(3), Id(4));
-            Do("视图_仙器升阶", "SubmitCommand");
+            GameRun.Do("视图_仙器升阶", "SubmitCommand");
             Assert.Contains("银币不足", run.Log);
             Silver(run, 1000);
-            Do("视图_仙器升阶", "SubmitCommand");
+            GameRun.Do("视图_仙器升阶", "SubmitCommand");
             run.LastSent("OperationEvent:仙器升级");
             Assert.Single(run.Server.Sent, p => p.Name == "OperationEvent:仙器升级");
         }
@@ -258,18 +247,18 @@ namespace Game.Tests
         {
             using var run = GameRun.InWorld();
             UIView.ShowView("Level3", "仙器升阶");
-            Push(run, SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
+            run.PushSub(SubEventCode.取未装备仙器, new Dictionary<byte, object> { { 1, Props(7001, Item) }, { 2, Item } });
             Needs(run, SubEventCode.获取仙器升级信息, 3, 7001, Id(3), Id(4), Id(5));
             var view = 视图_仙器升阶.Instance;
-            Do("视图_仙器升阶", "ClickCommand1");
-            Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand1");
+            GameRun.Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
             // The candidate already in slot 1 cannot fill slot 2 as well.
-            Do("视图_仙器升阶", "ClickCommand2");
-            Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand2");
+            GameRun.Do("视图_仙器升阶", "CandidateList[0].SelectCommand");
             Assert.False(view.SlotReady2);
-            Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
-            Do("视图_仙器升阶", "ClickCommand1");
-            Do("视图_仙器升阶", "CandidateList[2].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "CandidateList[1].SelectCommand");
+            GameRun.Do("视图_仙器升阶", "ClickCommand1");
+            GameRun.Do("视图_仙器升阶", "CandidateList[2].SelectCommand");
             Assert.Equal(new byte[] { 0, 2, 1 }, view.CandidateList.Select(p => p.TargetSlotId));
             Assert.Equal(new[] { false, true, true }, view.CandidateList.Select(p => p.Selected));
         }

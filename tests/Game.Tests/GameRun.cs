@@ -145,6 +145,19 @@ namespace Game.Tests
             Assert.True(RunUntil(() => SentNames.Contains("GetFightVideos")), string.Join("\n", Log));
         }
 
+        /// <summary>Pushes a sub event and runs the frames that deliver it.</summary>
+        public void PushSub(SubEventCode code, Dictionary<byte, object> data)
+        {
+            Server.Push(ServerEvent.Sub(code, data));
+            RunFrames(3);
+        }
+
+        /// <summary>Runs the command at that path of a binding source, as a tap on its button does.</summary>
+        public static void Do(string source, string path)
+        {
+            BindingUtility.GetCommand(BindingManager.Instance.GetSource(source), path).Execute();
+        }
+
         /// <summary>Pushes a DbEvent on a table and runs the frames that deliver it.</summary>
         public void PushDb(TableTypeCode table, TableOperationCode operation, object data)
         {

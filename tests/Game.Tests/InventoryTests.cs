@@ -27,24 +27,13 @@ namespace Game.Tests
             return new Dictionary<byte, object> { { 0, id }, { 2, type }, { 3, amount }, { 4, false }, { 5, false } };
         }
 
-        private static void PushSub(GameRun run, SubEventCode code, Dictionary<byte, object> data)
-        {
-            run.Server.Push(ServerEvent.Sub(code, data));
-            run.RunFrames(2);
-        }
-
-        private static void Do(string source, string path)
-        {
-            ((ICommand)BindingUtility.GetValue(BindingManager.Instance.GetSource(source), path)).Execute();
-        }
-
         /// <summary>In the world with the bag open, holding a sword (6001) and five potions (3001).</summary>
         private static GameRun InBag()
         {
             var run = GameRun.InWorld();
             UIView.ShowView("Level3", "背包");
             run.RunFrames(2);
-            PushSub(run, (SubEventCode)150, new Dictionary<byte, object> { { 1, new[] { Row(Sword, 6001, 1), Row(Potion, 3001, 5) } } });
+            run.PushSub((SubEventCode)150, new Dictionary<byte, object> { { 1, new[] { Row(Sword, 6001, 1), Row(Potion, 3001, 5) } } });
             return run;
         }
 
@@ -60,9 +49,9 @@ namespace Game.Tests
 
             // Single events carry the id under key 1: an added item takes the first free slot.
             var ring = ObjectId.Parse("65a1b2c3d4e5f60718293c03");
-            PushSub(run, (SubEventCode)154, new Dictionary<byte, object> { { 1, ring }, { 2, (short)7001 }, { 3, 1 }, { 4, true }, { 5, false } });
-            PushSub(run, (SubEventCode)155, new Dictionary<byte, object> { { 1, Potion }, { 2, 3 }, { 3, false }, { 4, true } });
-            PushSub(run, (SubEventCode)152, new Dictionary<byte, object> { { 1, Sword } });
+            run.PushSub((SubEventCode)154, new Dictionary<byte, object> { { 1, ring }, { 2, (short)7001 }, { 3, 1 }, { 4, true }, { 5, false } });
+            run.PushSub((SubEventCode)155, new Dictionary<byte, object> { { 1, Potion }, { 2, 3 }, { 3, false }, { 4, true } });
+            run.PushSub((SubEventCode)152, new Dictionary<byte, object> { { 1, Sword } });
             Assert.Equal("1级玲珑塔", run.Get("视图_背包", "SlotViewModelList1[2].Label"));
             Assert.Equal(3, run.Get("视图_背包", "SlotViewModelList1[1].Amount"));
             Assert.Equal(true, run.Get("视图_背包", "SlotViewModelList1[1].Locked"));
@@ -79,20 +68,20 @@ namespace Game.Tests
         public void LaterBagsOpenWithTheLevelAndTheTemporaryBagHandsItemsOver()
         {
             using var run = InBag();
-            Do("视图_背包", "ClickInventory2");
+            GameRun.Do("视图_背包", "ClickInventory2");
             Assert.Equal(视图_背包.InventoryNumber.背包1, run.Get("视图_背包", "CurrentInventory"));
             Assert.True(GameRun.Visible("Level3", "冒泡消息"));
-            PushSub(run, SubEventCode.OnPlayerDetail, new Dictionary<byte, object> { { 5, 30 }, { 20, 900 }, { 22, 1500 } });
-            Do("视图_背包", "ClickInventory2");
+            run.PushSub(SubEventCode.OnPlayerDetail, new Dictionary<byte, object> { { 5, 30 }, { 20, 900 }, { 22, 1500 } });
+            GameRun.Do("视图_背包", "ClickInventory2");
             Assert.Equal(视图_背包.InventoryNumber.背包2, run.Get("视图_背包", "CurrentInventory"));
             Assert.Equal(1500, run.Get("视图_背包", "TotalPower"));
 
-            Do("视图_背包", "ClickInventoryTemp");
+            GameRun.Do("视图_背包", "ClickInventoryTemp");
             run.LastSent("OperationEvent:PlayerBackpackInventory");
-            PushSub(run, SubEventCode.OnPlayerBackpackInventory, new Dictionary<byte, object> { { 1, new[] { Row(Potion, 3001, 2) } } });
-            Do("视图_背包", "SlotViewModelListTemp[0].ClickCommand");
+            run.PushSub(SubEventCode.OnPlayerBackpackInventory, new Dictionary<byte, object> { { 1, new[] { Row(Potion, 3001, 2) } } });
+            GameRun.Do("视图_背包", "SlotViewModelListTemp[0].ClickCommand");
             Assert.Equal(Potion, run.LastSent("OperationEvent:PlayerBackpackUpdate").Parameters[1]);
-            PushSub(run, SubEventCode.OnPlayerBackpackUpdate, new Dictionary<byte, object> { { 1, Potion } });
+            run.PushSub(SubEventCode.OnPlayerBackpackUpdate, new Dictionary<byte, object> { { 1, Potion } });
             Assert.Equal(0, run.Get("视图_背包", "SlotViewModelListTemp[0].Amount"));
         }
 
@@ -100,12 +89,12 @@ namespace Game.Tests
         public void TheBagShowsTheWornEquipmentAndOpensItsSlot()
         {
             using var run = InBag();
-            PushSub(run, SubEventCode.OnPlayerEquipList, new Dictionary<byte, object>
+            run.PushSub(SubEventCode.OnPlayerEquipList, new Dictionary<byte, object>
             {
                 { 1, new[] { new Dictionary<byte, object> { { 1, (byte)EquipmentPartTypeCode.武器 }, { 2, (byte)30 }, { 3, (short)6001 }, { 4, (short)0 } } } }
             });
             Assert.Equal(true, run.Get("视图_背包", "EquipmentList[0].HasSB"));
-            Do("视图_背包", "EquipmentList[0].ClickCommand");
+            GameRun.Do("视图_背包", "EquipmentList[0].ClickCommand");
             run.RunFrames(2);
             Assert.Equal(30, UiState.SelectedPlayerEquipment.Level);
             Assert.True(GameRun.Visible("Level3", "装备库"));
@@ -115,7 +104,7 @@ namespace Game.Tests
         public void AClickedItemShowsItsDetailAndAsksAboutThatItem()
         {
             using var run = InBag();
-            Do("视图_背包", "SlotViewModelList1[0].ClickCommand");
+            GameRun.Do("视图_背包", "SlotViewModelList1[0].ClickCommand");
             run.RunFrames(2);
             Assert.True(GameRun.Visible("Level3", "道具实例详情"));
             Assert.Equal(Sword, UiState.SelectedPropId);
@@ -123,11 +112,11 @@ namespace Game.Tests
             Assert.Equal(Sword, run.LastSent("OperationEvent:道具属性_请求静态信息").Parameters[1]);
 
             // 40 of the sword's 50 attack is perfect.
-            PushSub(run, SubEventCode.道具属性_获得神兵增益, new Dictionary<byte, object> { { ParameterCode.多用途参数1, new[] { new IntItem { Id = 1, V = 40 } } } });
+            run.PushSub(SubEventCode.道具属性_获得神兵增益, new Dictionary<byte, object> { { ParameterCode.多用途参数1, new[] { new IntItem { Id = 1, V = 40 } } } });
             Assert.Equal(0.8f, run.Get("视图_道具实例详情", "SBGain[0].ProgressBar"));
             Assert.Equal(true, run.Get("视图_道具实例详情", "SBGain[0].Perfect"));
 
-            Do("视图_道具实例详情", "MenuItems[0].ClickCommand");
+            GameRun.Do("视图_道具实例详情", "MenuItems[0].ClickCommand");
             Assert.True(SpinWait.SpinUntil(() => run.Server.Sent.Any(p => p.Name == "OperationEvent:道具属性_执行动作"
                 && Sword.Equals(p.Parameters[1]) && Equals((byte)PropMenuCode.装备, p.Parameters[2])), 2000));
         }
@@ -137,10 +126,10 @@ namespace Game.Tests
         {
             using var run = GameRun.InWorld();
             var items = new[] { new IntIntItem { Id = 5001, V = 100 }, new IntIntItem { Id = 9999, V = 1 } };
-            PushSub(run, SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, items }, { 2, false } });
+            run.PushSub(SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, items }, { 2, false } });
             Assert.False(GameRun.Visible("Level3", "获得道具提示"));
             Assert.Equal(1, run.Get("视图_获得道具提示", "ViewModelList.Count"));
-            PushSub(run, SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, items }, { 2, true } });
+            run.PushSub(SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, items }, { 2, true } });
             Assert.True(GameRun.Visible("Level3", "获得道具提示"));
             Assert.Equal(100, run.Get("视图_获得道具提示", "ViewModelList[0].Amount"));
         }
@@ -149,13 +138,13 @@ namespace Game.Tests
         public void TheStaticDetailShowsWhereAPropComesFromAndEquipmentItsGains()
         {
             using var run = GameRun.InWorld();
-            PushSub(run, SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, new[] { new IntIntItem { Id = 5001, V = 100 } } }, { 2, true } });
-            Do("视图_获得道具提示", "ViewModelList[0].ClickCommand");
+            run.PushSub(SubEventCode.提示_获得道具, new Dictionary<byte, object> { { 1, new[] { new IntIntItem { Id = 5001, V = 100 } } }, { 2, true } });
+            GameRun.Do("视图_获得道具提示", "ViewModelList[0].ClickCommand");
             run.RunFrames(2);
             Assert.True(GameRun.Visible("Level3", "道具静态详情"));
             Assert.Equal("货币", run.Get("视图_道具静态详情", "Category"));
             Assert.Equal(true, run.Get("视图_道具静态详情", "ShowFromList"));
-            Do("视图_道具静态详情", "FromItemList[0].ClickCommand");
+            GameRun.Do("视图_道具静态详情", "FromItemList[0].ClickCommand");
             var from = run.LastSent("OperationEvent:OnClickFromItem");
             Assert.Equal((byte)PropFromCode.任务, from.Parameters[1]);
             Assert.Equal((short)5001, from.Parameters[2]);
