@@ -22,28 +22,7 @@ namespace Assets.Scripts.视图
         public GainItemViewModel(GainObject meta, int v)
         {
             Name = meta.DisplayName;
-            if (meta.ShowType == "百分比")
-            {
-                if (v >= 0)
-                {
-                    GainValue = "+" + v / 100f + "%";
-                }
-                else
-                {
-                    GainValue =v/100f + "%";
-                }
-            }
-            else
-            {
-                if (v >= 0)
-                {
-                    GainValue ="+" + v;
-                }
-                else
-                {
-                    GainValue =v+"";
-                }
-            }
+            GainValue = meta.ToPanelString(v);
         }
 
         private string _gainValue;
