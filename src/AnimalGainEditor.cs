@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Hope.Common.Code;
 using Hope.Common.Meta;
+using Hope.Common.Meta.Model;
 using Hope.Common.Model;
 using MongoDB.Bson;
 using Peppermint.DataBinding;

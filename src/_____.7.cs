@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Model;
 using Assets.Scripts.视图;
 using ExitGames.Client.Photon;
 using Hope.Common;

@@ -11,8 +11,6 @@ using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
 using Peppermint.DataBinding;
-using Peppermint.Extensions;
-using UI.Components.Chat.Scripts;
 using UnityEngine;
 
 /// <summary>

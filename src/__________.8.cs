@@ -8,7 +8,6 @@ using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Peppermint.DataBinding;
-using Peppermint.Extensions;
 using UnityEngine;
 
 /// <summary>

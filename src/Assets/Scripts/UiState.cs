@@ -13,6 +13,7 @@ namespace Assets.Scripts
         public static AnimalItemViewModel SelectedAnimal;
         public static AnimalSpellViewModel SelectedAnimalSpell;
         public static EquipmentObject SelectedPlayerEquipment;
+        public static EquipmentObject SelectedAnimalEquipment;
         public static ObjectId SelectedPropId;
     }
 }

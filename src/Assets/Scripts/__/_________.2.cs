@@ -5,35 +5,20 @@ using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
 using Peppermint.DataBinding;
-using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Beebyte.Obfuscator;
 using System.Linq;
 using Photon;
-using Proyecto26;
 using Newtonsoft.Json;
 using System.Collections;
-using DOTween;
 using MongoDB.Bson;
-using Assets.Scripts.Meta;
-using Assets.Scripts.Plot;
-using Assets.Scripts.玩法;
 using Assets.Scripts.视图;
 using Hope.Common;
-using UnityEngine.UI.Extensions.ColorPicker;
-using Doozy.Engine.UI.Base;
-using Doozy.Engine.Progress;
 using UnityEngine.UI;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson.Serialization;
-using GraphTween;
 using UnityEngine.SceneManagement;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using UnityEngine.Video;
-using UnityEngine.UI.Extensions;
-using Assets.Scripts.模块;
-using UGUI.Fluid;
 
 namespace Assets.Scripts.视图
 {

@@ -9,5 +9,8 @@ namespace Hope.Common.Model
     public class AnimalEntity
     {
         [NetworkDataMember(Code = 0)] public ObjectId Id { get; set; }
+        [NetworkDataMember(Code = 1)] public short AnimalTypeId { get; set; }
+        [NetworkDataMember(Code = 3)] public int Level { get; set; }
+        [NetworkDataMember(Code = 4)] public bool Active { get; set; }
     }
 }

@@ -12,5 +12,14 @@ namespace UnityEngine.UI
         /// 0 is the bottom, 1 the top.
         /// </summary>
         public float verticalNormalizedPosition { get; set; }
+
+        /// <summary>
+        /// Horizontal and vertical position together; y is verticalNormalizedPosition.
+        /// </summary>
+        public Vector2 normalizedPosition
+        {
+            get { return new Vector2(0f, verticalNormalizedPosition); }
+            set { verticalNormalizedPosition = value.y; }
+        }
     }
 }

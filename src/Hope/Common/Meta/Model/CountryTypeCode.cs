@@ -1,7 +1,8 @@
 namespace Hope.Common.Meta.Model
 {
     /// <summary>
-    /// Country (faction of the realm) of a player, a city or a companion.
+    /// Country (faction of the realm) of a player, a city or a companion. The hero screens name
+    /// the same countries by their short names; 乱 is "no faction chosen", the same as None.
     /// </summary>
     public enum CountryTypeCode : byte
     {
@@ -10,11 +11,11 @@ namespace Hope.Common.Meta.Model
         ShuGuo = 2,
         WeiGuo = 3,
         None = 4,
-        WEI = 5,
-        乱 = 6,
-        群 = 7,
-        WU = 8,
-        JIN = 9,
-        QUN = 10
+        WEI = WeiGuo,
+        乱 = None,
+        群 = QunXiong,
+        WU = WuGuo,
+        JIN = ShuGuo,
+        QUN = QunXiong
     }
 }
