@@ -94,6 +94,7 @@ public class AnimalGainEditor : BindableMonoBehaviour
         {
             var totalPoint = Instance.TotalPoint;
             var currentPoint = Instance.CurrentPoint;
+            ShowUp = currentPoint < totalPoint;
             // Lowering is offered only above the saved point, so a point cannot drop below what is
             // already saved.
             if (CurrentPoint - BasePoint > 0)
@@ -317,6 +318,14 @@ public class AnimalGainEditor : BindableMonoBehaviour
     {
         vmlist.Clear();
         Debug.LogFormat("=== set category for {0}", category);
+        foreach (var meta in MetaTable<GainObject>.ItemList.Where(p => p.Category == category))
+        {
+            var vm = new ItemViewModel(meta, 0, 0);
+            vm.UpCommand = new DelegateCommand(() => OnClickUp(vm));
+            vm.DownCommand = new DelegateCommand(() => OnClickDown(vm));
+            vmlist.Add(vm);
+            ItemList.Add(vm);
+        }
     }
 
     private void UpdateAllButton()

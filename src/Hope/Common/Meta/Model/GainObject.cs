@@ -10,6 +10,7 @@ namespace Hope.Common.Meta.Model
         public string Name { get; set; }
         public string DisplayName { get; set; }
         public string ShowType { get; set; }
+        public string Category { get; set; }
 
         /// <summary>
         /// The signed value as a panel shows it: 250 of a percentage gain as "+2.5%", 7 of another as "+7".
