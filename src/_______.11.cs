@@ -125,8 +125,7 @@ public class 视图_武将图鉴 : BaseViewModel<视图_武将图鉴>
     }
 
     /// <summary>
-    /// Only one hero is selected at a time; the binding source is updated even when the selection
-    /// is null.
+    /// Only one hero is selected at a time.
     /// </summary>
     private void OnClickItem(ItemViewModel vm)
     {
@@ -138,7 +137,6 @@ public class 视图_武将图鉴 : BaseViewModel<视图_武将图鉴>
         vm.Selected = true;
         _selectedViewModel = vm;
         BindingHelper.AddSource("SelectedSampleAnimal",_selectedViewModel);
-        // A null vm throws on this line, so an empty faction tab stops here.
         if (vm.ModelMeta==null)
         {
             return;
@@ -511,8 +509,11 @@ public class 视图_武将图鉴 : BaseViewModel<视图_武将图鉴>
             }
         }
 
-        // Selects the first hero; an empty list passes null and OnClickItem then throws.
+        // Selects the first hero; an empty tab keeps the previous selection.
         var itemViewModel= ViewModelList.FirstOrDefault();
-        OnClickItem(itemViewModel);
+        if (itemViewModel != null)
+        {
+            OnClickItem(itemViewModel);
+        }
     }
 }

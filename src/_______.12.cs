@@ -76,9 +76,6 @@ public class 视图_武将招募 : BaseViewModel<视图_武将招募>
         // Free is bound to the inverse of the received flag, so the two have opposite meanings.
         Free = !free;
         _second = second;
-        // The received seconds value is overwritten here, so the countdown always starts from 900
-        // seconds (15:00).
-        _second = 900;
 
         // The 乱 code stands for "no faction chosen"; every other code counts as a selected
         // faction.
