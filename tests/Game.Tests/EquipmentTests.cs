@@ -21,11 +21,6 @@ namespace Game.Tests
             return ObjectId.Parse("65a1b2c3d4e5f607182961" + n.ToString("00"));
         }
 
-        private static IntItem[] Gains(byte id, int v)
-        {
-            return new[] { new IntItem { Id = id, V = v } };
-        }
-
         /// <summary>Shows the character panel, gives the weapon that level and taps the weapon slot, which opens 装备库.</summary>
         private static GameRun WeaponSlot(byte level = 1)
         {
@@ -65,7 +60,7 @@ namespace Game.Tests
 
             run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object>
             {
-                { 31, (short)6001 }, { 39, (short)7001 }, { 1, Gains(1, 40) }, { 2, Gains(3, 250) }, { 3, Gains(1, 30) }
+                { 31, (short)6001 }, { 39, (short)7001 }, { 1, GameRun.Gains(1, 40) }, { 2, GameRun.Gains(3, 250) }, { 3, GameRun.Gains(1, 30) }
             });
             Assert.Equal(0.8f, run.Get("视图_装备库", "SBGain[0].ProgressBar"));
             Assert.Equal(true, run.Get("视图_装备库", "SBGain[0].Perfect"));
@@ -77,7 +72,7 @@ namespace Game.Tests
         public void AnAttachmentWithoutGainsStaysHiddenAndAnotherSlotStartsBlank()
         {
             using var run = WeaponSlot();
-            run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, Gains(1, 40) }, { 3, Gains(2, 5) } });
+            run.PushSub(SubEventCode.GetEquipmentForAnimal, new Dictionary<byte, object> { { 31, (short)6001 }, { 1, GameRun.Gains(1, 40) }, { 3, GameRun.Gains(2, 5) } });
             Assert.Equal(true, run.Get("视图_装备库", "HasSB"));
             // A refine gain without a range for the part gets no row.
             Assert.Equal(0, run.Get("视图_装备库", "LHGain.Count"));
@@ -125,7 +120,7 @@ namespace Game.Tests
             UIView.ShowView("Level3", "角色装备详情");
             Assert.Equal((byte)1, run.LastSent("OperationEvent:角色_装备_详情").Parameters[1]);
             Assert.Equal("+300", run.Get("视图_角色装备详情", "BaseGain[0].GainValue"));
-            run.PushSub(SubEventCode.角色_装备_详情, new Dictionary<byte, object> { { 1, Gains(3, 250) } });
+            run.PushSub(SubEventCode.角色_装备_详情, new Dictionary<byte, object> { { 1, GameRun.Gains(3, 250) } });
             Assert.Equal("+2.5%", run.Get("视图_角色装备详情", "RefineGain[0].GainValue"));
 
             视图_角色装备详情.Instance.点击装备炼化按钮();
@@ -155,7 +150,7 @@ namespace Game.Tests
 
             run.PushSub(SubEventCode.角色_装备_炼化需求, new Dictionary<byte, object>
             {
-                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, Gains(1, 30) }, { 5, Gains(3, 150) }
+                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) }
             });
             Assert.Equal(Color.green, run.Get("视图_角色装备炼化", "TextColor1"));
             Assert.Equal(Color.red, run.Get("视图_角色装备炼化", "TextColor2"));

@@ -145,6 +145,12 @@ namespace Game.Tests
             Assert.True(RunUntil(() => SentNames.Contains("GetFightVideos")), string.Join("\n", Log));
         }
 
+        /// <summary>One gain of that kind and value, as the equipment replies list them.</summary>
+        public static IntItem[] Gains(byte id, int v)
+        {
+            return new[] { new IntItem { Id = id, V = v } };
+        }
+
         /// <summary>Pushes a sub event and runs the frames that deliver it.</summary>
         public void PushSub(SubEventCode code, Dictionary<byte, object> data)
         {

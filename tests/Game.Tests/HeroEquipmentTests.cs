@@ -16,11 +16,6 @@ namespace Game.Tests
     {
         private static readonly ObjectId Hero = ObjectId.Parse("65a1b2c3d4e5f60718297001");
 
-        private static IntItem[] Gains(byte id, int v)
-        {
-            return new[] { new IntItem { Id = id, V = v } };
-        }
-
         private static Dictionary<byte, object>[] Weapon(byte level)
         {
             return new[] { new Dictionary<byte, object> { { 1, (byte)EquipmentPartTypeCode.武器 }, { 2, level } } };
@@ -76,7 +71,7 @@ namespace Game.Tests
 
             run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object>
             {
-                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, Gains(1, 30) }, { 5, Gains(3, 150) }
+                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) }
             });
             Assert.Equal(Color.green, run.Get("视图_武将装备炼化", "TextColor1"));
             Assert.Equal(Color.red, run.Get("视图_武将装备炼化", "TextColor2"));
@@ -95,8 +90,8 @@ namespace Game.Tests
         {
             using var run = HeroWeapon(30);
             GameRun.Do("视图_装备库", "ZBRefineCommand");
-            run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object> { { 4, Gains(1, 30) }, { 5, Gains(3, 150) } });
-            run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object> { { 4, Gains(9, 30) } });
+            run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object> { { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) } });
+            run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object> { { 4, GameRun.Gains(9, 30) } });
             Assert.Equal(0, run.Get("视图_武将装备炼化", "RefineGain.Count"));
             Assert.Equal(0, run.Get("视图_武将装备炼化", "UnsavedGain.Count"));
             Assert.Equal(false, run.Get("视图_武将装备炼化", "HasUnsaved"));
@@ -111,7 +106,7 @@ namespace Game.Tests
             Assert.Equal((byte)1, run.LastSent("OperationEvent:G_Animal_Equipment_Detail").Parameters[1]);
             Assert.Equal("30级武器", run.Get("视图_武将装备详情", "EquipmentName"));
             Assert.Equal("+150", run.Get("视图_武将装备详情", "BaseGain[0].GainValue"));
-            run.PushSub(SubEventCode.Animal_Equipment_Detail, new Dictionary<byte, object> { { 1, Gains(3, 250) } });
+            run.PushSub(SubEventCode.Animal_Equipment_Detail, new Dictionary<byte, object> { { 1, GameRun.Gains(3, 250) } });
             Assert.Equal("+2.5%", run.Get("视图_武将装备详情", "RefineGain[0].GainValue"));
 
             视图_武将装备详情.Instance.点击装备炼化按钮();
