@@ -46,6 +46,29 @@ namespace Game.Tests
             run.PushSub(code, new Dictionary<byte, object> { { 1, 800 }, { 2, 2 }, { 3, btHas }, { 101, Props(type, candidates) } });
         }
 
+        /// <summary>
+        /// Answers a refine screen's needs (10 and 9 stones, 攻击 +30 saved, 暴击 +1.5% unsaved), checks what it shows,
+        /// then refines with the enhance flag and checks that the weapon part goes out with it. The character's and a
+        /// hero's refine screens share these rules.
+        /// </summary>
+        internal static void RefinesWithTheNeeds(GameRun run, SubEventCode needs, string view, System.Action refine, string refineOperation)
+        {
+            run.PushSub(needs, new Dictionary<byte, object>
+            {
+                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) }
+            });
+            Assert.Equal(Color.green, run.Get(view, "TextColor1"));
+            Assert.Equal(Color.red, run.Get(view, "TextColor2"));
+            Assert.Equal("+30", run.Get(view, "RefineGain[0].GainValue"));
+            Assert.Equal("+1.5%", run.Get(view, "UnsavedGain[0].GainValue"));
+            Assert.Equal(true, run.Get(view, "HasUnsaved"));
+
+            BindingUtility.SetValue(BindingManager.Instance.GetSource(view), "EnhanceRefine", true);
+            refine();
+            var sent = run.LastSent("OperationEvent:" + refineOperation).Parameters;
+            Assert.Equal(new object[] { (byte)1, true }, new[] { sent[1], sent[2] });
+        }
+
         private static void Silver(GameRun run, long silver)
         {
             run.PushSub(SubEventCode.货币更新, new Dictionary<byte, object> { { 3, silver } });
@@ -148,20 +171,7 @@ namespace Game.Tests
             Assert.True(GameRun.Visible("Level3", "角色装备炼化"));
             Assert.Equal((byte)1, run.LastSent("OperationEvent:角色_装备_炼化需求").Parameters[1]);
 
-            run.PushSub(SubEventCode.角色_装备_炼化需求, new Dictionary<byte, object>
-            {
-                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) }
-            });
-            Assert.Equal(Color.green, run.Get("视图_角色装备炼化", "TextColor1"));
-            Assert.Equal(Color.red, run.Get("视图_角色装备炼化", "TextColor2"));
-            Assert.Equal("+30", run.Get("视图_角色装备炼化", "RefineGain[0].GainValue"));
-            Assert.Equal("+1.5%", run.Get("视图_角色装备炼化", "UnsavedGain[0].GainValue"));
-            Assert.Equal(true, run.Get("视图_角色装备炼化", "HasUnsaved"));
-
-            BindingUtility.SetValue(视图_角色装备炼化.Instance, "EnhanceRefine", true);
-            视图_角色装备炼化.Instance.炼化装备();
-            var refine = run.LastSent("OperationEvent:角色_装备_炼化_v100").Parameters;
-            Assert.Equal(new object[] { (byte)1, true }, new[] { refine[1], refine[2] });
+            RefinesWithTheNeeds(run, SubEventCode.角色_装备_炼化需求, "视图_角色装备炼化", 视图_角色装备炼化.Instance.炼化装备, "角色_装备_炼化_v100");
         }
 
         [Fact]

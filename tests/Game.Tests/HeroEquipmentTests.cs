@@ -5,7 +5,6 @@ using Hope.Common.Code;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
 using MongoDB.Bson;
-using Peppermint.DataBinding;
 using UnityEngine;
 using Xunit;
 
@@ -69,20 +68,8 @@ namespace Game.Tests
             run.PushSub(SubEventCode.Animal_Equipment_List, new Dictionary<byte, object> { { 1, Weapon(30) } });
             Assert.Equal(30, run.Get("视图_武将装备炼化", "Level"));
 
-            run.PushSub(SubEventCode.Animal_Equipment_RefineNeed, new Dictionary<byte, object>
-            {
-                { 1, true }, { 2, 10 }, { 3, 9 }, { 4, GameRun.Gains(1, 30) }, { 5, GameRun.Gains(3, 150) }
-            });
-            Assert.Equal(Color.green, run.Get("视图_武将装备炼化", "TextColor1"));
-            Assert.Equal(Color.red, run.Get("视图_武将装备炼化", "TextColor2"));
-            Assert.Equal("+30", run.Get("视图_武将装备炼化", "RefineGain[0].GainValue"));
-            Assert.Equal("+1.5%", run.Get("视图_武将装备炼化", "UnsavedGain[0].GainValue"));
-            Assert.Equal(true, run.Get("视图_武将装备炼化", "HasUnsaved"));
-
-            BindingUtility.SetValue(视图_武将装备炼化.Instance, "EnhanceRefine", true);
-            视图_武将装备炼化.Instance.炼化装备();
-            var refine = run.LastSent("OperationEvent:G_Animal_Equipment_Refine").Parameters;
-            Assert.Equal(new object[] { (byte)1, true }, new[] { refine[1], refine[2] });
+            EquipmentTests.RefinesWithTheNeeds(run, SubEventCode.Animal_Equipment_RefineNeed, "视图_武将装备炼化", 视图_武将装备炼化.Instance.炼化装备,
+                "G_Animal_Equipment_Refine");
         }
 
         [Fact]
