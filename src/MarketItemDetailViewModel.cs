@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Other.Components.UI.SlotItem.Scripts;
 using Components.Responses;
 using Doozy.Engine.UI;
 using Hope.Common.Meta;

@@ -1,9 +1,7 @@
-using Components.Managers;
-using Components.Requests;
 using Components.Responses;
 using Doozy.Engine.UI;
+using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
-using Models;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using System.Linq;

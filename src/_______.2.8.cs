@@ -1,5 +1,4 @@
 using System;
-using Cysharp.Threading.Tasks;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Peppermint.DataBinding;

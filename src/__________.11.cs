@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Peppermint.DataBinding;
-using GameUtils = Hope.Common.Utilities.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using Hope.Common.Meta.Model;
@@ -8,7 +7,6 @@ using ExitGames.Client.Photon;
 using System.Linq;
 using System;
 using Hope.Common.Meta;
-using DDebug = Hope.Warriors.Debug.Debug;
 using Hope.Common.Code;
 using Hope.Common.Protocol;
 

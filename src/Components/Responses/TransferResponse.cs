@@ -40,7 +40,7 @@ namespace Components.Responses
     {
         public override void Invoke()
         {
-            SellerAvailablePropsViewModel.Instance.OnSellResponse(this);
+            视图_列出摊位.Instance.OnSellResponse(this);
         }
     }
     

@@ -18,6 +18,12 @@ namespace Hope.Common.Meta.Model
 
         public string DisplayName { get; set; }
         public string Category1 { get; set; }
+        public string Category2 { get; set; }
+
+        /// <summary>
+        /// Whether the prop may be traded on the market.
+        /// </summary>
+        public bool MarketSupport { get; set; }
 
         /// <summary>
         /// What the prop is used as: 神兵, 仙器, 普通装备 or another kind.

@@ -11,6 +11,11 @@ namespace Hope.Common.Meta.Model
     {
         public int Id { get; set; }
         public string ShopName { get; set; }
+
+        /// <summary>
+        /// Name of the NPC (NpcObject) whose shop sells the prop.
+        /// </summary>
+        public string SellerName { get; set; }
         public short PropId { get; set; }
         public int Price { get; set; }
         public CurrencyTypeCode CurrencyType { get; set; }

@@ -1,0 +1,46 @@
+using System.Linq;
+using Components.Responses;
+using Hope.Common.Meta;
+using Hope.Common.Meta.Model;
+using MongoDB.Bson;
+using Peppermint.DataBinding;
+using UnityEngine;
+
+/// <summary>
+/// The seller's items that may still be put on sale, filled by the typed ListSellerAvailableItems
+/// reply; the twin of 重新上架视图, which lists the items already on sale.
+/// </summary>
+public class SellerAvailablePropsViewModel : BindableMonoBehaviour
+{
+    public static SellerAvailablePropsViewModel Instance;
+
+    public ObservableList<重新上架视图.ItemViewModel> ViewModelList { get; set; } = new ObservableList<重新上架视图.ItemViewModel>();
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void Start()
+    {
+        BindingHelper.AddSource("SellerAvailablePropsViewModel", this);
+    }
+
+    /// <summary>
+    /// Replaces the list; entry keys are 1 for ObjectId, 2 for prop meta id and 3 for amount, and
+    /// goods whose meta id has no PropObject row are skipped.
+    /// </summary>
+    public void OnListResponse(ListSellerAvailableItemsResponse response)
+    {
+        ViewModelList.Clear();
+        foreach (var item in response.ItemList)
+        {
+            var prop = MetaTable<PropObject>.ItemList.FirstOrDefault(p => p.Id == (int) item[2]);
+            if (prop == null) continue;
+            ViewModelList.Add(new 重新上架视图.ItemViewModel((ObjectId) item[1])
+            {
+                Meta = prop, Name = prop.Name, Desc = prop.Desc, Sprite = prop.Icon, Amount = (int) item[3]
+            });
+        }
+    }
+}
