@@ -167,7 +167,7 @@ public class 视图_商品列表 : BaseViewModel<视图_商品列表>
         AddCommand = new DelegateCommand(OnAddAmount);
         ReduceCommand = new DelegateCommand(OnReduceAmount);
         // The input filter rejects '$' by returning '\0'. Every other character passes unchanged.
-        playerNameValidate = (x, y, z) => { return ValidateName(x, y, z); };
+        PlayerNameValidate = (x, y, z) => { return ValidateName(x, y, z); };
     }
 
     public char ValidateName(string x, int y, char addedChar)

@@ -30,7 +30,7 @@ public class 视图_列出摊位 : BaseViewModel<视图_列出摊位>
 
     private void AddSlot()
     {
-        // A fresh slot is marked OnSale. Once Reset, a slot's status is 0 rather than OnSale.
+        // A fresh slot is marked OnSale, as is a Reset one (status 0 is OnSale).
         ItemViewModel vm = new ItemViewModel()
         {
             Status = MarketSlotStatus.OnSale,
