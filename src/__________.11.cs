@@ -165,6 +165,7 @@ public class 视图_集市_上架物品 : BaseViewModel<视图_集市_上架物�
         }
         vm.Selected = true;
         _selectedItem = vm;
+        SelectedId = vm.Id;
 
         SelectedAmount = vm.Amount;
         SelectedDesc = vm.Meta.Desc;

@@ -54,10 +54,12 @@ public class 视图_集市_商品列表 : BaseViewModel<视图_集市_商品列�
         // that gets activated; the removal in OnDisable keeps repeated enables from stacking
         // duplicate handlers.
         NetworkFactory.AddSubEventListener(SubEventCode.交易_商品列表, On集市_商品列表);
+        NetworkFactory.AddSubEventListener(SubEventCode.交易_购买物品, 交易_购买物品);
     }
 
     private void OnDisable() {
         NetworkFactory.RemoveSubEventListener(SubEventCode.交易_商品列表, On集市_商品列表);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.交易_购买物品, 交易_购买物品);
     }
     #endregion
 
@@ -165,7 +167,7 @@ public class 视图_集市_商品列表 : BaseViewModel<视图_集市_商品列�
         AddCommand = new DelegateCommand(OnAddAmount);
         ReduceCommand = new DelegateCommand(OnReduceAmount);
 
-        playerNameValidate = (x, y, z) => ValidateName(x, y, z);
+        PlayerNameValidate = (x, y, z) => ValidateName(x, y, z);
     }
 
     /// <summary>
