@@ -1,6 +1,7 @@
 using System.Linq;
 using Components.Responses;
 using Doozy.Engine.UI;
+using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;
@@ -103,15 +104,17 @@ public class MarketItemDetailViewModel : BindableMonoBehaviour
 
     public void Buy()
     {
+        NetworkFactory.SendOperation(OperationCode.BuyFromMarketResponse, Id);
     }
 
     /// <summary>
-    /// This only stores the id and shows the view. The detail fields stay as they were until
-    /// OnResponse fills them.
+    /// Stores the id, asks the server for the listing and shows the view. The detail fields stay
+    /// as they were until OnResponse fills them.
     /// </summary>
     public void ShowById(ObjectId id)
     {
         Id = id;
+        NetworkFactory.SendOperation(OperationCode.GetMarketItemDetailResponse, id);
         _View.Show(true);
     }
 }

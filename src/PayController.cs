@@ -1,4 +1,5 @@
 using Components.Responses;
+using Hope.Common.Code;
 using UnityEngine;
 
 public class PayController : MonoBehaviour
@@ -25,6 +26,7 @@ public class PayController : MonoBehaviour
 
     public void PayUnifiedOrder(int orderItemId)
     {
+        NetworkFactory.SendOperation(OperationCode.PayUnifiedOrderResponse, orderItemId);
     }
 
     public void OnPayEnd(string code)
@@ -37,5 +39,6 @@ public class PayController : MonoBehaviour
     public static void UnifiedOrderResponse(PayUnifiedOrderResponse response)
     {
         Debug.LogFormat("UnifiedOrderResponse " + response.PrepayId);
+        Instance.唤起安卓微信支付(response.PrepayId, response.Package, response.Noncestr, response.Timestamp, response.Sign);
     }
 }

@@ -1,5 +1,7 @@
 using System.Linq;
 using Components.Responses;
+using Doozy.Engine.UI;
+using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;
@@ -15,6 +17,7 @@ public class SellerAvailablePropsViewModel : BindableMonoBehaviour
     public static SellerAvailablePropsViewModel Instance;
 
     public ObservableList<重新上架视图.ItemViewModel> ViewModelList { get; set; } = new ObservableList<重新上架视图.ItemViewModel>();
+    public UIView _View;
 
     private void Awake()
     {
@@ -24,6 +27,15 @@ public class SellerAvailablePropsViewModel : BindableMonoBehaviour
     private void Start()
     {
         BindingHelper.AddSource("SellerAvailablePropsViewModel", this);
+    }
+
+    /// <summary>
+    /// Shows the view and asks for the items that may be put on sale.
+    /// </summary>
+    public void 打开上架页面()
+    {
+        NetworkFactory.SendOperation(OperationCode.ListSellerAvailableItemsResponse);
+        _View.Show(false);
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using Components.Responses;
 using Doozy.Engine.UI;
+using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;
@@ -58,10 +59,12 @@ public class 重新上架视图 : BindableMonoBehaviour
 
 
     /// <summary>
-    /// Shows the view; the list is filled only when OnListResponse is called.
+    /// Shows the view and asks for the items on sale; the list is filled when OnListResponse is
+    /// called.
     /// </summary>
     public void 打开重新上架页面()
     {
+        NetworkFactory.SendOperation(OperationCode.ListSellerOnSaleItemsResponse);
         _View.Show(false);
     }
 
@@ -144,11 +147,12 @@ public class 重新上架视图 : BindableMonoBehaviour
 
     public virtual void ReSellToMarket()
     {
+        NetworkFactory.SendOperation(OperationCode.ReSellToMarketResponse, RightDetailViewModel.Id, SellAmount, SellPrice);
     }
 
     public void RetrieveFromMarket()
     {
-
+        NetworkFactory.SendOperation(OperationCode.RetrieveFromMarketResponse, RightDetailViewModel.Id);
     }
 
     public class DetailViewModel : BindableObject

@@ -145,9 +145,13 @@ public static class Program
         var member = path.Substring(dot + 1);
         var method = owner.GetType().GetMethod(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
             argument == null ? Type.EmptyTypes : new[] { typeof(string) });
+        // A method that takes one number or id (an order, a listing) gets the argument converted.
+        method ??= argument == null ? null : owner.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == member && m.GetParameters().Length == 1);
         if (method != null)
         {
-            method.Invoke(owner, argument == null ? null : new object[] { argument });
+            method.Invoke(owner, argument == null ? null : new[] { method.GetParameters()[0].ParameterType == typeof(string) ? argument
+                : method.GetParameters()[0].ParameterType.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new object[] { argument }) });
             return;
         }
         var command = BindingUtility.GetCommand(source, path) ?? throw new ArgumentException("no command at " + path);

@@ -23,7 +23,7 @@ namespace WeChat
             return true;
         }
 
-        private static void SendMessage(string objectName, string methodName, string message)
+        internal static void SendMessage(string objectName, string methodName, string message)
         {
             var target = GameObject.Find(objectName);
             if (target == null)

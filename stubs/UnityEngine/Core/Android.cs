@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (engine stand-in): there is no Java VM; calls are logged and do nothing, but the sign-in activity's, which go to the WeChat stand-in.
+// Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (engine stand-in): there is no Java VM; calls are logged and do nothing, but the sign-in and pay activities', which go to the WeChat stand-ins.
 using System;
 
 namespace UnityEngine
@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
-            if (WeChat.LoginMainActivity.TryCall(m_ClassName, methodName))
+            if (WeChat.LoginMainActivity.TryCall(m_ClassName, methodName) || WeChat.PayMainActivity.TryCall(m_ClassName, methodName, args))
             {
                 return;
             }

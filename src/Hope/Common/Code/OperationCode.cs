@@ -36,6 +36,14 @@ namespace Hope.Common.Code
         AddItemTest = 28,
         道具操作 = 29,
         购买 = 30,
-        行囊_使用道具 = 31
+        行囊_使用道具 = 31,
+        GetMarketItemDetailResponse = 32,
+        BuyFromMarketResponse = 33,
+        ListSellerAvailableItemsResponse = 34,
+        ListSellerOnSaleItemsResponse = 35,
+        SellToMarketResponse = 36,
+        ReSellToMarketResponse = 37,
+        RetrieveFromMarketResponse = 38,
+        PayUnifiedOrderResponse = 39
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using MongoDB.Bson;
 
@@ -65,13 +66,22 @@ namespace Hope.Common.Protocol
 
         /// <summary>
         /// Sets value from the parameter whose key is code (a byte written as text); a missing key
-        /// leaves it unchanged.
+        /// leaves it unchanged. A list arrives as an array and is copied into a new list of T.
         /// </summary>
-        public static void ConvertSingleString(Dictionary<byte, object> data, string code, ref ObjectId value)
+        public static void ConvertSingleString<T>(Dictionary<byte, object> data, string code, ref T value)
         {
             if (data != null && data.TryGetValue(byte.Parse(code), out var v))
             {
-                value = (ObjectId)v;
+                if (!(v is T) && v is IEnumerable items)
+                {
+                    var list = (IList)Activator.CreateInstance(typeof(T));
+                    foreach (var item in items)
+                    {
+                        list.Add(item);
+                    }
+                    v = list;
+                }
+                value = (T)v;
             }
         }
 

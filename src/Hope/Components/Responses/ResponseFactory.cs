@@ -69,13 +69,8 @@ namespace Hope.Components.Responses
                             if (networkDataMember != null)
                             {
                                 var dataCode = networkDataMember.Code.ToString();
-                                // Only non-list writable properties with NetworkDataMember are
-                                // filled; list properties are skipped.
-                                if (propInfo.PropertyType.GetInterfaces().FirstOrDefault(it => it == typeof(IList)) == null)
-                                {
-                                    var method1 = typeof(HopeProtocol).GetMethods().FirstOrDefault(m => m.Name == "ConvertSingleString");
-                                    func4Expressions.Add(Expression.Call(method1, data, Expression.Constant(dataCode), Expression.Property(p, propInfo.Name)));
-                                }
+                                var method1 = typeof(HopeProtocol).GetMethods().FirstOrDefault(m => m.Name == "ConvertSingleString").MakeGenericMethod(propInfo.PropertyType);
+                                func4Expressions.Add(Expression.Call(method1, data, Expression.Constant(dataCode), Expression.Property(p, propInfo.Name)));
                             }
                         }
                     }
