@@ -39,7 +39,7 @@ public class 视图_药店 : BaseViewModel<视图_药店>
     #region 协议
     void OnEnable()
     {
-        NetworkFactory.AddSubEventListener(SubEventCode.科技_激活科技, On选中道具_药店);
+        NetworkFactory.AddSubEventListener(SubEventCode.选中道具_药店, On选中道具_药店);
 
         NetworkFactory.AddSubEventListener(SubEventCode.场景_加载地图, On加载地图);
         HeroManager.OnHeroPositionChanged += OnHeroPositionChanged;
@@ -47,7 +47,7 @@ public class 视图_药店 : BaseViewModel<视图_药店>
 
     void OnDisable()
     {
-        NetworkFactory.RemoveSubEventListener(SubEventCode.科技_激活科技, On选中道具_药店);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.选中道具_药店, On选中道具_药店);
         NetworkFactory.RemoveSubEventListener(SubEventCode.场景_加载地图, On加载地图);
 
         HeroManager.OnHeroPositionChanged -= OnHeroPositionChanged;

@@ -27,7 +27,7 @@ namespace Game.Tests
             var sent = run.WaitForSent(6);
             Assert.Equal(new[] { "Auth", "EnterGame" }, sent.Take(2));
             // The level's views ask for their data as they start, in no fixed order.
-            Assert.Equal(new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:请求货币" }, sent.Skip(2).OrderBy(p => p, System.StringComparer.Ordinal));
+            Assert.Equal(new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:请求货币", "OperationEvent:货币_获取首充礼包" }, sent.Skip(2).OrderBy(p => p, System.StringComparer.Ordinal));
             var auth = run.Server.Sent[0].Parameters;
             Assert.Equal(42, auth[1]);
             Assert.Equal("token-42", auth[2]);

@@ -110,6 +110,7 @@ namespace Hope.Common.Code
         RankList8 = 102,
         RankList9 = 103,
         选中道具_杂货 = 104,
+        选中道具_药店 = 240,
         加载地图 = 105,
         GetEquipmentForAnimal = 106,
         ResetAnimal_OK = 107,
