@@ -24,10 +24,13 @@ namespace Game.Tests
             Assert.Equal("Level3", SceneManager.GetActiveScene().name);
             Assert.Equal("李逍遥", HeroManager.HeroName);
             Assert.Equal(7, HeroManager.PlayerId);
-            var sent = run.WaitForSent(6);
+            var expected = new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:请求货币", "OperationEvent:货币_获取首充礼包" };
+            Assert.True(run.RunUntil(() => expected.All(run.SentNames.Contains)));
+            var sent = run.SentNames.ToList();
             Assert.Equal(new[] { "Auth", "EnterGame" }, sent.Take(2));
-            // The level's views ask for their data as they start, in no fixed order.
-            Assert.Equal(new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:请求货币", "OperationEvent:货币_获取首充礼包" }, sent.Skip(2).OrderBy(p => p, System.StringComparer.Ordinal));
+            // The level's views ask for their data as they start, in no fixed order; the recruitment
+            // polls its countdown on its own clock.
+            Assert.Equal(expected, sent.Skip(2).Where(p => p != "OperationEvent:animal_招募_基本信息").OrderBy(p => p, System.StringComparer.Ordinal));
             var auth = run.Server.Sent[0].Parameters;
             Assert.Equal(42, auth[1]);
             Assert.Equal("token-42", auth[2]);
