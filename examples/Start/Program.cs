@@ -150,8 +150,9 @@ public static class Program
             .FirstOrDefault(m => m.Name == member && m.GetParameters().Length == 1);
         if (method != null)
         {
-            method.Invoke(owner, argument == null ? null : new[] { method.GetParameters()[0].ParameterType == typeof(string) ? argument
-                : method.GetParameters()[0].ParameterType.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new object[] { argument }) });
+            var type = argument == null ? null : method.GetParameters()[0].ParameterType;
+            var value = type == null || type == typeof(string) ? argument : type.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new object[] { argument });
+            method.Invoke(owner, argument == null ? null : new[] { value });
             return;
         }
         var command = BindingUtility.GetCommand(source, path) ?? throw new ArgumentException("no command at " + path);
