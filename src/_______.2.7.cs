@@ -5,7 +5,6 @@ using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;
-using NaughtyAttributes;
 using Peppermint.DataBinding;
 using UnityEngine;
 using UnityEngine.UI;

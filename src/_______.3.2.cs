@@ -126,7 +126,7 @@ public class 视图_玩家详情 : BaseViewModel<视图_玩家详情>
     /// </summary>
     private void OnClickMenu(ItemViewModel vm)
     {
-        NetworkFactory.SendOperationEvent(vm.MenuCode, new object[]{Id});
+        NetworkFactory.SendOperationEvent((OperationEventCode)vm.MenuCode, new object[]{Id});
         View.Hide();
         _ViewDetail.Hide();
     }

@@ -84,7 +84,7 @@ public class 视图_好友详情 : BaseViewModel<视图_好友详情>
     {
         // The menu code value is sent as the operation, with the friend's ObjectId as its only
         // argument.
-        NetworkFactory.SendOperationEvent(vm.MenuCode, new object[] { this.Id });
+        NetworkFactory.SendOperationEvent((OperationEventCode)vm.MenuCode, new object[] { this.Id });
         View.Hide(true);
     }
 

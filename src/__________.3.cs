@@ -1,20 +1,15 @@
 using DG.Tweening;
 using ExitGames.Client.Photon;
 using Hope.Common;
-using Hope.Common.Adress;
 using Hope.Common.Code;
-using Hope.Common.Control.Item;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
-using Hope.Unity;
-using Hope.Unity.UI;
 using Peppermint.DataBinding;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI.Extensions.ColorPicker;
 
 /// <summary>
 /// Incoming friend requests. It loads the full list on show, appends live requests, and removes a

@@ -1,12 +1,9 @@
 using DG.Tweening;
 using ExitGames.Client.Photon;
 using Hope.Common;
-using Hope.Common.Adress;
 using Hope.Common.Code;
-using Hope.Common.Control.Item;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
-using Hope.Unity.UI;
 using Peppermint.DataBinding;
 using System;
 using System.Collections;
@@ -14,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.ColorPicker;
 
 /// <summary>
 /// View model for the player-search screen; holds the search results and mirrors the clicked row

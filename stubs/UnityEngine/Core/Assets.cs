@@ -13,6 +13,14 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        // The texture that ReadPixels reads from; null is the screen.
+        public static RenderTexture active { get; set; }
     }
 
     public enum TextureFormat
@@ -45,6 +53,25 @@ namespace UnityEngine
                 return true;
             }
             return false;
+        }
+
+        // Nothing is rendered, so the pixels read stay blank.
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        public void Apply()
+        {
+        }
+
+        // A blank JPEG of this size: the start-of-image, one baseline frame header and the end.
+        public byte[] EncodeToJPG()
+        {
+            return new byte[]
+            {
+                0xFF, 0xD8, 0xFF, 0xC0, 0x00, 0x0B, 0x08, (byte)(height >> 8), (byte)height, (byte)(width >> 8), (byte)width,
+                0x01, 0x01, 0x11, 0x00, 0xFF, 0xD9
+            };
         }
     }
 

@@ -18,6 +18,13 @@ namespace UnityEngine
 
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 
+        // Where Render draws; null is the screen.
+        public RenderTexture targetTexture { get; set; }
+
+        public void Render()
+        {
+        }
+
         // The enabled camera tagged "MainCamera"; when none is tagged, the first enabled camera.
         public static Camera main
         {

@@ -1,4 +1,3 @@
-using Components.CommonUi.Component;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Protocol;

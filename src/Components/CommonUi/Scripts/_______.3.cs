@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Components.CommonUi.Component;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;

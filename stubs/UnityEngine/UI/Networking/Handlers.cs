@@ -50,4 +50,17 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
     }
+
+    /// <summary>
+    /// Receives an image; a body that is no PNG or JPEG gives a blank texture.
+    /// </summary>
+    public sealed class DownloadHandlerTexture : DownloadHandler
+    {
+        public static Texture2D GetContent(UnityWebRequest www)
+        {
+            var texture = new Texture2D(0, 0);
+            texture.LoadImage(www.downloadHandler.data);
+            return texture;
+        }
+    }
 }

@@ -14,12 +14,17 @@ namespace UnityEngine.UI
         public float verticalNormalizedPosition { get; set; }
 
         /// <summary>
-        /// Horizontal and vertical position together; y is verticalNormalizedPosition.
+        /// 0 is the left, 1 the right.
+        /// </summary>
+        public float horizontalNormalizedPosition { get; set; }
+
+        /// <summary>
+        /// Horizontal and vertical position together.
         /// </summary>
         public Vector2 normalizedPosition
         {
-            get { return new Vector2(0f, verticalNormalizedPosition); }
-            set { verticalNormalizedPosition = value.y; }
+            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+            set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
         }
     }
 }

@@ -30,5 +30,11 @@ namespace UnityEngine.UI
             get { return _text; }
             set { _text = value ?? ""; }
         }
+
+        // Without a keyboard the field never takes the focus.
+        public bool isFocused
+        {
+            get { return false; }
+        }
     }
 }
