@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
-            if (WeChat.LoginMainActivity.TryCall(m_ClassName, methodName) || WeChat.PayMainActivity.TryCall(m_ClassName, methodName, args))
+            if (WeChat.LoginMainActivity.TryCall(m_ClassName, methodName) || WeChat.PayMainActivity.TryCall(m_ClassName, methodName, args) || WeChat.ShareMainActivity.TryCall(m_ClassName, methodName, args))
             {
                 return;
             }
