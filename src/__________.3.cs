@@ -161,9 +161,9 @@ public class 视图_好友_申请列表 : BaseViewModel<视图_好友_申请列�
 
         vm.Name = Name;
         vm.Level = Level;
-        // ModelName is never set here, so OnClickItem copies null into ModelName for request rows.
         vm.Sprite = super.IconPrefab;
         vm.Meta = meta;
+        vm.ModelName = meta.ModelMeta.Name;
 
         vm.ClickCommand = new DelegateCommand(() =>
         {

@@ -143,6 +143,8 @@ public class 视图_好友_搜索玩家 : BaseViewModel<视图_好友_搜索玩�
     }
 
     public void ShowAddFriend() { 
+        var vm = this.ViewModelList.First((p) => p.Id == this.selectedId);
+        视图_好友_添加好友.Instance.Show(vm.Id, vm.Meta.Id, vm.Name, (byte)vm.Stage, (byte)vm.Level);
     }
 
     public void 申请添加好友()
