@@ -51,12 +51,11 @@ public class 视图_邮件 : BaseViewModel<视图_邮件>
 
     private void OnDisable()
     {
-        // 测试添加邮件 is not removed here, so its handler stays registered after disable and a second
-        // enable adds it again.
         NetworkFactory.RemoveSubEventListener(SubEventCode.邮件_邮件列表, 邮件_邮件列表);
         NetworkFactory.RemoveSubEventListener(SubEventCode.邮件_删除邮件, 邮件_删除邮件);
         NetworkFactory.RemoveSubEventListener(SubEventCode.邮件_领取道具, 邮件_领取道具);
         NetworkFactory.RemoveSubEventListener(SubEventCode.邮件_读取邮件, 邮件_读取邮件);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.测试添加邮件, 邮件_添加邮件);
     }
 
     private void 邮件_添加邮件(ExitGames.Client.Photon.EventData response)
