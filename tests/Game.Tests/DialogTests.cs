@@ -130,13 +130,7 @@ namespace Game.Tests
         [Fact]
         public void TheShareScreenShowsTheQrCodeAndSharesACapture()
         {
-            using var run = new GameRun();
-            run.Server.Web("/wechat/qr/ticket", "ticket-42", 200, "text/plain");
-            run.Server.Web("/cgi-bin/showqrcode", "", 200, "image/jpeg");
-            run.AnswerEnterGame();
-            run.StartToHome();
-            run.LogIn();
-            视图_主页默认界面.Instance.EnterGame();
+            using var run = GameRun.InWorld();
             Assert.True(run.RunUntil(() => 视图_分享界面.Instance?.QrImage2.sprite != null), string.Join("\n", run.Log));
             var share = 视图_分享界面.Instance;
             Assert.Same(share.QrImage1.sprite, share.QrImage2.sprite);

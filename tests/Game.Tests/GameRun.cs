@@ -50,6 +50,8 @@ namespace Game.Tests
             Server.Web("/announcement", "{\"title\":\"开服公告\",\"content\":\"欢迎\"}");
             Server.Web("/login", Login);
             Server.Web("/userwechat", "{\"data\":{\"type\":\"users\",\"id\":\"42\",\"attributes\":{\"username\":\"player1\",\"avatarUrl\":\"\",\"game_manager\":false}}}");
+            Server.Web("/wechat/qr/ticket", "ticket-42", 200, "text/plain");
+            Server.Web("/cgi-bin/showqrcode", "", 200, "image/jpeg");
             Server.Start();
         }
 
