@@ -15,14 +15,6 @@ namespace Game.Tests
         private static readonly ObjectId A = ObjectId.Parse("65a1b2c3d4e5f60718290001");
         private static readonly ObjectId B = ObjectId.Parse("65a1b2c3d4e5f60718290002");
 
-        private static GameRun Open(string name)
-        {
-            var run = GameRun.InWorld();
-            UIView.ShowView("Level3", name);
-            run.RunFrames(3);
-            return run;
-        }
-
         /// <summary>A friend list row: 林月如 (侠女, online) for A, 赵灵儿 (术士, offline) for B.</summary>
         private static void PushFriends(GameRun run)
         {
@@ -49,7 +41,7 @@ namespace Game.Tests
         [Fact]
         public void TheFriendListCountsOnlineFriendsLoadsAChatOnceAndSendsTheTypedText()
         {
-            using var run = Open("好友");
+            using var run = GameRun.InWorldShowing("好友");
             Assert.Contains("OperationEvent:好友_好友列表", run.SentNames);
             PushFriends(run);
             Assert.Equal((2, 1, "avatar_3"), ((int)run.Get("视图_好友", "TotalFriends"), (int)run.Get("视图_好友", "OnlineFriends"), (string)run.Get("视图_好友", "ViewModelList[1].Sprite")));
@@ -70,7 +62,7 @@ namespace Game.Tests
         [Fact]
         public void UnreadMessagesAndNewRequestsRaiseTheRedDotAndOpeningTheChatClearsIt()
         {
-            using var run = Open("好友");
+            using var run = GameRun.InWorldShowing("好友");
             PushFriends(run);
             GameRun.Do("视图_好友", "ViewModelList[0].ClickCommand");
             // A line in the open chat while the panel shows stays read; one from B does not.
@@ -88,7 +80,7 @@ namespace Game.Tests
         [Fact]
         public void OnlyListedFriendsChangeAndSendingNeedsTextAndAChosenFriend()
         {
-            using var run = Open("好友");
+            using var run = GameRun.InWorldShowing("好友");
             PushFriends(run);
             run.PushSub(SubEventCode.好友_上线, new Dictionary<byte, object> { { 1, ObjectId.GenerateNewId() }, { 2, (byte)PlayerOnlineStatus.在线 } });
             run.PushSub(SubEventCode.好友_上线, new Dictionary<byte, object> { { 1, B }, { 2, (byte)PlayerOnlineStatus.在线 } });
@@ -126,7 +118,7 @@ namespace Game.Tests
         [Fact]
         public void RecommendationsListTheServersPlayersAndAskToAddThePickedOne()
         {
-            using var run = Open("好友_推荐");
+            using var run = GameRun.InWorldShowing("好友_推荐");
             Assert.Contains("OperationEvent:好友_备选推荐", run.SentNames);
             run.PushSub(SubEventCode.好友_推荐, new Dictionary<byte, object> { { 1, new[] { Found() } } });
             GameRun.Do("视图_好友_推荐", "ViewModelList[0].ClickCommand");
@@ -138,7 +130,7 @@ namespace Game.Tests
         [Fact]
         public void ASearchSendsTheTypedNameListsThePlayersFoundAndAddsThePickedOne()
         {
-            using var run = Open("好友_搜索玩家");
+            using var run = GameRun.InWorldShowing("好友_搜索玩家");
             视图_好友_搜索玩家.Instance.searchString.text = "阿奴";
             视图_好友_搜索玩家.Instance.搜索();
             Assert.Equal("阿奴", run.LastSent("OperationEvent:CM_SearchFriend").Parameters[1]);
@@ -152,7 +144,7 @@ namespace Game.Tests
         [Fact]
         public void TheAddFriendPanelShowsTheSearchedPlayerAndAddsItOnConfirm()
         {
-            using var run = Open("好友_搜索玩家");
+            using var run = GameRun.InWorldShowing("好友_搜索玩家");
             run.PushSub(SubEventCode.CM_AddFriendFinded, new Dictionary<byte, object> { { 1, new[] { Found() } } });
             GameRun.Do("视图_好友_搜索玩家", "ViewModelList[0].ClickCommand");
             视图_好友_搜索玩家.Instance.ShowAddFriend();

@@ -112,6 +112,15 @@ namespace Game.Tests
             return run;
         }
 
+        /// <summary>Enters the world and shows Level3's view NAME, as the UI graph or a menu opens it.</summary>
+        public static GameRun InWorldShowing(string name)
+        {
+            var run = InWorld();
+            Doozy.Engine.UI.UIView.ShowView("Level3", name);
+            run.RunFrames(3);
+            return run;
+        }
+
         /// <summary>Pushes LoadWorld and runs frames until the client reports it arrived on the map.</summary>
         public void LoadWorld(byte mapId, Vector position)
         {

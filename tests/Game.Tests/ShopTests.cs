@@ -13,14 +13,6 @@ namespace Game.Tests
     /// <summary>The NPC shops, the official store, the currency shop, recharge, monthly card and ingot history.</summary>
     public class ShopTests
     {
-        private static GameRun Open(string name)
-        {
-            var run = GameRun.InWorld();
-            UIView.ShowView("Level3", name);
-            run.RunFrames(3);
-            return run;
-        }
-
         private static Dictionary<byte, object> Row(short id, int price, int bought, int globalMax, int personalMax, int stock)
         {
             return new Dictionary<byte, object> { { 1, id }, { 2, price }, { 3, bought }, { 4, globalMax }, { 5, personalMax }, { 6, stock } };
@@ -71,7 +63,7 @@ namespace Game.Tests
         [Fact]
         public void TheStoreListsTheServersRowsAndBuysTheTypedAmount()
         {
-            using var run = Open("商城");
+            using var run = GameRun.InWorldShowing("商城");
             Assert.Contains("OperationEvent:StoreGetItemList", run.SentNames);
             run.PushSub(SubEventCode.StoreGetItemList, new Dictionary<byte, object> { { 1, new[] { Row(3, 12, 2, 1000, 5, 7) } } });
             GameRun.Do("视图_商城", "ViewModelList[0].ClickCommand");
@@ -85,7 +77,7 @@ namespace Game.Tests
         [Fact]
         public void TheStoreSkipsUnknownRowsHidesUnlimitedLimitsAndUpdatesOnlyListedRows()
         {
-            using var run = Open("商城");
+            using var run = GameRun.InWorldShowing("商城");
             run.PushSub(SubEventCode.StoreGetItemList, new Dictionary<byte, object>
             {
                 { 1, new[] { Row(99, 1, 0, 10, 1, 1), Row(3, 12, 0, 999999999, 5, 7) } }
@@ -171,7 +163,7 @@ namespace Game.Tests
         [Fact]
         public void TheMonthlyCardShowsEachCardsStateAndSendsItsClaims()
         {
-            using var run = Open("超级月卡");
+            using var run = GameRun.InWorldShowing("超级月卡");
             Assert.Contains("OperationEvent:福利_月卡状态", run.SentNames);
             run.PushSub(SubEventCode.福利_月卡状态, new Dictionary<byte, object> { { 1, 20 }, { 2, 0 }, { 3, 1 }, { 4, 0 } });
             var card = 视图_超级月卡.Instance;
@@ -185,7 +177,7 @@ namespace Game.Tests
         [Fact]
         public void TheIngotHistorySignsGainsAndKeepsLossesBalancesAndTimes()
         {
-            using var run = Open("元宝变更记录");
+            using var run = GameRun.InWorldShowing("元宝变更记录");
             Assert.Contains("OperationEvent:金币_元宝变更记录", run.SentNames);
             var at = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
             run.PushSub(SubEventCode.金币_元宝变更记录, new Dictionary<byte, object>
