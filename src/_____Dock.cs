@@ -1,9 +1,7 @@
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;
-using Hope.Common.Meta.Master;
 using Hope.Common.Meta.Model;
-using Hope.Common.Meta.Skill;
 using MongoDB.Bson;
 using Peppermint.DataBinding;
 using System;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Configuration.PropertyObserver;
 using ExitGames.Client.Photon;
-using Framework;
-using Framework.Loader;
-using Framework.Utility;
 using Hope.Common.Code;
 using Hope.Common.Meta.Model;
 using Hope.Common.Model;

@@ -74,7 +74,7 @@ public class 视图_队员详情 : BaseViewModel<视图_队员详情>
     {
         // The menu code itself is the operation sent, and the stored member id is its only
         // parameter.
-        NetworkFactory.SendOperationEvent(vm.MenuCode, new object[] { Id });
+        NetworkFactory.SendOperationEvent((OperationEventCode)vm.MenuCode, new object[] { Id });
         View.Hide();
     }
 

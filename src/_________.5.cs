@@ -119,7 +119,7 @@ public class 视图_帮派成员详情 : BaseViewModel<视图_帮派成员详情
         Sprite = model.IconPrefab;
 
         // The view is shown only after every bound property and the menu are set.
-        View.Show(isPush: true);
+        View.Show(true);
     }
 
     public class ItemViewModel : BindableObject
@@ -156,8 +156,8 @@ public class 视图_帮派成员详情 : BaseViewModel<视图_帮派成员详情
     /// </summary>
     private void OnClickMenu(ItemViewModel vm)
     {
-        NetworkFactory.SendOperationEvent(vm.MenuCode, new object[] { Id });
-        View.Hide(isPush: true);
+        NetworkFactory.SendOperationEvent((OperationEventCode)vm.MenuCode, new object[] { Id });
+        View.Hide(true);
     }
 
     protected override void OnStart()

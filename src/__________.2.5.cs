@@ -255,6 +255,7 @@ public class 视图_组队_队员列表 : BaseViewModel<视图_组队_队员列�
             }
             vm.Ready = true;
             vm.Load(_Id, 0, _ModelId, _Level, _Name, _Title, false);
+            vm.IsLeader = _Leader == 1;
         }
     }
 
