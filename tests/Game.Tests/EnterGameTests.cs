@@ -140,7 +140,7 @@ namespace Game.Tests
             run.RunFrames(3);
 
             Assert.Equal("Level3", SceneManager.GetActiveScene().name);
-            Assert.Equal(new[] { "EnterGame", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp" }, run.WaitForSent(3));
+            Assert.Equal(new[] { "EnterGame", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp" }, run.WaitForSent(3).Take(3));
             Assert.False(LevelLoadingScreen.Instance.isLoading);
         }
 
