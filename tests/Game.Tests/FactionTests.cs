@@ -72,18 +72,10 @@ namespace Game.Tests
         public void TheMemberMenuShowsTheMemberKeepsKnownCodesAndSendsThePickedOneForThatMember()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.FactionPlayerInfo, new Dictionary<byte, object>
+            run.PicksFromPlayerMenu("帮派成员详情", SubEventCode.FactionPlayerInfo, new Dictionary<byte, object>
             {
                 { 1, A }, { 2, 10086 }, { 3, (byte)2 }, { 4, "林月如" }, { 5, "逍遥派" }, { 6, new short[] { 279, 999, 280 } }
-            });
-            Assert.True(GameRun.Visible("Level3", "帮派成员详情"));
-            Assert.Equal(("10086", "林月如", "逍遥派", "avatar_2"), ((string)run.Get("视图_帮派成员详情", "PlayerId"), (string)run.Get("视图_帮派成员详情", "PlayerName"),
-                (string)run.Get("视图_帮派成员详情", "FactionName"), (string)run.Get("视图_帮派成员详情", "Sprite")));
-            Assert.Equal(new[] { "使用", "删除" }, 视图_帮派成员详情.Instance.ItemList.Select(p => p.Title));
-
-            GameRun.Do("视图_帮派成员详情", "ItemList[1].ClickCommand");
-            Assert.Equal(A, run.LastSent("OperationEvent:280").Parameters[1]);
-            Assert.False(GameRun.Visible("Level3", "帮派成员详情"));
+            }, A);
         }
 
         [Fact]

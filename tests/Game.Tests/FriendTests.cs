@@ -100,19 +100,11 @@ namespace Game.Tests
         public void TheFriendMenuShowsTheServersProfileSkipsUnknownCodesAndSendsThePickedOneForTheFriend()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.CM_FriendMenu, new Dictionary<byte, object>
+            run.PicksFromPlayerMenu("好友详情", SubEventCode.CM_FriendMenu, new Dictionary<byte, object>
             {
                 { ParameterCode.Id, A }, { ParameterCode.Id2, 10086 }, { ParameterCode.Kind, (byte)2 }, { ParameterCode.Name, "林月如" },
                 { ParameterCode.Name2, "逍遥派" }, { ParameterCode.List, new short[] { 279, 999, 280 } }
-            });
-            Assert.True(GameRun.Visible("Level3", "好友详情"));
-            Assert.Equal(("10086", "林月如", "逍遥派", "avatar_2"), ((string)run.Get("视图_好友详情", "PlayerId"), (string)run.Get("视图_好友详情", "PlayerName"),
-                (string)run.Get("视图_好友详情", "FactionName"), (string)run.Get("视图_好友详情", "Sprite")));
-            Assert.Equal(new[] { "使用", "删除" }, 视图_好友详情.Instance.ItemList.Select(p => p.Title));
-
-            GameRun.Do("视图_好友详情", "ItemList[1].ClickCommand");
-            Assert.Equal(A, run.LastSent("OperationEvent:280").Parameters[1]);
-            Assert.False(GameRun.Visible("Level3", "好友详情"));
+            }, A);
         }
 
         [Fact]

@@ -121,6 +121,25 @@ namespace Game.Tests
             return run;
         }
 
+        /// <summary>
+        /// Pushes MENU (player 林月如 of 逍遥派, number 10086, avatar_2, codes 279, 999, 280) as CODE and checks that Level3's
+        /// view NAME shows the player with only the known codes 使用 and 删除, and that picking 删除 sends operation 280
+        /// for PLAYER and hides the view. The three player menus (friend, guild member, team member) share it.
+        /// </summary>
+        public void PicksFromPlayerMenu(string name, SubEventCode code, Dictionary<byte, object> menu, ObjectId player)
+        {
+            var source = "视图_" + name;
+            PushSub(code, menu);
+            Assert.True(Visible("Level3", name));
+            Assert.Equal(("10086", "林月如", "逍遥派", "avatar_2"), ((string)Get(source, "PlayerId"), (string)Get(source, "PlayerName"),
+                (string)Get(source, "FactionName"), (string)Get(source, "Sprite")));
+            Assert.Equal((2, "使用", "删除"), ((int)Get(source, "ItemList.Count"), (string)Get(source, "ItemList[0].Title"), (string)Get(source, "ItemList[1].Title")));
+
+            Do(source, "ItemList[1].ClickCommand");
+            Assert.Equal(player, LastSent("OperationEvent:280").Parameters[1]);
+            Assert.False(Visible("Level3", name));
+        }
+
         /// <summary>Pushes LoadWorld and runs frames until the client reports it arrived on the map.</summary>
         public void LoadWorld(byte mapId, Vector position)
         {
