@@ -1,6 +1,7 @@
 using System.Linq;
 using Hope.Common.Code;
 using Hope.Common.Meta;
+using Hope.Common.Meta.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

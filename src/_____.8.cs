@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DDebug;
 using ExitGames.Client.Photon;
 using Hope.Common.Code;
 using Hope.Common.Meta;

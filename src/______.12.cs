@@ -1,6 +1,5 @@
 using Components.IPL.Scripts;
 using Hope.Common.Code;
-using ModularFramework.Component;
 using Newtonsoft.Json;
 using Peppermint.DataBinding;
 using UnityEngine;

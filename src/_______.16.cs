@@ -299,10 +299,7 @@ public class 视图_福利抽奖 : BaseViewModel<视图_福利抽奖> {
             e.TryReadDic(4, out int amount);
             e.TryReadDic(5, out int totalAmount);
             e.TryReadDic(6, out int propAmount);
-            // The reply carries amount before totalAmount (keys 4 and 5), but they are passed here
-            // as (totalAmount, amount), and the constructor stores the fourth argument as
-            // ExchangeAmount and the fifth as ExchangeTotalAmount.
-            AddExchangeItem(id, propTypeId,propAmount, exchangePrice, totalAmount, amount);
+            AddExchangeItem(id, propTypeId,propAmount, exchangePrice, amount, totalAmount);
         }
     }
 

@@ -2,21 +2,16 @@ using Peppermint.DataBinding;
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using DALNETRO_Tools;
 using Hope.Common.Code;
 using Hope.Common.Meta;
 using Hope.Common.Meta.Model;
 using MongoDB.Bson;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Experimental.PlayerLoop;
 using UnityEngine.UI;
-using Assets.Scripts.视图.圣魔亲测修改;
 using TMPro;
 using Object = UnityEngine.Object;
 using System.Collections;
-using DDebug;
-using static VRTK.Highlighters.VRTK_OutlineObjectCopyHighlighter;
 
 /// <summary>
 /// Tower screen. Page data arrives only through the subscribed sub event, and it is requested each

@@ -117,14 +117,14 @@ namespace Game.Tests
             using var run = GameRun.InWorld();
             run.PushSub((SubEventCode)2500, new Dictionary<byte, object>
             {
-                { 1, Sender }, { 2, 1002 }, { 3, (byte)2 }, { 4, "张飞" }, { 5, "蜀" }, { 6, new short[] { 279, 7, 280 } }
+                { 1, Sender }, { 2, 1002 }, { 3, (byte)2 }, { 4, "张飞" }, { 5, "蜀" }, { 6, new short[] { 254, 7, 255 } }
             });
             Assert.True(GameRun.Visible("Level3", "玩家详情"));
             Assert.Equal(("avatar_2", "1002", "张飞", "蜀"), ((string)run.Get("视图_玩家详情", "Sprite"), (string)run.Get("视图_玩家详情", "PlayerId"),
                 (string)run.Get("视图_玩家详情", "PlayerName"), (string)run.Get("视图_玩家详情", "FactionName")));
             Assert.Equal(new[] { "使用", "删除" }, 视图_玩家详情.Instance.ItemList.Select(p => p.Title));
             GameRun.Do("视图_玩家详情", "ItemList[1].ClickCommand");
-            Assert.Equal(Sender, run.LastSent("OperationEvent:280").Parameters[1]);
+            Assert.Equal(Sender, run.LastSent("OperationEvent:255").Parameters[1]);
             Assert.False(GameRun.Visible("Level3", "玩家详情"));
         }
 

@@ -74,7 +74,7 @@ namespace Game.Tests
             using var run = GameRun.InWorld();
             run.PicksFromPlayerMenu("帮派成员详情", SubEventCode.FactionPlayerInfo, new Dictionary<byte, object>
             {
-                { 1, A }, { 2, 10086 }, { 3, (byte)2 }, { 4, "林月如" }, { 5, "逍遥派" }, { 6, new short[] { 279, 999, 280 } }
+                { 1, A }, { 2, 10086 }, { 3, (byte)2 }, { 4, "林月如" }, { 5, "逍遥派" }, { 6, new short[] { 254, 999, 255 } }
             }, A);
         }
 

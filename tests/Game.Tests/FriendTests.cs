@@ -103,7 +103,7 @@ namespace Game.Tests
             run.PicksFromPlayerMenu("好友详情", SubEventCode.CM_FriendMenu, new Dictionary<byte, object>
             {
                 { ParameterCode.Id, A }, { ParameterCode.Id2, 10086 }, { ParameterCode.Kind, (byte)2 }, { ParameterCode.Name, "林月如" },
-                { ParameterCode.Name2, "逍遥派" }, { ParameterCode.List, new short[] { 279, 999, 280 } }
+                { ParameterCode.Name2, "逍遥派" }, { ParameterCode.List, new short[] { 254, 999, 255 } }
             }, A);
         }
 

@@ -122,8 +122,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Pushes MENU (player 林月如 of 逍遥派, number 10086, avatar_2, codes 279, 999, 280) as CODE and checks that Level3's
-        /// view NAME shows the player with only the known codes 使用 and 删除, and that picking 删除 sends operation 280
+        /// Pushes MENU (player 林月如 of 逍遥派, number 10086, avatar_2, codes 254, 999, 255) as CODE and checks that Level3's
+        /// view NAME shows the player with only the known codes 使用 and 删除, and that picking 删除 sends operation 255
         /// for PLAYER and hides the view. The three player menus (friend, guild member, team member) share it.
         /// </summary>
         public void PicksFromPlayerMenu(string name, SubEventCode code, Dictionary<byte, object> menu, ObjectId player)
@@ -136,7 +136,7 @@ namespace Game.Tests
             Assert.Equal((2, "使用", "删除"), ((int)Get(source, "ItemList.Count"), (string)Get(source, "ItemList[0].Title"), (string)Get(source, "ItemList[1].Title")));
 
             Do(source, "ItemList[1].ClickCommand");
-            Assert.Equal(player, LastSent("OperationEvent:280").Parameters[1]);
+            Assert.Equal(player, LastSent("OperationEvent:255").Parameters[1]);
             Assert.False(Visible("Level3", name));
         }
 

@@ -69,7 +69,7 @@ namespace Game.Tests
             Assert.False(GameRun.Visible("Level3", "队员详情"));
             run.PicksFromPlayerMenu("队员详情", SubEventCode.队伍_打开菜单, new Dictionary<byte, object>
             {
-                { 1, A }, { 2, 10086 }, { 3, (short)2 }, { 4, "林月如" }, { 5, "逍遥派" }, { 6, new short[] { 279, 999, 280 } }
+                { 1, A }, { 2, 10086 }, { 3, (short)2 }, { 4, "林月如" }, { 5, "逍遥派" }, { 6, new short[] { 254, 999, 255 } }
             }, A);
         }
 

@@ -258,8 +258,6 @@ namespace Hope.Common.Code
         CS_Faction_Request_Join = 251,
         CS_Faction_OneClickOperation = 252,
         队伍_踢对方出队 = 253,
-        队伍_申请匹配 = 254,
-        集市_交易记录 = 255,
         集市_获取上架物品 = 256,
         CH_TRADE_RECOVERY_ROLE = 257,
         CH_TRADE_RESELL_ROLE = 258,
@@ -282,6 +280,8 @@ namespace Hope.Common.Code
         攻城战_进攻列表 = 275,
         攻城战_城池详情 = 276,
         攻城战_我的武将 = 277,
-        攻城战_城池战报 = 278
+        攻城战_城池战报 = 278,
+        队伍_申请匹配 = 279,
+        集市_交易记录 = 280
     }
 }
