@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using Framework;
 using Hope.Common;
 using Hope.Common.Code;
 using Hope.Common.Model;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using Framework;
 using Hope.Common;
 using Hope.Common.Code;
 using Hope.Common.Model;
@@ -19,10 +18,12 @@ public class 视图_SLG_战略地图 : BaseViewModel<视图_SLG_战略地图>
 {
     private void OnEnable()
     {
+        NetworkFactory.AddSubEventListener(SubEventCode.SLG_地块操作, OnSLG_地块操作);
     }
 
     private void OnDisable()
     {
+        NetworkFactory.RemoveSubEventListener(SubEventCode.SLG_地块操作, OnSLG_地块操作);
     }
 
     public class SLGMenuItemViewModel : BindableObject

@@ -1,5 +1,4 @@
 using ExitGames.Client.Photon;
-using Framework;
 using Hope.Common.Code;
 using Hope.Common.Model;
 using Peppermint;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using ExitGames.Client.Photon;
-using Framework;
 using Hope.Common;
 using Hope.Common.Code;
 using Hope.Common.Meta;

@@ -137,6 +137,7 @@ public class 视图_SLG_建筑物升级 : BaseViewModel<视图_SLG_建筑物升�
         #region 当前
 
         // 升级剩余时间
+        WorkingStatus = buildingInfo.WorkingStatus;
         RemainSecond = buildingInfo.UpgradeTotalSecond;
         // The time shown is the next level's full duration, while RemainSecond takes the server's
         // upgrade total.

@@ -75,6 +75,10 @@ public class 视图_攻城战_SLG : BaseViewModel<视图_攻城战_SLG>
 		NetworkFactory.AddSubEventListener(SubEventCode.SLG_帮派受攻击队列_增加, OnSLG_帮派受攻击队列_增加);
 		NetworkFactory.AddSubEventListener(SubEventCode.SLG_帮派受攻击队列_删除, OnSLG_帮派受攻击队列_删除);
 		NetworkFactory.AddSubEventListener(SubEventCode.SLG_帮派受攻击队列_更新, OnSLG_帮派受攻击队列_更新);
+		NetworkFactory.AddSubEventListener(SubEventCode.攻城战_王城信息, On攻城战_王城信息);
+		NetworkFactory.AddSubEventListener(SubEventCode.攻城战_历届国王, On攻城战_历届国王);
+		NetworkFactory.AddSubEventListener(SubEventCode.攻城战_分配官职_人员列表, On攻城战_分配官职_人员列表);
+		NetworkFactory.AddSubEventListener(SubEventCode.攻城战_领取奖励, On攻城战_领取奖励);
 		
 	}
 	
@@ -115,6 +119,10 @@ public class 视图_攻城战_SLG : BaseViewModel<视图_攻城战_SLG>
 		NetworkFactory.RemoveSubEventListener(SubEventCode.SLG_帮派受攻击队列_增加, OnSLG_帮派受攻击队列_增加);
 		NetworkFactory.RemoveSubEventListener(SubEventCode.SLG_帮派受攻击队列_删除, OnSLG_帮派受攻击队列_删除);
 		NetworkFactory.RemoveSubEventListener(SubEventCode.SLG_帮派受攻击队列_更新, OnSLG_帮派受攻击队列_更新);
+		NetworkFactory.RemoveSubEventListener(SubEventCode.攻城战_王城信息, On攻城战_王城信息);
+		NetworkFactory.RemoveSubEventListener(SubEventCode.攻城战_历届国王, On攻城战_历届国王);
+		NetworkFactory.RemoveSubEventListener(SubEventCode.攻城战_分配官职_人员列表, On攻城战_分配官职_人员列表);
+		NetworkFactory.RemoveSubEventListener(SubEventCode.攻城战_领取奖励, On攻城战_领取奖励);
 	}
 
 	private bool isShowBeforeBattle = false;

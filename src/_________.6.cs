@@ -16,9 +16,7 @@ using MEC;
 using MongoDB.Bson;
 using Photon;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
-using UnityLayerManager;
 using Object = System.Object;
 using Random = UnityEngine.Random;
 

@@ -1,4 +1,3 @@
-using ModularFramework.Component;
 using Peppermint.DataBinding;
 using UnityEngine;
 

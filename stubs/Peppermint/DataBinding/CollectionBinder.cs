@@ -59,6 +59,12 @@ namespace Peppermint.DataBinding
         {
             switch (e.Action)
             {
+                case NotifyCollectionChangedAction.Add when e.Item is IList items:
+                    foreach (var item in items)
+                    {
+                        AddView(item);
+                    }
+                    break;
                 case NotifyCollectionChangedAction.Add:
                     AddView(e.Item);
                     break;

@@ -15,7 +15,7 @@ namespace Peppermint.DataBinding
     }
 
     /// <summary>
-    /// What changed: Item is the added or removed item (the new one for Replace, with OldItem the
+    /// What changed: Item is the added or removed item (a list of them for a batch Add) (the new one for Replace, with OldItem the
     /// replaced one); Index is its position, -1 when not known. Reset means "re-read it all".
     /// </summary>
     public class NotifyCollectionChangedEventArgs : EventArgs
@@ -53,13 +53,16 @@ namespace Peppermint.DataBinding
     }
 
     /// <summary>
-    /// A list that raises CollectionChanged after every change.
+    /// A list that raises CollectionChanged after every change while IsNotifying is on; with it off,
+    /// the owner raises one change itself through NotifyCollectionChanged.
     /// </summary>
     public class ObservableList<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     {
         private readonly List<T> _items;
 
         public event Action<object, NotifyCollectionChangedEventArgs> CollectionChanged;
+
+        public bool IsNotifying { get; set; } = true;
 
         public ObservableList()
         {
@@ -176,9 +179,17 @@ namespace Peppermint.DataBinding
             return _items.GetEnumerator();
         }
 
-        private void Raise(NotifyCollectionChangedEventArgs args)
+        public void NotifyCollectionChanged(NotifyCollectionChangedEventArgs args)
         {
             CollectionChanged?.Invoke(this, args);
+        }
+
+        private void Raise(NotifyCollectionChangedEventArgs args)
+        {
+            if (IsNotifying)
+            {
+                NotifyCollectionChanged(args);
+            }
         }
     }
 }
