@@ -24,7 +24,7 @@ namespace Game.Tests
             Assert.Equal("Level3", SceneManager.GetActiveScene().name);
             Assert.Equal("李逍遥", HeroManager.HeroName);
             Assert.Equal(7, HeroManager.PlayerId);
-            var expected = new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:请求货币", "OperationEvent:货币_获取首充礼包" };
+            var expected = new[] { "OperationEvent:CharAttribute", "OperationEvent:FindNpcPosition", "OperationEvent:Level3EnterGame", "OperationEvent:ReloadProp", "OperationEvent:SLG_申请城内信息", "OperationEvent:请求货币", "OperationEvent:货币_获取首充礼包" };
             Assert.True(run.RunUntil(() => expected.All(run.SentNames.Contains)));
             var sent = run.SentNames.ToList();
             Assert.Equal(new[] { "Auth", "EnterGame" }, sent.Take(2));
