@@ -59,6 +59,13 @@ namespace Peppermint.DataBinding
         {
             switch (e.Action)
             {
+                case NotifyCollectionChangedAction.Add when e.Item is IEnumerable<object> batch:
+                    // An ObservableList raised as a whole (IList<T> only, not IList) is a batch too.
+                    foreach (var item in batch)
+                    {
+                        AddView(item);
+                    }
+                    break;
                 case NotifyCollectionChangedAction.Add when e.Item is IList items:
                     foreach (var item in items)
                     {
