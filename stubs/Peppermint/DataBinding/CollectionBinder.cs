@@ -60,14 +60,8 @@ namespace Peppermint.DataBinding
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add when e.Item is IEnumerable<object> batch:
-                    // An ObservableList raised as a whole (IList<T> only, not IList) is a batch too.
+                    // A list raised as a whole (an ObservableList is IList<T>, not IList) is a batch.
                     foreach (var item in batch)
-                    {
-                        AddView(item);
-                    }
-                    break;
-                case NotifyCollectionChangedAction.Add when e.Item is IList items:
-                    foreach (var item in items)
                     {
                         AddView(item);
                     }
