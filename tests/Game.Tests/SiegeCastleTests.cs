@@ -276,8 +276,8 @@ namespace Game.Tests
             run.PushSub(SubEventCode.SLG_出征队列_增加, March(march, 600, 0));
             run.PushSub(SubEventCode.SLG_队列详情, new Dictionary<byte, object>
             {
-                { 1, new Dictionary<byte, object> { { 1, march }, { 2, (byte)FormationAction.进攻 }, { 3, (byte)FormationStatus.返回 }, { 4, 60 }, { 5, 10 },
-                    { 6, new LandVector(7, 6) }, { 7, "李逍遥" }, { 9, new LandVector(5, 7) }, { 10, "林月如" }, { 11, "林家" }, { 12, 101 } } },
+                { 1, new Dictionary<byte, object> { { 1, march }, { 2, (byte)FormationAction.进攻 }, { 3, (byte)FormationStatus.返回 }, { 5, 60 }, { 6, 10 },
+                    { 7, new LandVector(7, 6) }, { 8, "李逍遥" }, { 10, new LandVector(5, 7) }, { 11, "林月如" }, { 12, "林家" }, { 13, 101 } } },
                 { 2, new[] { new Dictionary<byte, object> { { 1, (short)2 }, { 2, "曹操" }, { 3, 500 } }, new Dictionary<byte, object> { { 1, (short)99 } } } }
             });
             var detail = 视图_SLG_队列详情.Instance;

@@ -15,8 +15,9 @@ namespace Peppermint.DataBinding
     }
 
     /// <summary>
-    /// What changed: Item is the added or removed item (a list of them for a batch Add) (the new one for Replace, with OldItem the
-    /// replaced one); Index is its position, -1 when not known. Reset means "re-read it all".
+    /// What changed: Item is the added or removed item, or a list of them for a batch Add (the new one
+    /// for Replace, with OldItem the replaced one); Index is its position, -1 when not known. Reset
+    /// means "re-read it all".
     /// </summary>
     public class NotifyCollectionChangedEventArgs : EventArgs
     {
