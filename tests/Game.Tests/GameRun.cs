@@ -175,6 +175,12 @@ namespace Game.Tests
             Assert.True(RunUntil(() => SentNames.Contains("GetFightVideos")), string.Join("\n", Log));
         }
 
+        /// <summary>A castle building as BuildingInfo carries it: id 1, level 2, status 3, seconds 4.</summary>
+        public static Dictionary<byte, object> Building(int id, byte level, SLGWorkingStatus status, int seconds)
+        {
+            return new Dictionary<byte, object> { { 1, id }, { 2, level }, { 3, (byte)status }, { 4, seconds } };
+        }
+
         /// <summary>One gain of that kind and value, as the equipment replies list them.</summary>
         public static IntItem[] Gains(byte id, int v)
         {
@@ -199,6 +205,13 @@ namespace Game.Tests
         {
             Server.Push((byte)EventCode.DbEvent, new Dictionary<byte, object> { { 0, (byte)table }, { 1, (byte)operation }, { 2, data } });
             RunFrames(2);
+        }
+
+        /// <summary>The parameters of the Nth operation of that name, once the server has it.</summary>
+        public Dictionary<byte, object> Nth(string name, int n)
+        {
+            Assert.True(RunUntil(() => SentNames.Count(p => p == name) >= n, 50), name);
+            return Server.Sent.Where(p => p.Name == name).ElementAt(n - 1).Parameters;
         }
 
         /// <summary>The last operation of that name the server recorded, once it has one.</summary>

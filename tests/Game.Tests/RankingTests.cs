@@ -34,13 +34,6 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>The parameters of the Nth operation of that name, once the server has it.</summary>
-        private static Dictionary<byte, object> Nth(GameRun run, string name, int n)
-        {
-            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == name) >= n, 50), name);
-            return run.Server.Sent.Where(p => p.Name == name).ElementAt(n - 1).Parameters;
-        }
-
         [Fact]
         public void TheTowerShowsTheFloorsTopThreeAndRewardsChallengesAndOpensTheTowerBoard()
         {
@@ -90,13 +83,13 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => view.RemainString == "01:01:39", 100));
 
             GameRun.Do("视图_个人联赛", "MatchCommand");
-            Assert.Equal((byte)ActivityPersonalLeagueMenu.自动挑战, (byte)Nth(run, "OperationEvent:个人联赛_菜单", 2)[2]);
+            Assert.Equal((byte)ActivityPersonalLeagueMenu.自动挑战, (byte)run.Nth("OperationEvent:个人联赛_菜单", 2)[2]);
             view.查看排名();
             run.RunFrames(2);
             Assert.Equal(视图_排行榜.RankTypeCode.个人联赛榜, 视图_排行榜.Instance.RankType);
             run.LastSent("OperationEvent:RankList3");
             Doozy.Engine.UI.UIView.HideView("Level3", "个人联赛");
-            Assert.Equal((byte)ActivityPersonalLeagueMenu.取消匹配, (byte)Nth(run, "OperationEvent:个人联赛_菜单", 3)[2]);
+            Assert.Equal((byte)ActivityPersonalLeagueMenu.取消匹配, (byte)run.Nth("OperationEvent:个人联赛_菜单", 3)[2]);
         }
 
         [Fact]
@@ -105,7 +98,7 @@ namespace Game.Tests
             using var run = GameRun.InWorldShowing("个人联赛");
             PushLeague(run, 0, true);
             GameRun.Do("视图_个人联赛", "MatchCommand");
-            Assert.Equal((byte)ActivityPersonalLeagueMenu.取消匹配, (byte)Nth(run, "OperationEvent:个人联赛_菜单", 2)[2]);
+            Assert.Equal((byte)ActivityPersonalLeagueMenu.取消匹配, (byte)run.Nth("OperationEvent:个人联赛_菜单", 2)[2]);
             GameRun.Do("视图_个人联赛", "CancelCommand");
             var cancel = run.LastSent("OperationEvent:InvokeActivityMenu").Parameters;
             Assert.Equal(((byte)1, (byte)ActivityPersonalLeagueMenu.取消匹配), ((byte)cancel[1], (byte)cancel[2]));
@@ -147,7 +140,7 @@ namespace Game.Tests
             board.点击排行榜按钮("富豪榜");
             Assert.Equal(视图_排行榜.RankTypeCode.官职排行榜, board.RankType);
             board.点击排行榜按钮("城堡等级榜");
-            Nth(run, "OperationEvent:RankList8", 2);
+            run.Nth("OperationEvent:RankList8", 2);
             Assert.Equal(new[] { "8", "2", "7", "8" }, run.SentNames.Where(p => p.StartsWith("OperationEvent:RankList")).Select(p => p.Substring(23)));
         }
     }

@@ -9,12 +9,6 @@ namespace Game.Tests
     /// <summary>The castle's building detail and upgrade screens, the official rank (VIP) screen and the set-gold dialog.</summary>
     public class SiegeBuildingTests
     {
-        /// <summary>A building as BuildingInfo carries it: id 1, level 2, status 3, seconds 4.</summary>
-        private static Dictionary<byte, object> Building(int id, byte level, SLGWorkingStatus status, int seconds)
-        {
-            return new Dictionary<byte, object> { { 1, id }, { 2, level }, { 3, (byte)status }, { 4, seconds } };
-        }
-
         /// <summary>The official rank reply: level 1, paid 2, donated 3.</summary>
         private static void PushVip(GameRun run, int level, int pay, int donate)
         {
@@ -30,14 +24,14 @@ namespace Game.Tests
         public void TheBuildingDetailShowsTheBuildingCountsDownTakesUpdatesAndSendsItsCommands()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.SLG_建筑物详情, Building(1, 1, SLGWorkingStatus.升级中, 90));
+            run.PushSub(SubEventCode.SLG_建筑物详情, GameRun.Building(1, 1, SLGWorkingStatus.升级中, 90));
             var view = 视图_SLG_建筑物详情.Instance;
             Assert.True(GameRun.Visible("Level3", "SLG_建筑物详情"));
             Assert.Equal(("主城", (byte)1, (byte)2, "兵力上限+100", "征兵", SLGWorkingStatus.升级中, "00:01:29"),
                 (view.BuildingName, view.Level, view.NextLevel, view.BuildingGain, view.MakeButtonName, view.WorkingStatus, view.RemainTimeSpan));
             Assert.True(run.RunUntil(() => view.RemainTimeSpan == "00:01:27", 100));
 
-            run.PushSub(SubEventCode.SLG_建筑物更新, Building(1, 2, SLGWorkingStatus.Idle, 10));
+            run.PushSub(SubEventCode.SLG_建筑物更新, GameRun.Building(1, 2, SLGWorkingStatus.Idle, 10));
             Assert.Equal(((byte)2, SLGWorkingStatus.Idle, "00:00:09"), (view.Level, view.WorkingStatus, view.RemainTimeSpan));
             view.加速完成();
             Assert.Equal(1, run.LastSent("OperationEvent:SLG建筑物加速完成").Parameters[1]);
@@ -54,9 +48,9 @@ namespace Game.Tests
         public void TheDetailCountdownStopsAtZeroAndALevelWithoutARowOpensNothing()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.SLG_建筑物详情, Building(2, 3, SLGWorkingStatus.Idle, 50));
+            run.PushSub(SubEventCode.SLG_建筑物详情, GameRun.Building(2, 3, SLGWorkingStatus.Idle, 50));
             Assert.False(GameRun.Visible("Level3", "SLG_建筑物详情"));
-            run.PushSub(SubEventCode.SLG_建筑物详情, Building(2, 1, SLGWorkingStatus.建造中, 2));
+            run.PushSub(SubEventCode.SLG_建筑物详情, GameRun.Building(2, 1, SLGWorkingStatus.建造中, 2));
             var view = 视图_SLG_建筑物详情.Instance;
             Assert.True(run.RunUntil(() => view.RemainTimeSpan == "00:00:00", 100));
             run.RunFrames(60);
@@ -68,10 +62,10 @@ namespace Game.Tests
         {
             using var run = GameRun.InWorld();
             run.Server.OnOperationEvent((short)OperationEventCode.SLG建筑物升级, new Answer { Respond = false }
-                .Then(ServerEvent.Sub(SubEventCode.SLG_建筑物升级需求, Building(2, 1, SLGWorkingStatus.Idle, 0))));
+                .Then(ServerEvent.Sub(SubEventCode.SLG_建筑物升级需求, GameRun.Building(2, 1, SLGWorkingStatus.Idle, 0))));
             视图_攻城战_SLG.WoodValue = 60;
             视图_攻城战_SLG.IronValue = 5;
-            run.PushSub(SubEventCode.SLG_建筑物详情, Building(2, 1, SLGWorkingStatus.Idle, 0));
+            run.PushSub(SubEventCode.SLG_建筑物详情, GameRun.Building(2, 1, SLGWorkingStatus.Idle, 0));
             视图_SLG_建筑物详情.Instance.升级建筑物();
             Assert.True(run.RunUntil(() => GameRun.Visible("Level3", "SLG_建筑物升级"), 50));
             Assert.False(GameRun.Visible("Level3", "SLG_建筑物详情"));
@@ -90,7 +84,7 @@ namespace Game.Tests
         public void ABusyBuildingWarnsButStillOpensAndCountsDownItsUpgradeAndInstantCompletionSendsIt()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.SLG_建筑物升级需求, Building(1, 1, SLGWorkingStatus.Upgrade_Working, 100));
+            run.PushSub(SubEventCode.SLG_建筑物升级需求, GameRun.Building(1, 1, SLGWorkingStatus.Upgrade_Working, 100));
             var view = 视图_SLG_建筑物升级.Instance;
             Assert.Equal("该建筑物不可升级", 视图_冒泡消息.Instance.ItemViewModel.Last().Content);
             Assert.True(GameRun.Visible("Level3", "SLG_建筑物升级"));
@@ -105,7 +99,7 @@ namespace Game.Tests
         public void AtTheTopLevelTheUpgradeScreenStaysShut()
         {
             using var run = GameRun.InWorld();
-            run.PushSub(SubEventCode.SLG_建筑物升级需求, Building(1, 2, SLGWorkingStatus.Idle, 0));
+            run.PushSub(SubEventCode.SLG_建筑物升级需求, GameRun.Building(1, 2, SLGWorkingStatus.Idle, 0));
             Assert.False(GameRun.Visible("Level3", "SLG_建筑物升级"));
             Assert.Empty(视图_SLG_建筑物升级.Instance.ResourceList);
         }

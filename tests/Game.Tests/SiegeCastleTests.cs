@@ -15,11 +15,6 @@ namespace Game.Tests
         private static readonly ObjectId Other = ObjectId.Parse("65a1b2c3d4e5f60718290002");
         private static 视图_攻城战_SLG Castle => 视图_攻城战_SLG.Instance;
 
-        private static Dictionary<byte, object> Building(int id, byte level, SLGWorkingStatus status, int seconds)
-        {
-            return new Dictionary<byte, object> { { 1, id }, { 2, level }, { 3, (byte)status }, { 4, seconds } };
-        }
-
         /// <summary>The castle reply: the main castle's tile 1, its buildings 2.</summary>
         private static void PushCastle(GameRun run, LandVector lv, params Dictionary<byte, object>[] buildings)
         {
@@ -53,7 +48,7 @@ namespace Game.Tests
         {
             using var run = InWorld();
             run.LastSent("OperationEvent:SLG_申请城内信息");
-            PushCastle(run, new LandVector(7, 6), Building(1, 2, SLGWorkingStatus.Idle, 0));
+            PushCastle(run, new LandVector(7, 6), GameRun.Building(1, 2, SLGWorkingStatus.Idle, 0));
             run.PushSub(SubEventCode.货币_更新, new Dictionary<byte, object> { { 1, 5 }, { 6, 100 }, { 7, 20 }, { 8, 30 }, { 9, 40 }, { 10, 50 } });
             var main = Castle.BuildingList.Single();
             Assert.Equal(("主城", (byte)2, (byte)3), (main.Name, main.Level, main.NextLevel));
@@ -66,7 +61,7 @@ namespace Game.Tests
         public void BuildingsFollowTheTablesOrderAndALevelWithoutATableRowIsLeftOut()
         {
             using var run = InWorld();
-            PushCastle(run, new LandVector(0, 0), Building(2, 1, SLGWorkingStatus.Idle, 0), Building(1, 9, SLGWorkingStatus.Idle, 0), Building(1, 1, SLGWorkingStatus.Idle, 0));
+            PushCastle(run, new LandVector(0, 0), GameRun.Building(2, 1, SLGWorkingStatus.Idle, 0), GameRun.Building(1, 9, SLGWorkingStatus.Idle, 0), GameRun.Building(1, 1, SLGWorkingStatus.Idle, 0));
             Assert.Equal(new[] { ("主城", (byte)1), ("农田", (byte)1) }, Castle.BuildingList.Select(p => (p.Name, p.Level)));
         }
 
@@ -74,16 +69,16 @@ namespace Game.Tests
         public void AtZeroABuildingUnderConstructionOrUpgradePraysEachSecondUntilAnUpdateMakesItIdle()
         {
             using var run = InWorld();
-            PushCastle(run, new LandVector(0, 0), Building(1, 1, SLGWorkingStatus.Idle, 0), Building(2, 1, SLGWorkingStatus.建造中, 2));
+            PushCastle(run, new LandVector(0, 0), GameRun.Building(1, 1, SLGWorkingStatus.Idle, 0), GameRun.Building(2, 1, SLGWorkingStatus.建造中, 2));
             Assert.Equal("00:00:01", Castle.BuildingList[1].RemainTimeSpan);
             Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:SLG_祈祷") >= 2, 120));
-            run.PushSub(SubEventCode.SLG_建筑物更新, Building(2, 2, SLGWorkingStatus.Idle, 0));
+            run.PushSub(SubEventCode.SLG_建筑物更新, GameRun.Building(2, 2, SLGWorkingStatus.Idle, 0));
             var prayers = Count(run, "SLG_祈祷");
             Assert.All(run.Server.Sent.Where(p => p.Name == "OperationEvent:SLG_祈祷"), p => Assert.Equal(2, p.Parameters[1]));
             run.RunFrames(60);
             Assert.Equal(prayers, Count(run, "SLG_祈祷"));
 
-            run.PushSub(SubEventCode.SLG_建筑物更新, Building(1, 1, SLGWorkingStatus.升级中, 0));
+            run.PushSub(SubEventCode.SLG_建筑物更新, GameRun.Building(1, 1, SLGWorkingStatus.升级中, 0));
             Assert.True(run.RunUntil(() => run.Server.Sent.Any(p => p.Name == "OperationEvent:SLG_祈祷" && (int)p.Parameters[1] == 1), 10));
         }
 

@@ -68,13 +68,6 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>Key 1 of the Nth operation of that name, once the server has it.</summary>
-        private static object Nth(GameRun run, string name, int n)
-        {
-            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == name) >= n, 50), name);
-            return run.Server.Sent.Where(p => p.Name == name).ElementAt(n - 1).Parameters[1];
-        }
-
         [Fact]
         public void TheCoordinateSearchStopsDraggingAndSendsTheTypedTile()
         {
@@ -102,7 +95,7 @@ namespace Game.Tests
             Assert.Equal(SLGResourceType.粮食, 视图_SLG_搜索资源.Instance.ResourceType);
             视图_SLG_战报列表.Instance.ClickPageTab("侦查");
             视图_SLG_战报列表.Instance.ClickPageTab("全部");
-            Assert.Equal(new object[] { (byte)3, (byte)1 }, new[] { Nth(run, "OperationEvent:SLG战报列表", 2), Nth(run, "OperationEvent:SLG战报列表", 3) });
+            Assert.Equal(new object[] { (byte)3, (byte)1 }, new[] { run.Nth("OperationEvent:SLG战报列表", 2)[1], run.Nth("OperationEvent:SLG战报列表", 3)[1] });
         }
 
         [Fact]
@@ -135,7 +128,7 @@ namespace Game.Tests
             run.PushSub(SubEventCode.SLG_地块更新, new Dictionary<byte, object> { { 1, Land(3, 7) } });
             Doozy.Engine.UI.UIView.HideView("Level3", "SLG_地块详情");
             run.PushSub(SubEventCode.SLG_地块更新, new Dictionary<byte, object> { { 1, Land(3, 7) } });
-            Assert.Equal(new LandVector(3, 7), Nth(run, "OperationEvent:查看地块", 1));
+            Assert.Equal(new LandVector(3, 7), run.Nth("OperationEvent:查看地块", 1)[1]);
             Assert.False(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:查看地块") > 1, 30));
         }
 
