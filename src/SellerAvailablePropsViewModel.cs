@@ -18,6 +18,21 @@ public class SellerAvailablePropsViewModel : BindableMonoBehaviour
 
     public ObservableList<重新上架视图.ItemViewModel> ViewModelList { get; set; } = new ObservableList<重新上架视图.ItemViewModel>();
     public UIView _View;
+    private ObjectId _pickedId = ObjectId.Empty;
+    private int _sellAmount;
+    private int _sellPrice;
+
+    public int SellAmount
+    {
+        get => _sellAmount;
+        set => SetProperty(ref _sellAmount, value);
+    }
+
+    public int SellPrice
+    {
+        get => _sellPrice;
+        set => SetProperty(ref _sellPrice, value);
+    }
 
     private void Awake()
     {
@@ -49,10 +64,32 @@ public class SellerAvailablePropsViewModel : BindableMonoBehaviour
         {
             var prop = MetaTable<PropObject>.ItemList.FirstOrDefault(p => p.Id == (int) item[2]);
             if (prop == null) continue;
-            ViewModelList.Add(new 重新上架视图.ItemViewModel((ObjectId) item[1])
+            var vm = new 重新上架视图.ItemViewModel((ObjectId) item[1])
             {
                 Meta = prop, Name = prop.Name, Desc = prop.Desc, Sprite = prop.Icon, Amount = (int) item[3]
-            });
+            };
+            vm.ClickCommand = new DelegateCommand(() => OnClickItem(vm));
+            ViewModelList.Add(vm);
         }
+    }
+
+    /// <summary>
+    /// As on 重新上架视图: only one item stays selected, and the sell amount is reset to its full stock.
+    /// </summary>
+    private void OnClickItem(重新上架视图.ItemViewModel vm)
+    {
+        foreach (var item in ViewModelList)
+        {
+            item.Selected = false;
+        }
+
+        vm.Selected = true;
+        _pickedId = vm.Id;
+        SellAmount = vm.Amount;
+    }
+
+    public void SellToMarket()
+    {
+        NetworkFactory.SendOperation(OperationCode.SellToMarketResponse, _pickedId, SellAmount, SellPrice);
     }
 }

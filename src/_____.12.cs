@@ -255,8 +255,8 @@ public class 视图_角色 : BaseViewModel<视图_角色>
         #endregion
 
         #region 战力
-        TotalPower = _totalPower;
-        PlayerPower = _playerPower;
+        TotalPower = _pkHonor;
+        PlayerPower = _totalPower;
         #endregion
 
         GainList.Clear();

@@ -73,7 +73,16 @@ public static class Program
                 UIView.HideView(words[1], rest);
                 return true;
             case "event":
-                Doozy.Engine.GameEventMessage.SendEvent(line.Split(' ', 2)[1]);
+                // Back is the system event a view's back button sends; a graph returns to its previous node on it.
+                var eventName = line.Split(' ', 2)[1];
+                if (eventName == Doozy.Engine.SystemGameEvent.Back.ToString())
+                {
+                    Doozy.Engine.GameEventMessage.SendEvent(Doozy.Engine.SystemGameEvent.Back);
+                }
+                else
+                {
+                    Doozy.Engine.GameEventMessage.SendEvent(eventName);
+                }
                 return true;
             case "get":
                 var value = BindingUtility.GetValue(Source(words[1]), words[2]);

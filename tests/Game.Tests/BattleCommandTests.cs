@@ -68,6 +68,10 @@ namespace Game.Tests
             Stage(run, Hero);
             Tap("人物手动指令", "防御");
             Sent(run, 2, T.Defense, NoTarget);
+
+            // The replay plays under the auto panel.
+            BattleTests.PlayVideo(run, BattleTests.Record(BattleClientBehaviorTypeCode.Reset, BattleTests.Hero));
+            Assert.True(GameRun.Visible("Battle", "战斗_自动指令"));
         }
 
         [Fact]

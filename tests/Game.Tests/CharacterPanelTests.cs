@@ -44,7 +44,8 @@ namespace Game.Tests
             run.LastSent("OperationEvent:角色_详情");
             run.LastSent("OperationEvent:角色_装备_列表");
             Assert.Equal("李逍遥", run.Get("视图_角色", "PlayerName"));
-            Assert.Equal((5000, 3200), ((int)run.Get("视图_角色", "TotalPower"), (int)run.Get("视图_角色", "PlayerPower")));
+            // Key 22 is the total power and key 20 the player's, as the inventory reads the same detail.
+            Assert.Equal((77, 5000), ((int)run.Get("视图_角色", "TotalPower"), (int)run.Get("视图_角色", "PlayerPower")));
             Assert.Equal(0.25f, run.Get("视图_角色", "ExpProgress"));
             Assert.Equal("横扫千军", run.Get("视图_角色", "Spell1Name"));
             Assert.Equal(2, run.Get("视图_角色", "GainList.Count"));

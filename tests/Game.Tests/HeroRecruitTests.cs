@@ -4,6 +4,7 @@ using Doozy.Engine.UI;
 using GameServer;
 using Hope.Common.Code;
 using Hope.Common.Meta.Model;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -68,7 +69,8 @@ namespace Game.Tests
         public void TheRecruitmentCountsDownFromTheServersSecondsAndSendsTheChosenDraw()
         {
             using var run = GameRun.InWorld();
-            GraphNodeLoader.LoadNode("其他", "武将招募");
+            UIView.GetViews("Level3", "HUD")[0].transform.Find("武将招募").GetComponent<Button>().onClick.Invoke();
+            Assert.True(GameRun.Visible("Level3", "武将招募"));
             PushInfo(run, 61);
             Assert.Equal((true, false, 5, 8), ((bool)run.Get("视图_武将招募", "Free"), (bool)run.Get("视图_武将招募", "HasCountry"),
                 (int)run.Get("视图_武将招募", "PropAmount"), (int)run.Get("视图_武将招募", "RemainCount")));

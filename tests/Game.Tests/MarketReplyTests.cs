@@ -70,7 +70,11 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => SellerAvailablePropsViewModel.Instance.ViewModelList.Count == 1));
             Assert.Equal(3, SellerAvailablePropsViewModel.Instance.ViewModelList[0].Amount);
 
-            NetworkFactory.SendOperation(OperationCode.SellToMarketResponse);
+            SellerAvailablePropsViewModel.Instance.ViewModelList[0].ClickCommand.Execute();
+            SellerAvailablePropsViewModel.Instance.SellPrice = 40;
+            SellerAvailablePropsViewModel.Instance.SellToMarket();
+            var sale = run.LastSent("SellToMarketResponse").Parameters;
+            Assert.Equal(new object[] { Listing, 3, 40 }, new[] { sale[1], sale[2], sale[3] });
             Assert.True(run.RunUntil(() => 视图_冒泡消息.Instance.ItemViewModel.Any(p => p.Content == "寄售成功")));
         }
 

@@ -156,13 +156,17 @@ namespace Game.Tests
             Assert.Equal(("avatar_202", "孟德", 900), (view.AnimalList[0].Sprite, view.AnimalList[0].Name, view.AnimalList[0].Power));
 
             GameRun.Do("视图_SLG_出征设置", "AnimalList[0].ClickCommand");
-            view.OnSoldierBarChanged(37.8f);
-            Assert.Equal("37/500", view.SoldierSelected);
+            // The bar's slider starts at the cap, so an untouched march sends every troop.
             view.出征();
             var march = run.LastSent("OperationEvent:SLG_作出行军").Parameters;
-            Assert.Equal((new LandVector(3, 7), (byte)FormationAction.采集, 37), ((LandVector)march[1], Convert.ToByte(march[2]), (int)march[4]));
+            Assert.Equal((new LandVector(3, 7), (byte)FormationAction.采集, 500), ((LandVector)march[1], Convert.ToByte(march[2]), (int)march[4]));
             Assert.Equal(new[] { Hero }, ((Array)march[3]).Cast<ObjectId>());
             Assert.False(GameRun.Visible("Level3", "SLG_出征设置"));
+
+            view.SoldierBar = 37.8f;
+            Assert.Equal("37/500", view.SoldierSelected);
+            view.出征();
+            Assert.Equal(37, (int)run.Nth("OperationEvent:SLG_作出行军", 2)[4]);
         }
 
         [Fact]

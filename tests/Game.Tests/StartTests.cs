@@ -18,7 +18,9 @@ namespace Game.Tests
             var printed = new StringWriter();
             try
             {
-                Console.SetIn(new StringReader(File.ReadAllText(Path.Combine(start, "login.txt"))));
+                // The leaderboard opens through graph 其他, and the back button's Back closes it, so it opens again.
+                var back = "show Level3 通天塔\nframes 5\ndo 视图_通天塔 查看通天塔排行\nframes 5\nevent Back\nframes 5\ndo 视图_通天塔 查看通天塔排行\nframes 5\n";
+                Console.SetIn(new StringReader(File.ReadAllText(Path.Combine(start, "login.txt")).Replace("sent\n", back + "sent\n")));
                 Console.SetOut(printed);
                 Assert.Equal(0, Program.Main(new[] { Path.Combine(start, "server.json") }));
             }
@@ -33,6 +35,7 @@ namespace Game.Tests
             Assert.Contains("视图_主页默认界面 UserId = 42", text);
             Assert.Contains("[Log] 场景资源加载完毕", text);
             Assert.Contains("sent OperationEvent:Level3EnterGame", text);
+            Assert.Equal(2, text.Split("sent OperationEvent:RankList5").Length - 1);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events.UnityEvent and UnityAction (engine stand-in).
+// Stand-in for Unity's UnityEngine.Events.UnityEvent, UnityEvent<T0> and UnityAction (engine stand-in).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -8,8 +8,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
 
     /// <summary>
-    /// A call wired to the event in the scene (Unity's inspector): a public method without
-    /// parameters, by name, on the target or, for a GameObject, on its first component that has it.
+    /// A call wired to the event in the scene (Unity's inspector): a public method taking the
+    /// event's arguments, by name, on the target or, for a GameObject, on its first component that has it.
     /// </summary>
     [Serializable]
     public class PersistentCall
@@ -17,15 +17,15 @@ namespace UnityEngine.Events
         public Object Target;
         public string MethodName;
 
-        internal void Invoke()
+        internal void Invoke(params object[] arguments)
         {
             var targets = Target is GameObject go ? (object[])go.GetComponents(typeof(Component)) : new object[] { Target };
             foreach (var target in targets)
             {
-                var method = target?.GetType().GetMethod(MethodName, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+                var method = target?.GetType().GetMethod(MethodName, BindingFlags.Public | BindingFlags.Instance, Type.GetTypeArray(arguments));
                 if (method != null)
                 {
-                    method.Invoke(target, null);
+                    method.Invoke(target, arguments);
                     return;
                 }
             }
@@ -74,6 +74,26 @@ namespace UnityEngine.Events
             foreach (var listener in _listeners.ToArray())
             {
                 listener();
+            }
+        }
+    }
+
+    /// <summary>
+    /// An event with one argument, which each call wired in the scene gets.
+    /// </summary>
+    public class UnityEvent<T0>
+    {
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var call in m_PersistentCalls)
+            {
+                if (call.Target != null)
+                {
+                    call.Invoke(arg0);
+                }
             }
         }
     }
