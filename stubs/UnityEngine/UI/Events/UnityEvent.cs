@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events.UnityEvent, UnityEvent<T0> and UnityAction (engine stand-in).
+// Stand-in for Unity's UnityEngine.Events.UnityEventBase, UnityEvent, UnityEvent<T0> and UnityAction (engine stand-in).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -34,14 +34,31 @@ namespace UnityEngine.Events
     }
 
     /// <summary>
-    /// The calls wired in the scene, then the listeners, called in the order they were added.
+    /// The calls wired to an event in the scene, each given the event's arguments.
     /// </summary>
-    public class UnityEvent
+    public abstract class UnityEventBase
     {
-        private readonly List<UnityAction> _listeners = new List<UnityAction>();
-
         [SerializeField]
         private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        protected void InvokePersistentCalls(params object[] arguments)
+        {
+            foreach (var call in m_PersistentCalls)
+            {
+                if (call.Target != null)
+                {
+                    call.Invoke(arguments);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The calls wired in the scene, then the listeners, called in the order they were added.
+    /// </summary>
+    public class UnityEvent : UnityEventBase
+    {
+        private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call)
         {
@@ -63,13 +80,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (var call in m_PersistentCalls)
-            {
-                if (call.Target != null)
-                {
-                    call.Invoke();
-                }
-            }
+            InvokePersistentCalls();
             // A snapshot lets a listener add or remove listeners while it runs.
             foreach (var listener in _listeners.ToArray())
             {
@@ -81,20 +92,11 @@ namespace UnityEngine.Events
     /// <summary>
     /// An event with one argument, which each call wired in the scene gets.
     /// </summary>
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
-        [SerializeField]
-        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-
         public void Invoke(T0 arg0)
         {
-            foreach (var call in m_PersistentCalls)
-            {
-                if (call.Target != null)
-                {
-                    call.Invoke(arg0);
-                }
-            }
+            InvokePersistentCalls(arg0);
         }
     }
 }
