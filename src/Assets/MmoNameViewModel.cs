@@ -163,7 +163,7 @@ namespace Assets
             // The snapshot from ToList lets items be removed from ViewModelList without disturbing
             // the enumeration. Every item on this mount point is removed, and no match does
             // nothing.
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 Instance.ViewModelList.Remove(itemViewModel);
@@ -186,7 +186,7 @@ namespace Assets
         {
             if (Instance == null)
                 return;
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 itemViewModel.Transform.gameObject.SetActive(false);
