@@ -312,6 +312,10 @@ namespace Assets.Other.Components.Map.Scripts
                 if (region.GameObject != null)
                 {
                     Destroy(region.GameObject);
+                    if (region.SpriteHandler.IsValid())
+                    {
+                        Addressables.Release(region.SpriteHandler);
+                    }
                 }
             }
 
@@ -324,6 +328,10 @@ namespace Assets.Other.Components.Map.Scripts
                     if (region.GameObject != null)
                     {
                         Destroy(region.GameObject);
+                        if (region.SpriteHandler.IsValid())
+                        {
+                            Addressables.Release(region.SpriteHandler);
+                        }
                     }
                 }
             }
