@@ -55,9 +55,8 @@ namespace Assets.Scripts
             {
                 return;
             }
-            // The predicate reads WorldTargetBinder without a null check, so it relies on every
-            // listed entry having a binder by this time.
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            // Entries whose binder has not been assigned yet are skipped.
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var vm in list)
             {
                 Instance.ViewModelList.Remove(vm);
@@ -83,7 +82,7 @@ namespace Assets.Scripts
             {
                 return;
             }
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var vm in list)
             {
                 vm.Transform.gameObject.SetActive(false);
