@@ -215,14 +215,21 @@ namespace Assets.Scripts.视图
             EquipmentObject meta = UiState.SelectedAnimalEquipment;
             ModelName = UiState.SelectedAnimal.ModelMeta.Name;
             AnimalName = UiState.SelectedAnimal.AnimalName;
+            EquipmentItemViewModel vm = null;
             if (meta != null)
             {
-                EquipmentItemViewModel vm = EquipmentList.FirstOrDefault(p => p.Meta.Part == meta.Part);
-                // The fallback uses FirstOrDefault, so it is null only when EquipmentList is
-                // empty.
-                vm = vm ?? EquipmentList.FirstOrDefault();
-                OnClickEquipment(vm);
+                vm = EquipmentList.FirstOrDefault(p => p.Part == meta.Part);
             }
+            // The fallback uses FirstOrDefault, so it is null only when EquipmentList is
+            // empty.
+            vm = vm ?? EquipmentList.FirstOrDefault();
+            // Before the first list reply the rows have no meta; the row is only marked, and the
+            // reply selects it once its meta is filled.
+            if (vm?.Meta != null)
+                OnClickEquipment(vm);
+            else if (vm != null)
+                foreach (EquipmentItemViewModel item in EquipmentList)
+                    item.Selected = item == vm;
             NetworkFactory.SendOperationEvent(OperationEventCode.G_Animal_Equipment_List, UiState.SelectedAnimal.Id);
         }
 
