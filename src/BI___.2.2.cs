@@ -45,9 +45,9 @@ public class BI_道具 : BattleInstruction
 
     public override void OnInit()
     {
-        // Clears any previous pick; meta itself is left as it was, so OnClickTarget can still see
-        // an earlier item.
+        // Clears any previous pick, including meta, so OnClickTarget asks for a new item.
         functionId = ObjectId.Empty;
+        meta = null;
         // The owner byte tells the server whose bag to list; the reply comes back through
         // OnLoadBattleProps.
         NetworkFactory.SendOperation(OperationCode.LoadBattleProps, (byte) BiOwner);

@@ -104,6 +104,13 @@ namespace Game.Tests
             Assert.Equal("金创药", run.Get("战斗界面", "ActionName"));
             TapBandit();
             Sent(run, 1, T.Props, Bandit, prop: 3001);
+
+            // The next turn forgets the item: a tap before picking one asks for it.
+            Stage(run, Companion);
+            Tap("武将手动指令", "道具");
+            TapBandit();
+            Assert.Contains("先选择道具", run.Log);
+            Assert.Equal(1, run.SentNames.Count(p => p == "OperationEvent:BattleCombatCommand"));
         }
 
         [Fact]
