@@ -151,6 +151,10 @@ public class BI_召唤 : BattleInstruction
         vm.ViewModelList.Clear();
         IList AnimalList;
         response.Parameters.TryReadDic(1, out AnimalList);
+        if (AnimalList == null)
+        {
+            return;
+        }
         foreach (Dictionary<byte, object> dic in AnimalList)
         {
             ObjectId id = (ObjectId)dic[(byte)AnimalParameterCode.Id];
