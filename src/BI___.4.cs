@@ -153,8 +153,12 @@ public class BI_技能 : BattleInstruction
     [HideInInspector]
     public override void OnInit()
     {
-        // Reads SpellMeta with no null check, so a skill that never loaded fails here, unlike
-        // OnClickTarget.
+        // A skill that never loaded opens no target selection, as in OnClickTarget.
+        if (SpellMeta == null)
+        {
+            Debug.LogFormat("请选择技能");
+            return;
+        }
         ShowSelectTarget("选择人物攻击目标", SpellMeta.Name, SpellMeta.Level1);
     }
 
