@@ -145,6 +145,10 @@ namespace Components.Battle.Scripts
         IEnumerator Test(BattleStartMessage obj)
         {
             yield return new WaitForSeconds(0.5f);
+            if (!IsBattleActive)
+            {
+                yield break;
+            }
             BattlePosition.Instance.Init();
             ProCamera2D BattleCamera = Camera.main.GetComponent<ProCamera2D>();
             BattleBackground.SetActive(true);
