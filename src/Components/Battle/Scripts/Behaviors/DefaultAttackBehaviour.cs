@@ -19,7 +19,12 @@ namespace Components.Battle.Scripts.Behaviors
 		public override void PreAction()
 		{
 			Owner = ClientUnits.FirstOrDefault(p => p.BattleUnitId == OwnerId);
-			// Owner is not null-checked, so an OwnerId with no matching unit throws here.
+			// An OwnerId with no matching unit completes the pre-action at once.
+			if (Owner == null)
+			{
+				SetPreActionDone();
+				return;
+			}
 			HandlerPreAction(Owner.PlayAttack());
 		}
 
