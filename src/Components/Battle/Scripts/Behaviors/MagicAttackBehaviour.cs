@@ -62,16 +62,18 @@ namespace Components.Battle.Scripts.Behaviors
 			if (skillMeta == null)
 			{
 				Debug.LogErrorFormat("Skill Id is NULL {0}", skillId);
+				SetPreActionDone();
+				yield break;
 			}
 
-			// A missing skill is logged, but skillMeta is still dereferenced here and throws.
+			// A missing skill is logged and the action is marked done without an effect.
 			var effectId = $"特效/{skillMeta.Effect}.prefab";
 			float delay = 1.5f;
 			if (skillMeta.IsAOE)
 			{
 				Vector3 position = Vector3.zero;
 				// A buff area effect lands on the caster's own side and a damaging one on the far
-				// side; a friendly caster's area is on the left.
+				// side; a friendly caster's own side is on the right.
 				if (skillMeta.IsGain)
 				{
 					if (Owner.Seat.ScreenCamp == BattleScreenCamp.友方)
