@@ -62,7 +62,7 @@ namespace Components.Mmo.Scripts
 		{
 			response.Parameters.TryReadDic((byte) ParameterCode.Key1, out ObjectId id);
 			response.Parameters.TryReadDic((byte) ParameterCode.Key2, out string msg);
-			Debug.LogFormat($"message is " + msg);
+			Debug.LogFormat("message is {0}", msg);
 			MmoViewModelList.FirstOrDefault(p => p.Id == id)?.MyBinder.Say(msg);
 
 		}
