@@ -322,36 +322,42 @@ public class FreePointAllocationEditor : BindableMonoBehaviour
 		// Stopping all coroutines first ensures only one repeat runs at a time, and that the
 		// previous one ends before this one starts.
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(HpViewModel.AddAction));
 	}
 
 	public void OnLongTouchHpReduce()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(HpViewModel.ReduceAction));
 	}
 
 	public void OnLongTouchMpAdd()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(MpViewModel.AddAction));
 	}
 
 	public void OnLongTouchMpReduce()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(MpViewModel.ReduceAction));
 	}
 
 	public void OnLongTouchApAdd()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(ApViewModel.AddAction));
 
 	}
 	public void OnLongTouchApReduce()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(ApViewModel.ReduceAction));
 
 	}
@@ -359,11 +365,13 @@ public class FreePointAllocationEditor : BindableMonoBehaviour
 	public void OnLongTouchSpAdd()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(SpViewModel.AddAction));
 	}
 	public void OnLongTouchSpReduce()
 	{
 		StopAllCoroutines();
+		AddedCountPerSecond = 10;
 		StartCoroutine(UpdateItemViewModel(SpViewModel.ReduceAction));
 	}
 
