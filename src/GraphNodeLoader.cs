@@ -49,7 +49,7 @@ public class GraphNodeLoader : MonoBehaviour
         }
 
         // Leaves the graph alone if the node is already active, which also skips the sound.
-        if (controller.Graph.ActiveNode.Name == NodeName)
+        if (controller.Graph.ActiveNode != null && controller.Graph.ActiveNode.Name == NodeName)
         {
             return;
         }
@@ -82,7 +82,7 @@ public class GraphNodeLoader : MonoBehaviour
             return;
         }
 
-        if (controller.Graph.ActiveNode.Name == nodeName)
+        if (controller.Graph.ActiveNode != null && controller.Graph.ActiveNode.Name == nodeName)
         {
             return;
         }
