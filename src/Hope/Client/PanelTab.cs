@@ -35,7 +35,7 @@ namespace Hope.Client
             {
                 // Only buttons that are direct children of this panel are wired; a duplicate
                 // button keeps its first page.
-                if (((page.Btn).transform.parent).gameObject == this.gameObject)
+                if (page.Btn != null && ((page.Btn).transform.parent).gameObject == this.gameObject)
                     if (!_buttonPageDic.ContainsKey(page.Btn))
                     {
                         _buttonPageDic.Add(page.Btn, page);
@@ -65,7 +65,7 @@ namespace Hope.Client
             {
                 // Every page's button is re-enabled and all pages are hidden before the chosen
                 // page's items are shown and its button disabled.
-                if (page.Btn != null && curpage.Btn != null)
+                if (page.Btn != null)
                 {
                     page.Btn.interactable = true;
                 }
