@@ -292,7 +292,7 @@ namespace Peppermint.DataBinding
 
                 foreach (var fff in followerFollowers)
                 {
-                    fff.MyBinder.MmoPath?.StopMove();
+                    fff.MyBinder?.MmoPath?.StopMove();
                     fff.TeleportPosition = v;
                 }
             }
