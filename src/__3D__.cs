@@ -112,7 +112,7 @@ public class 视图_3D模型 : BindableMonoBehaviour
 
             if (this.ModelGameObject != null)
             {
-                Destroy(ModelGameObject);
+                Addressables.ReleaseInstance(ModelGameObject);
             }
 
             this.Meta = modelObject;
