@@ -629,7 +629,7 @@ public class 视图_背包 : BaseViewModel<视图_背包>
             var vm = new EquipmentItemViewModel(itemValue);
             vm.ClickCommand = new DelegateCommand(() =>
             {
-                OnClickEquipment(vm.Meta);
+                if (vm.Meta != null) OnClickEquipment(vm.Meta);
             });
             EquipmentList.Add(vm);
         }
