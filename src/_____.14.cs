@@ -123,9 +123,17 @@ public class 视图_邮件 : BaseViewModel<视图_邮件>
         ItemViewModel item = ViewModelList.FirstOrDefault(p => p.Id == id);
         if (item != null)
         {
-            // Only the row is updated; the detail IsReceived and the PropList flags stay stale
-            // until the mail is read again.
+            // The row is updated, and the detail IsReceived and the PropList flags too when the
+            // detail shows this mail.
             item.IsReceived = true;
+            if (item == _selectedVm)
+            {
+                IsReceived = true;
+                foreach (var prop in PropList)
+                {
+                    prop.IsReceived = true;
+                }
+            }
         }
     }
 

@@ -48,7 +48,8 @@ namespace Game.Tests
             mail.ReceiveCommand.Execute();
             Assert.Equal(Gift, run.LastSent("OperationEvent:邮件_领取道具").Parameters[1]);
             run.PushSub(SubEventCode.邮件_领取道具, new Dictionary<byte, object> { { 1, Gift } });
-            Assert.True(mail.ViewModelList[0].IsReceived);
+            // The open detail and its attachments show the claim too, not only the row.
+            Assert.Equal((true, true, true), (mail.ViewModelList[0].IsReceived, mail.IsReceived, mail.PropList[0].IsReceived));
 
             mail.DeleteCommand.Execute();
             Assert.Equal(Gift, run.LastSent("OperationEvent:邮件_删除邮件").Parameters[1]);
