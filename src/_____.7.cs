@@ -301,7 +301,7 @@ public class 视图_武将 : BaseViewModel<视图_武将>
         foreach (Hope.Common.Model.EquipmentPartTypeCode p in arraies)
         {
             var vm = new EquipmentItemViewModel(p);
-            vm.ClickCommand = new DelegateCommand(() => OnClickEquipment(vm));
+            vm.ClickCommand = new DelegateCommand(() => { if (vm.Meta != null) OnClickEquipment(vm); });
             EquipmentList.Add(vm);
         }
     }
@@ -471,9 +471,15 @@ public class 视图_武将 : BaseViewModel<视图_武将>
         Star = star;
         Fragment = fragment;
         FragmentConsume = fragmentConsume;
-        // FirstOrDefault can return null for a type id missing from the meta table; the next lines
-        // then dereference it.
+        // FirstOrDefault can return null for a type id missing from the meta table; then only the
+        // values from the response are applied.
         var animalMeta = MetaTable<AnimalObject>.ItemList.FirstOrDefault(p => p.Id == animalTypeId);
+        if (animalMeta == null)
+        {
+            Active = active;
+            AnimalPower = animalPower;
+            return;
+        }
 
         var model = animalMeta.PrefabModel;
 
