@@ -380,7 +380,10 @@ public class 视图_活动 : BaseViewModel<视图_活动>
                 ShowDetail(vm);
             });
             vm.Setup(activityData);
-            ItemList.Add(vm);
+            if (vm.Meta != null)
+            {
+                ItemList.Add(vm);
+            }
         }
 
         // Sorts by Meta.Order, which dereferences Meta for every item.
