@@ -56,7 +56,7 @@ public class 开山斩行为 : BattleClientBehaviour
             // are reset to sit on it.
             _owner.TmpEffect.transform.parent = rightWeapon.transform;
             _owner.TmpEffect.transform.localPosition = Vector3.zero;
-            _owner.TmpEffect.transform.localRotation = default(Quaternion);
+            _owner.TmpEffect.transform.localRotation = Quaternion.identity;
             // Fits the particle effect to the weapon's mesh.
             _owner.TmpEffect.GetComponent<PSMeshRendererUpdater>().UpdateMeshEffect(rightWeapon);
         }
