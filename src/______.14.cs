@@ -122,9 +122,13 @@ public class 重新上架视图 : BindableMonoBehaviour
             var vm = new ItemViewModel(id);
             vm.Amount = amount;
 
-            // A meta id with no PropObject row gives null here and the next line throws, unlike
+            // A meta id with no PropObject row gives null here and the item is skipped, like
             // the other view, which skips such goods.
             var prop = MetaTable<PropObject>.ItemList.FirstOrDefault(p => p.Id == propMetaId);
+            if (prop == null)
+            {
+                continue;
+            }
             vm.Sprite = prop.Icon;
             vm.Meta = prop;
             vm.Name = prop.Name;
