@@ -52,8 +52,8 @@ public class 天雷怒火行为 : BattleClientBehaviour
     }
 
     /// <summary>
-    /// Completion comes from the spell's trigger callback; if loading fails the coroutine exits
-    /// without marking the behaviour done.
+    /// Completion comes from the spell's trigger callback; if loading fails the behaviour is
+    /// marked done at once.
     /// </summary>
     private IEnumerator LoadEffect(string addressname, Vector3 targetPosition)
     {
@@ -65,6 +65,7 @@ public class 天雷怒火行为 : BattleClientBehaviour
         yield return asyncHandler;
         if (asyncHandler.Status != AsyncOperationStatus.Succeeded)
         {
+            SetBehaviourDone();
             yield break;
         }
             
