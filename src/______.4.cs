@@ -46,7 +46,7 @@ public class 群体特效行为: BattleClientBehaviour
     }
     
     /// <summary>
-    /// Completion depends on the spell's trigger; a failed load never marks the behaviour done.
+    /// Completion depends on the spell's trigger; a failed load marks the behaviour done at once.
     /// </summary>
     private IEnumerator LoadEffect(string addressname,Vector3 targetPosition)
     {
@@ -58,6 +58,7 @@ public class 群体特效行为: BattleClientBehaviour
         yield return asyncHandler;
         if (asyncHandler.Status != AsyncOperationStatus.Succeeded)
         {
+            SetBehaviourDone();
             yield break;
         }
             
