@@ -51,7 +51,7 @@ public class 龙啸九天行为 : BattleClientBehaviour
     }
 
     /// <summary>
-    /// If loading fails, done is never called and the sequence waits.
+    /// If loading fails, done is called at once so the sequence does not wait.
     /// </summary>
     private IEnumerator LoadEffect(string addressname, Vector3 targetPosition)
     {
@@ -61,6 +61,7 @@ public class 龙啸九天行为 : BattleClientBehaviour
         yield return asyncHandler;
         if (asyncHandler.Status != AsyncOperationStatus.Succeeded)
         {
+            SetBehaviourDone();
             yield break;
         }
             
