@@ -217,6 +217,7 @@ public class 视图_SLG_地块详情 : BaseViewModel<视图_SLG_地块详情>
                 else
                 {
                     RemainAmount = 0;
+                    CollectedAmount = (int)_totalCollected;
                 }
             }
         }
