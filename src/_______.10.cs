@@ -434,6 +434,14 @@ public class 视图_更新进度 : BaseViewModel<视图_更新进度>
 
         yield return excelHandler;
 
+        if (excelHandler.Status != AsyncOperationStatus.Succeeded || excelHandler.Result == null)
+        {
+            PushMessage("加载游戏配置失败");
+            LoadingViewModel.ShowMessage("加载游戏配置失败");
+            Addressables.Release(excelHandler);
+            yield break;
+        }
+
 
         #region 解压数据
 
