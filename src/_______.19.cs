@@ -100,11 +100,11 @@ public class 视图_网络异常 : BaseViewModel<视图_网络异常>
                         // skipped until OnConnected clears it.
                         if (Level3_IPL.Instance.Ready && IsReconnect == false)
                         {
-                            IsReconnect = true;//只弹出一次
                             // Needs at least three polls (about 1.5 s) so a brief drop right after
                             // start does not show the prompt.
                             if (_checkCount > 2)
                             {
+                                IsReconnect = true;//只弹出一次
                                 View.Show(true);    
                             }
                         }
@@ -140,11 +140,11 @@ public class 视图_网络异常 : BaseViewModel<视图_网络异常>
                     break;
                 default:
                     // Any code inside the known ranges but not listed is ignored; codes outside
-                    // them throw, which ends this coroutine.
+                    // them are logged and otherwise ignored.
                     if (NetworkFactory.StatusCode <= StatusCode.DisconnectByServerReasonUnknown ||
                         NetworkFactory.StatusCode >= StatusCode.EncryptionEstablished)
                     {
-                        throw new ArgumentOutOfRangeException();
+                        Debug.LogWarningFormat("视图_网络异常 unlisted status {0}", NetworkFactory.StatusCode);
                     }
                     break;
             }
