@@ -155,8 +155,8 @@ public class 视图_商品列表 : BaseViewModel<视图_商品列表>
     protected override void OnStart()
     {
         CategoryList.Clear();
-        //显示禁用市场的物品
-        foreach (PropObject meta in MetaTable<PropObject>.ItemList.Where(p=>!p.MarketSupport))
+        //显示支持市场的物品
+        foreach (PropObject meta in MetaTable<PropObject>.ItemList.Where(p=>p.MarketSupport))
         {
             AddCategory(meta.Category1);
         }
@@ -200,7 +200,7 @@ public class 视图_商品列表 : BaseViewModel<视图_商品列表>
     {
         Debug.LogFormat("value changed to "+v);
         if (string.IsNullOrEmpty(v)) v = "1";
-        int newAmount = Convert.ToInt32(v);
+        if (!int.TryParse(v, out int newAmount)) newAmount = 1;
         SetTotalAmount(newAmount);
     }
 

@@ -68,10 +68,8 @@ namespace Game.Tests
             run.PushSub(SubEventCode.MarketBuy, new Dictionary<byte, object> { { 1, A }, { 2, 0 } });
             Assert.Empty(catalog.ViewModelList);
             Assert.False(catalog.ShowItemDetail);
-            // 货币 has no subcategory: its catalog is asked for at once, by the category alone.
-            GameRun.Do("视图_商品列表", "CategoryList[0].ClickCommand");
-            Assert.True(run.RunUntil(() => run.SentNames.Count(p => p == "OperationEvent:MarketCatalog") == 2));
-            Assert.Equal(("货币", false), ((string)Sent(run, "MarketCatalog")[1], Sent(run, "MarketCatalog").ContainsKey(2)));
+            // The categories are those of the props the market supports; 货币 (银币) is not one.
+            Assert.Equal(new[] { "药品", "材料" }, catalog.CategoryList.Select(p => p.Category));
         }
 
         [Fact]
