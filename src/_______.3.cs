@@ -493,8 +493,8 @@ public class 视图_仙器升阶 : BaseViewModel<视图_仙器升阶>
     }
 
     /// <summary>
-    /// Selects an artifact to upgrade. From level 5 on it only sets FullLevel and returns, so the
-    /// slots, target preview and upgrade-info request are skipped.
+    /// Selects an artifact to upgrade. From level 5 on it sets FullLevel, clears the slot choices
+    /// and returns, so the target preview and upgrade-info request are skipped.
     /// </summary>
     private void OnClickSelectItem(ItemViewModel vm)
     {
@@ -505,6 +505,11 @@ public class 视图_仙器升阶 : BaseViewModel<视图_仙器升阶>
         if (vm.Meta.Level >= 5)
         {
             FullLevel = true;
+            CandidateList.Clear();
+            _candidateVm1 = null;
+            _candidateVm2 = null;
+            SlotReady1 = false;
+            SlotReady2 = false;
             return;
         }
 
