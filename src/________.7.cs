@@ -118,7 +118,7 @@ public class 视图_服务器列表 : BaseViewModel<视图_服务器列表>
                 if (find != null)
                 {
                     // Only game managers keep admin-only servers in the "has a character" list.
-                    if (GameManager.IsGameManager || find.category != "管理员专用")
+                    if ((GameManager.IsGameManager || find.category != "管理员专用") && !serverList.Contains(find))
                     {
                         serverList.Add(find);
                     }

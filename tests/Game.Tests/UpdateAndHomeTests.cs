@@ -82,6 +82,9 @@ namespace Game.Tests
             using var run = new GameRun();
             run.Server.Web("/servers", GameRun.Servers.Replace("]}", ",{\"type\":\"servers\",\"id\":\"4\",\"attributes\":" +
                 "{\"id\":4,\"name\":\"二区\",\"url\":\"127.0.0.1:5055\",\"status\":1,\"category\":\"推荐\",\"recommend\":true}}]}"));
+            // A second character on 一区: the server is still listed once under 已有角色.
+            run.Server.Web("/players", GameRun.Players.Replace("}}]}", "}},{\"type\":\"players\",\"id\":\"8\",\"attributes\":" +
+                "{\"server_id\":1,\"name\":\"赵灵儿\",\"level\":3,\"character_id\":2,\"updated_at\":\"2026-11-01T10:00:00Z\"}}]}"));
             run.StartToHome();
             var list = 视图_服务器列表.Instance;
             // The home screen's server button moves the home graph to the list.
