@@ -220,10 +220,21 @@ public class 视图_角色装备升级 : BaseViewModel<视图_角色装备升级
         ModelName = HeroManager.CharacterMeta.ModelMeta.Name;
         if (meta != null)
         {
-            // p.Meta may still be null before the first list reply, in which case this throws.
-            EquipmentItemViewModel vm = EquipmentList.FirstOrDefault(p => p.Meta.Part == meta.Part) ??
+            // p.Meta may still be null before the first list reply, so rows are matched by part.
+            EquipmentItemViewModel vm = EquipmentList.FirstOrDefault(p => p.Part == meta.Part) ??
                                EquipmentList.FirstOrDefault();
-            OnClickEquipment(vm);
+            if (vm.Meta != null)
+            {
+                OnClickEquipment(vm);
+            }
+            else
+            {
+                // Marked only; the list reply re-selects it once its meta is filled.
+                foreach (EquipmentItemViewModel evm in EquipmentList)
+                {
+                    evm.Selected = evm == vm;
+                }
+            }
         }
 
         // The argument 123 is sent as is.
