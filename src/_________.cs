@@ -215,6 +215,12 @@ public class 视图_主页默认界面 : BaseViewModel<视图_主页默认界面
 
     public void EnterGame()
     {
+        if (视图_服务器列表.SelectedServer == null)
+        {
+            Components.IPL.Scripts.TopMessageViewModel.Show("请选择服务器");
+            return;
+        }
+
         // 连接服务器
         NetworkFactory.Instance.Connect(视图_服务器列表.SelectedServer.url);
         EnterText = "请稍后";
