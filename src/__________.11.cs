@@ -330,10 +330,10 @@ public class 视图_集市_上架物品 : BaseViewModel<视图_集市_上架物�
     {
         var amount = Convert.ToInt32(TotalAmount);
         // The cast through int overflows for prices above about 21.4 million.
-        var price = ((int)(Convert.ToSingle(SinglePrice) * 100)) / 100f;
-        if (SinglePrice != price.ToString(CultureInfo.InvariantCulture))
+        var price = ((int)((decimal)Convert.ToSingle(SinglePrice) * 100)) / 100f;
+        if (SinglePrice != price.ToString(CultureInfo.CurrentCulture))
         {
-            SinglePrice = price.ToString(CultureInfo.InvariantCulture);
+            SinglePrice = price.ToString(CultureInfo.CurrentCulture);
         }
         Debug.LogFormat("amount={0},price={1}", amount, price);
         TotalPrice = amount * price;
