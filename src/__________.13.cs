@@ -231,8 +231,8 @@ public class 视图_集市_重新上架 : BaseViewModel<视图_集市_重新上�
       v = "1";
     }
 
-    // Parsed with the current culture, while UpdateTotalPrice writes the price back with the
-    // invariant culture.
+    // Parsed with the current culture, the same culture UpdateTotalPrice writes the price back
+    // with.
     float amount = Convert.ToSingle(v);
     SetSinglePrice(amount);
   }
@@ -271,13 +271,13 @@ public class 视图_集市_重新上架 : BaseViewModel<视图_集市_重新上�
   private void UpdateTotalPrice()
   {
     int amount = Convert.ToInt32(TotalAmount);
-    float price = (int)(Convert.ToSingle(SinglePrice) * 100) / 100f;
+    float price = (int)((decimal)Convert.ToSingle(SinglePrice) * 100) / 100f;
 
     // Writes the price back only when truncation changed its text, so the bound field shows the
     // value actually used.
-    if (SinglePrice != price.ToString(System.Globalization.CultureInfo.InvariantCulture))
+    if (SinglePrice != price.ToString(System.Globalization.CultureInfo.CurrentCulture))
     {
-      SinglePrice = price.ToString(System.Globalization.CultureInfo.InvariantCulture);
+      SinglePrice = price.ToString(System.Globalization.CultureInfo.CurrentCulture);
     }
 
     Debug.LogFormat("amount={0},price={1}", amount, price);
