@@ -158,8 +158,9 @@ public class 视图_帮派列表 : BaseViewModel<视图_帮派列表>
     {
         response.Parameters.TryReadDic(1, out IList factionList);
         Debug.LogFormat($"dis list count is {factionList.Count}");
-        // The list is cleared but _selectedVm is not, so it can still point at an item from the
+        // The list and _selectedVm are both cleared, so no selection refers to an item from the
         // previous list.
+        _selectedVm = null;
         ViewModelList.Clear();
         // Every list element must be a Dictionary<byte, object>, otherwise the cast in the foreach
         // throws. Keys 8 and 12 are read as announcer id and name, and key 12 fills LeaderName.
