@@ -132,7 +132,7 @@ namespace Assets.Scripts
                 return;
             // ToList snapshots the matches before removal so the list is not changed
             // mid-enumeration. All items on this mount point go, and no match is a no-op.
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 Instance.ViewModelList.Remove(itemViewModel);
@@ -156,7 +156,7 @@ namespace Assets.Scripts
             if (Instance == null)
                 return;
 
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 itemViewModel.Transform.gameObject.SetActive(false);
