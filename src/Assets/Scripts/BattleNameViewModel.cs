@@ -160,7 +160,7 @@ namespace Assets.Scripts
                 return;
             // ToList takes a snapshot so that removing from ViewModelList does not disturb the
             // enumeration. Every item on this mount point is removed, and no match is a no-op.
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 Instance.ViewModelList.Remove(itemViewModel);
@@ -183,7 +183,7 @@ namespace Assets.Scripts
         {
             if (Instance == null)
                 return;
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var itemViewModel in list)
             {
                 itemViewModel.Transform.gameObject.SetActive(false);
