@@ -61,7 +61,7 @@ namespace Assets.Scripts
             }
             // Entries whose WorldTargetBinder is still null make this predicate throw, unlike the
             // null check in OnTargetEnable.
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var vm in list)
             {
                 Instance.ViewModelList.Remove(vm);
@@ -88,7 +88,7 @@ namespace Assets.Scripts
             {
                 return;
             }
-            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
+            var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var vm in list)
             {
                 vm.Transform.gameObject.SetActive(false);
