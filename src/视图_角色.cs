@@ -189,8 +189,8 @@ public class 视图_角色 : BaseViewModel<视图_角色>
         GameUtils.TryReadDic(response.Parameters, 9, out byte _x);
         GameUtils.TryReadDic(response.Parameters, 10, out byte _y);
         GameUtils.TryReadDic(response.Parameters, 16, out _updatedAt);
-        GameUtils.TryReadDic(response.Parameters, 20, out int _totalPower);
-        GameUtils.TryReadDic(response.Parameters, 22, out int _pkHonor);
+        GameUtils.TryReadDic(response.Parameters, 20, out int playerPower);
+        GameUtils.TryReadDic(response.Parameters, 22, out int totalPower);
         GameUtils.TryReadDic(response.Parameters, 13, out CreatureAttribute ca);
 
         Id = _id;
@@ -255,8 +255,8 @@ public class 视图_角色 : BaseViewModel<视图_角色>
         #endregion
 
         #region 战力
-        TotalPower = _pkHonor;
-        PlayerPower = _totalPower;
+        TotalPower = totalPower;
+        PlayerPower = playerPower;
         #endregion
 
         GainList.Clear();
