@@ -119,11 +119,11 @@ public class 视图_任务进度条 : BaseViewModel<视图_任务进度条>
         if(_taskFinished)
         {
             Debug.LogFormat($"task finished");
-            NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.任务进度条_成功);
+            NetworkFactory.SendOperationEvent(OperationEventCode.任务进度条_成功);
             return;
         }
         Debug.LogFormat($"task terminated");
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.任务进度条_失败);
+        NetworkFactory.SendOperationEvent(OperationEventCode.任务进度条_失败);
     }
     #endregion
 }

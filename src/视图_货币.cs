@@ -20,12 +20,12 @@ public class 视图_货币 : BaseViewModel<视图_货币>
     {
         // The listener is added on enable and removed on disable in matching pairs, so a disabled
         // view gets no currency updates and a re-enabled one is never subscribed twice.
-        NetworkFactory.AddSubEventListener((SubEventCode)SubEventCode.货币更新, 货币_更新);
+        NetworkFactory.AddSubEventListener(SubEventCode.货币更新, 货币_更新);
     }
 
     private void OnDisable()
     {
-        NetworkFactory.RemoveSubEventListener((SubEventCode)SubEventCode.货币更新, 货币_更新);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.货币更新, 货币_更新);
     }
 
     private bool _showOther;
@@ -214,7 +214,7 @@ public class 视图_货币 : BaseViewModel<视图_货币>
         
         // The initial amounts are requested only after both rows exist, so the reply can be
         // applied to them.
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.请求货币, Array.Empty<object>());
+        NetworkFactory.SendOperationEvent(OperationEventCode.请求货币);
     }
 
     public void 点击元宝按钮()

@@ -21,12 +21,12 @@ public class 视图_货币商店 : BaseViewModel<视图_货币商店>
 
     private void OnEnable()
     {
-        NetworkFactory.AddSubEventListener((SubEventCode)SubEventCode.打开货币商店, On打开货币商店);
+        NetworkFactory.AddSubEventListener(SubEventCode.打开货币商店, On打开货币商店);
     }
 
     private void OnDisable()
     {
-        NetworkFactory.RemoveSubEventListener((SubEventCode)SubEventCode.打开货币商店, On打开货币商店);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.打开货币商店, On打开货币商店);
     }
 
     /// <summary>

@@ -77,12 +77,12 @@ public class 视图_超级月卡 : BaseViewModel<视图_超级月卡>
 
     private void OnEnable()
     {
-        NetworkFactory.AddSubEventListener((SubEventCode)SubEventCode.福利_月卡状态, On福利_月卡状态);
+        NetworkFactory.AddSubEventListener(SubEventCode.福利_月卡状态, On福利_月卡状态);
     }
 
     private void OnDisable()
     {
-        NetworkFactory.RemoveSubEventListener((SubEventCode)SubEventCode.福利_月卡状态, On福利_月卡状态);
+        NetworkFactory.RemoveSubEventListener(SubEventCode.福利_月卡状态, On福利_月卡状态);
     }
 
     private ICommand _receiveCard1Command;
@@ -115,19 +115,19 @@ public class 视图_超级月卡 : BaseViewModel<视图_超级月卡>
 
     private void OnReceiveCard2Command()
     {
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.福利_领取月卡奖励二, Array.Empty<object>());
+        NetworkFactory.SendOperationEvent(OperationEventCode.福利_领取月卡奖励二);
     }
 
     private void OnReceiveCard1Command()
     {
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.福利_领取月卡奖励一, Array.Empty<object>());
+        NetworkFactory.SendOperationEvent(OperationEventCode.福利_领取月卡奖励一);
     }
 
     public void 购买月卡(string sn)
     {
         // Buys one card of the given sn. The state shown here is only refreshed when the view is
         // shown again.
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.购买月卡, sn, 1);
+        NetworkFactory.SendOperationEvent(OperationEventCode.购买月卡, sn, 1);
     }
 
 
@@ -137,7 +137,7 @@ public class 视图_超级月卡 : BaseViewModel<视图_超级月卡>
     /// </summary>
     protected override void OnShowStart()
     {
-        NetworkFactory.SendOperationEvent((OperationEventCode)OperationEventCode.福利_月卡状态, Array.Empty<object>());
+        NetworkFactory.SendOperationEvent(OperationEventCode.福利_月卡状态);
     }
 
 
