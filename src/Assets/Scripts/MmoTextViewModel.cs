@@ -59,8 +59,7 @@ namespace Assets.Scripts
             {
                 return;
             }
-            // Entries whose WorldTargetBinder is still null make this predicate throw, unlike the
-            // null check in OnTargetEnable.
+            // Entries whose WorldTargetBinder is still null are skipped, as in OnTargetEnable.
             var list = Instance.ViewModelList.Where(p => p.WorldTargetBinder != null && p.WorldTargetBinder.TargetTransform == mountPoint).ToList();
             foreach (var vm in list)
             {
