@@ -80,10 +80,8 @@ public class BattleSkillViewModel : BindableMonoBehaviour
         private void OnClick()
         {
 
-            // The click handler passes the title and description strings as literals, so every
-            // skill shows the same target prompt.
             战斗界面.Instance.SetFunctionId(this.Id);
-            战斗界面.Instance.ShowSelectTargetNode("选择人物技能目标","失信狂乱", "使对方造成混乱状态");
+            战斗界面.Instance.ShowSelectTargetNode("选择人物技能目标", Name, "请选择目标");
         }
 
         public int Id => _skill.Id;

@@ -83,8 +83,7 @@ public class 视图_武将技能介绍 : BaseViewModel<视图_武将技能介绍
         if (UiState.SelectedAnimalSpell != null)
         {
             SpellName = UiState.SelectedAnimalSpell.Meta.Name;
-            // Sprite is set from the skill Name, not from an icon field.
-            Sprite = UiState.SelectedAnimalSpell.Meta.Name;
+            Sprite = UiState.SelectedAnimalSpell.Meta.Icon;
             Level = UiState.SelectedAnimalSpell.Level;
 
             // Only levels 1 to 3 have a description; any other level keeps the previous SpellDesc.

@@ -22,6 +22,7 @@ public class 视图_武将招募 : BaseViewModel<视图_武将招募>
     private bool _free;
     private short _second;
     private string _timeString;
+    private CoroutineHandle _countDown;
 
     private string _animalName;
     private string _animalDesc;
@@ -144,9 +145,14 @@ public class 视图_武将招募 : BaseViewModel<视图_武将招募>
     protected override void OnStart()
     {
 	    招募类型 = RecruitmentType.消耗1个招募令;
-        // The countdown runs on the FixedUpdate segment and keeps looping for the life of the
-        // coroutine.
-        Timing.RunCoroutine(CountDown(), Segment.FixedUpdate);
+        // The countdown runs on the FixedUpdate segment and keeps looping until the view is
+        // destroyed.
+        _countDown = Timing.RunCoroutine(CountDown(), Segment.FixedUpdate);
+    }
+
+    private void OnDestroy()
+    {
+        Timing.KillCoroutines(_countDown);
     }
 
     IEnumerator<float> CountDown()

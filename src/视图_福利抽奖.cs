@@ -238,6 +238,10 @@ public class 视图_福利抽奖 : BaseViewModel<视图_福利抽奖> {
         NetworkFactory.AddSubEventListener(SubEventCode.SUB_EVENT_CODE_福利_抽奖_奖品列表, 福利_抽奖_奖品列表);
         NetworkFactory.AddSubEventListener(SubEventCode.SUB_EVENT_CODE_福利_抽奖, 抽奖结果);
         NetworkFactory.AddSubEventListener(SubEventCode.SUB_EVENT_CODE_福利_抽奖_10次, 抽奖结果);
+        // A spin that stopped with the object goes on from where it was.
+        if (lotterying) {
+            StartCoroutine(ShowRing());
+        }
     }
 
     private void OnDisable() {
@@ -247,8 +251,8 @@ public class 视图_福利抽奖 : BaseViewModel<视图_福利抽奖> {
     }
 
     /// <summary>
-    /// Stores the drawn wheel slot id and the props won, then starts the spin; _finalLotteryId is
-    /// what the spin compares against to know where to stop.
+    /// Stores the drawn wheel slot id and the props won, then starts the spin unless one is running;
+    /// _finalLotteryId is what the spin compares against to know where to stop.
     /// </summary>
     private void 抽奖结果(EventData response) {
         ((Dictionary<byte, object>)response.Parameters).TryReadDic(1, out int id);
@@ -260,7 +264,9 @@ public class 视图_福利抽奖 : BaseViewModel<视图_福利抽奖> {
             Debug.LogFormat("add prop {0},{1}", prop.Id, prop.V);
             _finalProps.Add(prop);
         }
-        StartCoroutine(ShowRing());
+        if (!lotterying) {
+            StartCoroutine(ShowRing());
+        }
     }
 
     /// <summary>

@@ -36,6 +36,7 @@ namespace MEC
 
         private sealed class Routine
         {
+            internal int Id;
             internal IEnumerator<float> Body;
             internal float ResumeAt;
             internal int LastFrame;
@@ -63,12 +64,18 @@ namespace MEC
                 DontDestroyOnLoad(go);
                 instance = go.AddComponent<Timing>();
             }
-            Routine r = new Routine { Body = coroutine };
+            Routine r = new Routine { Id = ++nextId, Body = coroutine };
             if (Step(r))
             {
                 instance.routines.Add(r);
             }
-            return new CoroutineHandle(++nextId);
+            return new CoroutineHandle(r.Id);
+        }
+
+        // Ends the handle's coroutine; the number ended, 0 when it has ended already.
+        public static int KillCoroutines(CoroutineHandle handle)
+        {
+            return instance == null ? 0 : instance.routines.RemoveAll(r => r.Id == handle.Id);
         }
 
         // Runs one step; false when the coroutine has ended or thrown (logged).

@@ -69,7 +69,7 @@ namespace Game.Tests
             Assert.Equal(("物理攻击", 10), (skill.Name, skill.Consume));
 
             skill.ClickCommand.Execute();
-            Assert.Equal("失信狂乱", 战斗界面.Instance.ActionName);
+            Assert.Equal("物理攻击", 战斗界面.Instance.ActionName);
         }
 
         [Fact]

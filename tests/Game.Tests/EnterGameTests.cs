@@ -44,6 +44,11 @@ namespace Game.Tests
             create.NextCommand.Execute();
             Assert.True(create.ViewModelList[1].Selected);
             Assert.Equal(MetaTable<CharacterObject>.ItemList[1].Desc, create.CharacterDesc);
+            // Back and forth before the models load: only the last one stays.
+            create.LastCommand.Execute();
+            create.NextCommand.Execute();
+            run.RunFrames(3);
+            Assert.Single(create.ModelContainer.GetComponentsInChildren<CharacterModel>());
 
             create.OnClickCreateCharacter();
             Assert.Equal("名字不能为空", run.Get("TopMessageViewModel", "Message"));

@@ -162,6 +162,7 @@ namespace Game.Tests
             Assert.True(GameRun.Visible("Level3", "武将技能介绍"));
             Assert.Equal("八门金锁", run.Get("视图_武将技能介绍", "SpellName"));
             Assert.Equal("困住敌方两个目标一回合", run.Get("视图_武将技能介绍", "SpellDesc"));
+            Assert.Equal("技能/八门金锁", run.Get("视图_武将技能介绍", "Sprite"));
         }
     }
 }

@@ -54,6 +54,7 @@ namespace Game.Tests
             Assert.Equal((0.25f, 0.5f), ((float)run.Get("视图_武将", "ExpProgress"), (float)run.Get("视图_武将", "HpProgress")));
             // Star 2 of 曹操 brings 天雷怒火 level 2 as the fixed spell; the server's spells are the random ones.
             Assert.Equal(("天雷怒火", 2, "横扫千军"), ((string)run.Get("视图_武将", "FixSpells[0].SpellName"), (int)run.Get("视图_武将", "FixSpells[0].Level"), (string)run.Get("视图_武将", "RandomSpells[0].SpellName")));
+            Assert.Equal("技能/天雷怒火", run.Get("视图_武将", "FixSpells[0].Sprite"));
             Assert.Equal((AnimalQualityTypeCode.传说, "+15"), ((AnimalQualityTypeCode)run.Get("视图_武将", "Quality"), (string)run.Get("视图_武将", "GainList[0].GainValue")));
 
             run.PushSub(SubEventCode.获取装备栏, new Dictionary<byte, object>

@@ -87,6 +87,14 @@ namespace Game.Tests
             Assert.True(GameRun.Visible("Level3", "获得武将提示"));
             视图_武将招募.Instance.CloseButton();
             Assert.False(GameRun.Visible("Level3", "武将招募"));
+
+            // At 0 the countdown asks for the info each second, until the view is destroyed.
+            PushInfo(run, 0);
+            UnityEngine.Object.Destroy(视图_武将招募.Instance.gameObject);
+            run.RunFrames(2);
+            var asked = run.SentNames.Count(p => p == "OperationEvent:animal_招募_基本信息");
+            run.RunFrames(120);
+            Assert.Equal(asked, run.SentNames.Count(p => p == "OperationEvent:animal_招募_基本信息"));
         }
 
         [Fact]

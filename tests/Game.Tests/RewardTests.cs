@@ -114,6 +114,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWheelSpinsOnceForTwoQuickResultsAndGoesOnWhenTheScreenComesBack()
+        {
+            using var run = GameRun.InWorldShowing("福利抽奖");
+            PushPrizes(run);
+            var draw = new Dictionary<byte, object> { { 1, 4 }, { 2, new[] { new IntIntItem { Id = 5001, V = 100 } } } };
+            run.PushSub(SubEventCode.SUB_EVENT_CODE_福利_抽奖, draw);
+            run.PushSub(SubEventCode.SUB_EVENT_CODE_福利_抽奖, draw);
+            Assert.True(run.RunUntil(() => GameRun.Visible("Level3", "获得道具提示"), 1000));
+            run.RunFrames(300);
+            Assert.Single(run.Log, p => p.StartsWith("抽奖结束了"));
+
+            // The object goes inactive mid-spin and the spin goes on once it is active again.
+            run.PushSub(SubEventCode.SUB_EVENT_CODE_福利_抽奖, draw);
+            run.RunFrames(10);
+            视图_福利抽奖.Instance.gameObject.SetActive(false);
+            run.RunFrames(10);
+            视图_福利抽奖.Instance.gameObject.SetActive(true);
+            Assert.True(run.RunUntil(() => run.Log.Count(p => p.StartsWith("抽奖结束了")) == 2, 1000));
+            GameRun.Do("视图_福利抽奖", "BuySingleCommand");
+            Assert.Contains("OperationEvent:OPERATION_CODE_福利_抽奖", run.SentNames);
+        }
+
+        [Fact]
         public void TheLevelPacksListAwardsMarkTheRemindedOneAndClaimOnTheServersWord()
         {
             using var run = GameRun.InWorldShowing("等级礼包");

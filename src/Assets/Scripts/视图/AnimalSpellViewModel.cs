@@ -12,7 +12,7 @@ namespace Assets.Scripts.视图
 
         /// <summary>
         /// When no SpellObject matches the id, Meta stays null and the display fields keep their
-        /// defaults. The sprite key reuses the spell name, and the description shows Level1.
+        /// defaults. The sprite is the spell's icon, and the description shows Level1.
         /// </summary>
         public AnimalSpellViewModel(byte id)
         {
@@ -20,7 +20,7 @@ namespace Assets.Scripts.视图
             Meta = MetaTable<SpellObject>.ItemList.FirstOrDefault(p => p.Id == id);
             if (Meta != null)
             {
-                Sprite = Meta.Name;
+                Sprite = Meta.Icon;
                 SpellName = Meta.Name;
                 SpellDesc = Meta.Level1;
             }

@@ -310,14 +310,16 @@ namespace Components.Mmo.Scripts
         /// <param name="title"></param>
         public void SetupMapMmoItem(string name, string title = "")
         {
-            if (_titleTextSet.Text == null)
+            if (_nameTextSet.Text == null)
             {
-                // When the Text is not yet created, the value is stored as DefaultValue for later.
-                // Only the name is used, and the title argument is ignored.
-                _titleTextSet.DefaultValue = name;
+                // When the Texts are not yet created, the values are stored as DefaultValue for
+                // later.
+                _nameTextSet.DefaultValue = name;
+                _titleTextSet.DefaultValue = title;
                 return;
             }
-            _titleTextSet.Text.text = name;
+            _nameTextSet.Text.text = name;
+            _titleTextSet.Text.text = title;
         }
         /// <summary>
         /// 设置MMO物体信息【战斗中】
@@ -326,12 +328,14 @@ namespace Components.Mmo.Scripts
         /// <param name="title"></param>
         public void SetupBattleMmoItem(string name, string title = "")
         {
-            if (_titleTextSet.Text == null)
+            if (_nameTextSet.Text == null)
             {
-                _titleTextSet.DefaultValue = name;
+                _nameTextSet.DefaultValue = name;
+                _titleTextSet.DefaultValue = title;
                 return;
             }
-            _titleTextSet.Text.text = name;
+            _nameTextSet.Text.text = name;
+            _titleTextSet.Text.text = title;
         }
         /// <summary>
         /// 设置血条并返回增加血量

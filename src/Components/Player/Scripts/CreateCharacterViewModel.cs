@@ -30,6 +30,7 @@ namespace Components.Player.Scripts
 
         public Transform ModelContainer;
         GameObject currentModel;
+        int modelLoads;
         
         public RaceTypeCode CurrentRace
         {
@@ -291,17 +292,23 @@ namespace Components.Player.Scripts
             RaceDesc4 = vm.Meta.RaceDesc4;
             
             // Clears older models before the new one loads. A previous load that is still pending
-            // can finish afterwards and add a second model.
+            // finishes afterwards and drops its model, as only the latest load keeps one.
             foreach (Transform tran in ModelContainer.transform) {
                 Destroy(tran.gameObject);
             }
 
             // Loads asynchronously. currentModel is set only once loading completes, so it can
             // briefly refer to a destroyed model.
+            var load = ++modelLoads;
             var op=Addressables.InstantiateAsync(vm.Meta.ModelMeta.ModelPrefab,ModelContainer,true);
           
             op.Completed+= (obj)=>
             {
+                if (load != modelLoads)
+                {
+                    Destroy(obj.Result);
+                    return;
+                }
                 currentModel = obj.Result;
                 StartCoroutine(OnCreateModel(obj.Result));
             };

@@ -17,10 +17,9 @@ namespace Components.Player.Scripts
         public override void OnTargetReached()
         {
 
-            OnTargetReachedAction?.Invoke();
-            // Runs after the callback, so a handler that sets a new destination is stopped again
-            // right away.
+            // Stops before the callback, so a handler that sets a new destination moves on to it.
             StopMove();
+            OnTargetReachedAction?.Invoke();
         }
 
         protected override void Start()
